@@ -1,0 +1,19 @@
+namespace TELRAVIK.UpdateService.Common
+{
+   /// <summary>
+   /// This file contains enumerations and structures that are used by PhoneHome API.
+   /// </summary>
+   public enum UpdatesAvailableAction
+   {
+      /// <summary>
+      /// None is the zero value, so an unassigned action reads as None.
+      /// </summary>
+      None,
+      Activated,
+      Deferred,
+      Dismissed,
+      TimedOut,
+      Failed,
+      DisabledByUser,
+   }
+}
