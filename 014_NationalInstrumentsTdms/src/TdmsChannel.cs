@@ -1389,7 +1389,7 @@ namespace NationalInstruments.Tdms
 			{
 				if (m_handle != null)
 				{
-					return Parent.Parent.Handle.GetResourceName();
+					return Parent.Parent.Handle.GetFileName();
 				}
 				return m_internalName;
 			}

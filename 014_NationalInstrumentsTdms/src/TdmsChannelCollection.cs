@@ -384,7 +384,7 @@ namespace NationalInstruments.Tdms
             {
                 // This needs m_channelGroup and its Parent to be non-null, so every locked member
                 // depends on the constructor having received a group.
-                return m_channelGroup.Parent.Handle.GetResourceName();
+                return m_channelGroup.Parent.Handle.GetFileName();
             }
         }
 

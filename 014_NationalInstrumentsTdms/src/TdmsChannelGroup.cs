@@ -3286,7 +3286,7 @@ namespace NationalInstruments.Tdms
             {
                 if (this.m_handle != null)
                 {
-                    return this.m_parent.Handle.GetUniqueResourceName();
+                    return this.m_parent.Handle.GetFileName();
                 }
                 return m_groupName;
             }

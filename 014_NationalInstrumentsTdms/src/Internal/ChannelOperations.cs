@@ -44,7 +44,7 @@ namespace NationalInstruments.Tdms.Internal
 			global::NationalInstruments.Tdms.Internal.ChannelHandle[] channelHandles = new global::NationalInstruments.Tdms.Internal.ChannelHandle[numberOfChannels];
 			for (uint i = 0; i < numberOfChannels; i++)
 			{
-				channelHandles[i] = new global::NationalInstruments.Tdms.Internal.ChannelHandle(channelHandlePtr[i], parentGroupHandle.File());
+				channelHandles[i] = new global::NationalInstruments.Tdms.Internal.ChannelHandle(channelHandlePtr[i], parentGroupHandle.File);
 			}
 			return channelHandles;
 		}

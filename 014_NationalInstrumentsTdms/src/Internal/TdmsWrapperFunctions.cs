@@ -668,8 +668,8 @@ namespace NationalInstruments.Tdms.Internal
 			TdmsDataType dataType;
 			int returnCode = TdmsNativeMethods.TDMS_GetDataType(handle, out dataType);
 			// Unlike the other queries this one does not throw: any nonzero return code is
-			// reported as TdmsDataType.Void, so callers must treat Void as a possible failure.
-			return (returnCode == 0) ? dataType : TdmsDataType.Void;
+			// reported as (TdmsDataType)0, no declared type, so callers must treat 0 as a possible failure.
+			return (returnCode == 0) ? dataType : (TdmsDataType)0;
 		}
 
 		public static bool ChannelPropertyExists(ChannelHandle handle, string propertyName)
