@@ -121,8 +121,8 @@ namespace NationalInstruments
     /// </summary>
     public struct PrecisionDateTime : IComparable, IComparable<PrecisionDateTime>, IEquatable<PrecisionDateTime>
     {
-        // Seconds from 0001-01-01 to 1904-01-01, the epoch of LabVIEW timestamps.
-        private const long LabViewEpochSeconds = 60052752000;
+        // Seconds from 0001-01-01 to 1904-01-01, the epoch of the timestamps stored in TDMS files.
+        private const long TimestampEpochSeconds = 60052752000;
 
         private readonly PrecisionTimeSpan m_sinceEpoch;
         private readonly DateTimeKind m_kind;
@@ -187,13 +187,13 @@ namespace NationalInstruments
         /// <summary>Seconds since 1904-01-01 and the 2^-64 fraction of the second.</summary>
         public void ToLabViewTime(out long seconds, out ulong fraction)
         {
-            seconds = m_sinceEpoch.WholeSecondsValue - LabViewEpochSeconds;
+            seconds = m_sinceEpoch.WholeSecondsValue - TimestampEpochSeconds;
             fraction = m_sinceEpoch.FractionValue;
         }
 
         public static PrecisionDateTime FromLabViewTime(long seconds, ulong fraction, DateTimeKind kind)
         {
-            return new PrecisionDateTime(new PrecisionTimeSpan(seconds + LabViewEpochSeconds, fraction), kind);
+            return new PrecisionDateTime(new PrecisionTimeSpan(seconds + TimestampEpochSeconds, fraction), kind);
         }
 
         public static PrecisionDateTime operator +(PrecisionDateTime time, PrecisionTimeSpan span)
