@@ -10,8 +10,8 @@ namespace NationalInstruments.PackageManagement.Deployment
         private static string _longpathPrefix = @"\\?\";
 
         /// <summary>
-        /// Turns a feed path inside outputDir into a lowercase path starting with "..", e.g. C:\Out
-        /// with C:\Out\Feeds\Pkg gives ..\feeds\pkg.
+        /// Turns a feed path inside outputDir into a path starting with "..", e.g. C:\Out
+        /// with C:\Out\Feeds\Pkg gives ..\Feeds\Pkg (case kept: file systems may be case-sensitive).
         /// </summary>
         public static string ToSuiteFileFeedRelativeFormat(string absoluteFeedPath, string outputDir)
         {
@@ -37,7 +37,7 @@ namespace NationalInstruments.PackageManagement.Deployment
 
             var relativeFeedPath = feedDirInfo.FullName.Substring(outputDirInfo.FullName.Length);
 
-            return string.Format(CultureInfo.InvariantCulture, @"..{0}", relativeFeedPath).ToLower();
+            return string.Format(CultureInfo.InvariantCulture, @"..{0}", relativeFeedPath);
         }
 
         private static string RemoveLongPathPrefixes(string path)

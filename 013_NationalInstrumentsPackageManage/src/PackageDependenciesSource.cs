@@ -96,9 +96,9 @@ namespace NationalInstruments.PackageManagement.Deployment
                 if (!SourceDependenciesHandler.IsPackageASourceDependency(packageMetadata))
                 {
                     ProvidedPackages.Add(packageMetadata);
-                    // License packages are split out so they are always exported to the pool,
+                    // EULA packages are split out so they are always exported to the pool,
                     // whatever the output type.
-                    if (packageMetadata.Plugin == NIPkgPlugin.License)
+                    if (packageMetadata.Plugin == NIPkgPlugin.EulaXml)
                     {
                         eulasToExport.Add(packageMetadata);
                     }

@@ -14,6 +14,8 @@ namespace NationalInstruments.PackageManagement.Core
         DeploymentProductFailed, DeploymentCouldNotCreateSuiteDefinitionFile, FailedToCreateEmptyFeed, MainFeedSourceExportFailed,
         ExportedPackageRemoved, FailedToAddPackagesToFeed, DeploymentNoFeedsContainPackage, NoPackagesMatchSpecifiedIds,
         InconsistentDependencyFeed, DeploymentPathTooLong, IncompatibleInstallerVersion, InvalidInstaller,
+        DeploymentProductSourceExportFailed, DeploymentFilenameNotFoundForPackage, PackageFromAvailableFeedsFailed,
+        PackageFromInstalledCacheFailed, PackageFromStoreApiFailed, StoreApiNotConfigured,
         NIPkg_Result_NewClientRequired, NIPkgErr_FailedCreatingInstallersMutex
     }
 
@@ -21,7 +23,7 @@ namespace NationalInstruments.PackageManagement.Core
 
     public enum NIPkgTransactionLockFlag { Write, Read }
 
-    public enum NIPkgPlugin { None, EulaXml, License }
+    public enum NIPkgPlugin { None, EulaXml }
 
     /// <summary>Add: not installed yet; Installed: replaces an older installed version; Reinstall: same version again.</summary>
     public enum NIPkgSolverTransaction { None, Add, Installed, Reinstall }
