@@ -43,19 +43,14 @@ namespace NationalInstruments.PackageManagement.Core
 
         public event EventHandler<ProxyAuthenticationEventArgs> ProxyAuthenticationRequired;
 
-        public string ClientName { get; private set; }
-
-        public string ClientVersion { get; private set; }
-
         /// <summary>The package manager's own installer files.</summary>
         public string InstallerDirectory => Path.Combine(_stateDirectory ?? string.Empty, "Installer");
 
         public bool IsInstalled() => !string.IsNullOrEmpty(_stateDirectory) && Directory.Exists(_stateDirectory);
 
+        /// <summary>Opens a session for the calling program (nothing to open for local feeds).</summary>
         public void InitializeSession(string clientName, string clientVersion, string logFile = null)
         {
-            ClientName = clientName;
-            ClientVersion = clientVersion;
         }
 
         public IDisposable CreateTransactionLock(NIPkgTransactionLockFlag flag = NIPkgTransactionLockFlag.Write)

@@ -10,7 +10,7 @@ namespace NationalInstruments.PackageManagement.Core
 {
     public enum NIPkgResult
     {
-        Success, PackageManagerNotInstalled, PackageNotFound, FeedNotFound, InvalidPackageFile,
+        PackageManagerNotInstalled, PackageNotFound, FeedNotFound, InvalidPackageFile,
         DeploymentProductFailed, DeploymentCouldNotCreateSuiteDefinitionFile, FailedToCreateEmptyFeed, MainFeedSourceExportFailed,
         ExportedPackageRemoved, FailedToAddPackagesToFeed, DeploymentNoFeedsContainPackage, NoPackagesMatchSpecifiedIds,
         InconsistentDependencyFeed, DeploymentPathTooLong, IncompatibleInstallerVersion, InvalidInstaller,
@@ -28,11 +28,11 @@ namespace NationalInstruments.PackageManagement.Core
     /// <summary>Add: not installed yet; Installed: replaces an older installed version; Reinstall: same version again.</summary>
     public enum NIPkgSolverTransaction { None, Add, Installed, Reinstall }
 
-    public enum NIPkgCompareOperatorType { EqualTo, LessThan, GreaterThan }
+    public enum NIPkgCompareOperatorType { EqualTo, LessThan }
 
     public enum NIPkgRequestOption { ExtraArguments, Feed }
 
-    public enum NIPkgRequestType { Update, Install }
+    public enum NIPkgRequestType { Update }
 
     public static class NIPkgVersion
     {
@@ -195,7 +195,7 @@ namespace NationalInstruments.PackageManagement.Core
             (option == NIPkgRequestOption.Feed ? _feeds : _extraArguments).AddRange(values);
         }
 
-        /// <summary>Simulates an install or update of the packages named in ExtraArguments from the feeds set.</summary>
+        /// <summary>Simulates an update of the packages named in ExtraArguments from the feeds set.</summary>
         public void PerformAsync(NIPkgRequestType type)
         {
             _task = Task.Run(() =>

@@ -48,8 +48,6 @@ namespace NationalInstruments.PackageManagement.Store
 
     public class StoreItemsResponse
     {
-        public int TotalItems => Results.Count;
-
         public List<StoreItem> Results { get; internal set; }
     }
 
@@ -77,17 +75,12 @@ namespace NationalInstruments.PackageManagement.Store
     {
         private List<StoreItem> _items;
 
+        /// <summary>The user agent and proxy are for a store on the network; this one reads a local file.</summary>
         public StoreApi(string userAgent, string proxyServer)
         {
-            UserAgent = userAgent;
-            ProxyServer = proxyServer;
         }
 
         public event EventHandler<ProxyAuthenticationEventArgs> ProxyAuthenticationRequired;
-
-        public string UserAgent { get; }
-
-        public string ProxyServer { get; }
 
         public bool UsePreview { get; set; }
 
