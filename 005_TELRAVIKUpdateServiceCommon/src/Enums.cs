@@ -42,7 +42,16 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The group is organized by severity.
         /// </summary>
-        Severity = 3
+        Severity = 3,
+        ExpandPossible = 4,
+        GroupHeader = 5,
+        GroupHeaderPlaceHolder = 6,
+        NoUpdatesAvailable = 7,
+        NoUpdatesFound = 8,
+        None = 9,
+        NotChecked = 10,
+        NothingPossible = 11,
+        ViewMore = 12,
     }
 
     /// <summary>
@@ -53,7 +62,8 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Relaunch into Preferences.
         /// </summary>
-        Preferences = 0
+        Preferences = 0,
+        OptionsDialog = 1,
     }
 
     /// <summary>
@@ -72,7 +82,14 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Load the cached results.
         /// </summary>
-        LoadCache = 2
+        LoadCache = 2,
+        Automatic = 3,
+        CheckForUpdates = 4,
+        LoadCacheOfResumedSession = 5,
+        Manual = 6,
+        No = 7,
+        PreflightOnly = 8,
+        Yes = 9,
     }
 
     /// <summary>
@@ -115,7 +132,19 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The update cannot be saved.
         /// </summary>
-        CannotBeSaved = 8
+        CannotBeSaved = 8,
+        Fat32 = 9,
+        Fat32Warning = 10,
+        IERequired = 11,
+        NotShownOnNInotifier = 12,
+        Notification = 13,
+        PreconditionNotice = 14,
+        SspExpired = 15,
+        SspNotFound = 16,
+        SspUndetermined = 17,
+        SystemMaintenanceCompleted = 18,
+        Uninstallable = 19,
+        UpdateInclusion = 20,
     }
 
     /// <summary>
@@ -150,7 +179,13 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Started as a startup task.
         /// </summary>
-        StartupTask = 6
+        StartupTask = 6,
+        GuiCheckForAll = 7,
+        InstallAsk = 8,
+        RunStartupTasks = 9,
+        ScheduledCheckForUpdates = 10,
+        ToastMode = 11,
+        Unknown = 12,
     }
 
     /// <summary>
@@ -211,7 +246,9 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Undefined is the last value, not zero, so a default-initialized value reads as ADE.
         /// </summary>
-        Undefined = 12
+        Undefined = 12,
+        Ade = 13,
+        Suite = 14,
     }
 
     /// <summary>
@@ -301,7 +338,15 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// 0x2200 = Installing | Error.
         /// </summary>
-        ErrorInstalling = 0x2200
+        ErrorInstalling = 0x2200,
+        Done = 0x4000,
+        Downloaded = DownloadComplete,
+        FailedLicensing = 0x8000,
+        InstallationPendingVerification = 0x10000,
+        Installed = InstallationComplete,
+        Undefined = 0x20000,
+        Unknown = 0x40000,
+        Validated = VerificationComplete,
     }
 
     /// <summary>
@@ -362,6 +407,13 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Bit 2048, the update cannot be saved.
         /// </summary>
-        CannotBeSaved = 2048
+        CannotBeSaved = 2048,
+        FAT32FilesystemDetected = 0x1000,
+        IERequired = 0x2000,
+        IncludesDisabledRequirement = 0x4000,
+        LabVIEWMaintenanceCompleted = 0x8000,
+        RepositoryMaintenanceCompleted = 0x10000,
+        SspMatchingFailed = 0x20000,
+        SystemMaintenanceCompleted = 0x40000,
     }
 }

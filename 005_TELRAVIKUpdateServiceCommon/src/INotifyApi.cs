@@ -40,7 +40,8 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Matches either Installed or Available.
         /// </summary>
-        InstalledOrAvailable = 7
+        InstalledOrAvailable = 7,
+        Finished = 8,
     }
 
     /// <summary>
@@ -60,7 +61,12 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The component must not be installed.
         /// </summary>
-        Disallowed = 2
+        Disallowed = 2,
+        Installed = 3,
+        NoProductRequirements = 4,
+        NotInstalled = 5,
+        Requires = 6,
+        Resolves = 7,
     }
 
     /// <summary>
@@ -81,7 +87,8 @@ namespace TELRAVIK.UpdateService.Common
         /// Lies in a separate bit (0x1000) from InvertedRange (1), so both can be set at once, for
         /// example 0x1001.
         /// </summary>
-        MatchesConditions = 0x1000
+        MatchesConditions = 0x1000,
+        Inverted = 0x2000,
     }
 
     /// <summary>
@@ -122,7 +129,11 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// UrgentUpdate severity; see the enum comment about numeric comparison.
         /// </summary>
-        UrgentUpdate = 7
+        UrgentUpdate = 7,
+        Info = 8,
+        Information = 9,
+        Low = 10,
+        Verbose = 11,
     }
 
     /// <summary>
@@ -141,7 +152,11 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// UpdateService target application.
         /// </summary>
-        UpdateService = 2
+        UpdateService = 2,
+        Components = 3,
+        Inhibitor = 4,
+        LabVIEW = 5,
+        MetaInstaller = 6,
     }
 
     /// <summary>
@@ -169,7 +184,12 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Any other failure.
         /// </summary>
-        UnknownError = 5
+        UnknownError = 5,
+        FailConCx = 6,
+        FailNetCx = 7,
+        FailOther = 8,
+        Finished = 9,
+        Pending = 10,
     }
 
     /// <summary>

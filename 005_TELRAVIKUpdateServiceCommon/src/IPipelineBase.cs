@@ -22,7 +22,12 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The check was started by the installer.
         /// </summary>
-        Installer = 5
+        Installer = 5,
+        CommandLineForNewInstall = 6,
+        CommandLineForUpdates = 7,
+        ScheduledCheckForUpdates = Background,
+        Standard = UI,
+        UIInteractiveCheck = UI,
     }
 
     /// <summary>
@@ -65,6 +70,10 @@ namespace TELRAVIK.UpdateService.Common
         /// 0x40001002. SerialNumberReturnCode.RequestActive uses the same number.
         /// </summary>
         Request_Active = 1073745922,
+        /// <summary>
+        /// 0x40001003, the request has finished and its result can be read.
+        /// </summary>
+        Request_Complete = 1073745923,
 
         /// <summary>
         /// 0x40002000 is the status bit combined with the Download group; the members below add
@@ -123,7 +132,10 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The server answered but requires credentials before it will continue.
         /// </summary>
-        AuthenticationRequired
+        AuthenticationRequired,
+        LatentConnectionDetected = 3,
+        PingFailed = PipelineDown,
+        PingSuccess = PipelineUp,
     }
 
     /// <summary>

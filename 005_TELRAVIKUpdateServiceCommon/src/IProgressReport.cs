@@ -23,7 +23,8 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// All progress UI is hidden.
         /// </summary>
-        HideAll
+        HideAll,
+        ResetProgressBar = 4,
     }
 
     /// <summary>
@@ -80,7 +81,25 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The session is being canceled.
         /// </summary>
-        Canceling
+        Canceling,
+        CheckForNotifications = 10,
+        CheckForUpdates1 = 11,
+        CheckingForNotifications = 12,
+        CheckingForUpdates_CheckingWeb = 13,
+        CheckingForUpdates_CollectingInformation = 14,
+        CheckingForUpdates_ProcessingResults = 15,
+        DownloadCatalog = 16,
+        DownloadingUpdatePackages = 17,
+        Downloading_Initializing = 18,
+        Downloading_Uncompressing = 19,
+        Downloading_Validating = 20,
+        ExtractingUpdatePackages = 21,
+        InstallProgress_InstallingUpdates = 22,
+        InstallProgress_StagingInstall = 23,
+        PipelinePing = 24,
+        ProgressStatus_Canceling = 25,
+        Shutdown = 26,
+        ValidatingUpdatePackages = 27,
     }
 
     /// <summary>

@@ -24,7 +24,9 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// 0x40002001, no entry exists for the key.
         /// </summary>
-        KeyNotFound = 1073750017
+        KeyNotFound = 1073750017,
+        AllCacheValid = KeyNotFound,
+        ErrorInProgress = 1073750018,
     }
 
     /// <summary>
@@ -52,7 +54,16 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// No SSP is needed.
         /// </summary>
-        NotRequired = 4
+        NotRequired = 4,
+        EXPIRED = 5,
+        INVALID = 6,
+        IN_PROGRESS = 7,
+        NotFound = 8,
+        NotReachableReserveLocked = 9,
+        ReachableSasEligible = 10,
+        SSP_NOT_REQUIRED = 11,
+        Unknown = 12,
+        VALID = 13,
     }
 
     /// <summary>

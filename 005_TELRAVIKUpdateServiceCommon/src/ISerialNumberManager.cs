@@ -23,7 +23,11 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The update is still running.
         /// </summary>
-        Checking = 3
+        Checking = 3,
+        CANCELED = 4,
+        FAILED = 5,
+        IN_PROGRESS = 6,
+        SUCCEEDED = 7,
     }
 
     /// <summary>

@@ -23,37 +23,37 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// With throwExceptions false, a missing item returns defaultValue instead of throwing.
         /// </summary>
-        string GetString(string section, string item, string defaultValue, bool throwExceptions);
+        string GetString(string section, string item, string defaultValue, bool throwExceptions = false);
 
         /// <summary>
         /// With throwExceptions false, a missing or unparsable item returns defaultValue.
         /// </summary>
-        bool GetBool(string section, string item, bool defaultValue, bool throwExceptions);
+        bool GetBool(string section, string item, bool defaultValue = false, bool throwExceptions = false);
 
         /// <summary>
         /// With throwExceptions false, a missing or unparsable item returns defaultValue.
         /// </summary>
-        DateTime GetDateTime(string section, string item, DateTime defaultValue, bool throwExceptions);
+        DateTime GetDateTime(string section, string item, DateTime defaultValue, bool throwExceptions = false);
 
         /// <summary>
         /// Nullable form, so an absent date can be told apart from a stored one.
         /// </summary>
-        DateTime? GetDateTimeNullable(string section, string item, DateTime? defaultValue, bool throwExceptions);
+        DateTime? GetDateTimeNullable(string section, string item, DateTime? defaultValue = null, bool throwExceptions = false);
 
         /// <summary>
         /// T must be a value type, as enum types are.
         /// </summary>
-        T GetEnumValue<T>(string section, string item, T defaultValue, bool throwExceptions) where T : struct;
+        T GetEnumValue<T>(string section, string item, T defaultValue, bool throwExceptions = false) where T : struct;
 
         /// <summary>
         /// With throwExceptions false, a missing or unparsable item returns defaultValue.
         /// </summary>
-        int GetInt(string section, string item, int defaultValue, bool throwExceptions);
+        int GetInt(string section, string item, int defaultValue = 0, bool throwExceptions = false);
 
         /// <summary>
         /// Lists the item names in a section.
         /// </summary>
-        IEnumerable<string> GetItems(string section, bool throwExceptions);
+        IEnumerable<string> GetItems(string section, bool throwExceptions = false);
 
         /// <summary>
         /// Lets callers test for an item without relying on exceptions or default values.

@@ -21,7 +21,13 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// The cache is loaded and its updates are evaluated again.
         /// </summary>
-        LoadCacheAndEvaluate = 2
+        LoadCacheAndEvaluate = 2,
+        AvoidLoadingFromCacheWhenPossible = 3,
+        CheckCacheFirst = 4,
+        DoNotLoad = 5,
+        ForceLoad = 6,
+        LoadCheckEvaluateApply = 7,
+        LoadFromCacheWhenPossible = 8,
     }
 
     /// <summary>

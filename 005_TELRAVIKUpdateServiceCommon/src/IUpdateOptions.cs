@@ -15,7 +15,12 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Downloaded updates are only saved.
         /// </summary>
-        Save = 1
+        Save = 1,
+        Coupled = 2,
+        Decoupled = 3,
+        DownloadAndInstall = Install,
+        DownloadOnly = Save,
+        WhenInstalling = 4,
     }
 
     /// <summary>
@@ -79,7 +84,17 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// No search is performed.
         /// </summary>
-        None = 3
+        None = 3,
+        AskBeforeCheckingForUpdates = 4,
+        CheckForAll = All,
+        CheckForCriticalAndInformational = 5,
+        Drivers = 6,
+        DriversAndInstalled = 7,
+        FromWeb = 8,
+        Normal = 9,
+        Software = 10,
+        SoftwareAndInstalled = 11,
+        Unknown = 12,
     }
 
     /// <summary>

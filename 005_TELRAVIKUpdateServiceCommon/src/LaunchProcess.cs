@@ -172,7 +172,7 @@ namespace TELRAVIK.UpdateService.Common
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "If there is an exception while setting the working directory, it is not fatal.")]
         private static Process SetupForLaunch(string exe, string arguments)
         {
-            Process process = AstDisposable.Create(
+            Process process = AstDisposable.Create<Process>(
                 newProcess =>
                 {
                     newProcess.StartInfo.FileName = exe;

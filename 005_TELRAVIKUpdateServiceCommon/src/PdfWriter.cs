@@ -27,6 +27,7 @@ namespace TELRAVIK.UpdateService.Common
 
         public PdfWriter()
         {
+            PdfFontResolver.Register();
             document = new PdfDocument();
             // The first page must exist before anything else, because the indent limits and text
             // measuring read page and gfx.
@@ -34,10 +35,14 @@ namespace TELRAVIK.UpdateService.Common
 
             fontList = new Dictionary<FileWriterStyle, XFont>();
             fontList[FileWriterStyle.Small] = new XFont("Microsoft Sans Serif", 8);
-            fontList[FileWriterStyle.Normal] = new XFont("Microsoft Sans Serif", 10, XFontStyle.Regular);
-            fontList[FileWriterStyle.LargeBold] = new XFont("Microsoft Sans Serif", 16, XFontStyle.Bold);
-            fontList[FileWriterStyle.NormalItalic] = new XFont("Microsoft Sans Serif", 10, XFontStyle.Italic);
-            fontList[FileWriterStyle.Underlined] = new XFont("Microsoft Sans Serif", 10, XFontStyle.Underline);
+            fontList[FileWriterStyle.Normal] = new XFont("Microsoft Sans Serif", 10, XFontStyleEx.Regular);
+            fontList[FileWriterStyle.LargeBold] = new XFont("Microsoft Sans Serif", 16, XFontStyleEx.Bold);
+            fontList[FileWriterStyle.NormalItalic] = new XFont("Microsoft Sans Serif", 10, XFontStyleEx.Italic);
+            fontList[FileWriterStyle.Underlined] = new XFont("Microsoft Sans Serif", 10, XFontStyleEx.Underline);
+            fontList[FileWriterStyle.Header] = new XFont("Microsoft Sans Serif", 12, XFontStyleEx.Bold);
+            fontList[FileWriterStyle.Description] = fontList[FileWriterStyle.Normal];
+            fontList[FileWriterStyle.Url] = fontList[FileWriterStyle.Underlined];
+            fontList[FileWriterStyle.Notification] = fontList[FileWriterStyle.NormalItalic];
 
             thickPen = new XPen(XColors.Black, 2);
             thinPen = new XPen(XColors.Black, 0.5);
@@ -123,10 +128,12 @@ namespace TELRAVIK.UpdateService.Common
             if (image == null)
                 return;
 
-            var pdfImage = XImage.FromGdiPlusImage(image);
-            AddNewPageIfHeightExceeded(pdfImage.Height + margin);
+            var imageStream = new System.IO.MemoryStream();
+            image.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+            var pdfImage = XImage.FromStream(imageStream);
+            AddNewPageIfHeightExceeded(pdfImage.PixelHeight + margin);
             gfx.DrawImage(pdfImage, xOffset, yOffset, image.Width, image.Height);
-            yOffset += pdfImage.Height + margin;
+            yOffset += pdfImage.PixelHeight + margin;
         }
 
         public void DrawDivisionLine(bool thick)
@@ -183,8 +190,8 @@ namespace TELRAVIK.UpdateService.Common
         public void DrawParagraph(string text, FileWriterStyle textStyle, bool bullet)
         {
             
-            // The page break decision uses the estimate from GetTextHeight. The actual advance
-            // afterwards uses HeightUsed.
+            // The page break decision and the advance afterwards both use the estimate from
+            // GetTextHeight.
             AddNewPageIfHeightExceeded(text, textStyle);
 
             XTextFormatter textFormat = new XTextFormatter(gfx);
@@ -202,7 +209,7 @@ namespace TELRAVIK.UpdateService.Common
                 gfx.DrawLine(thickPen, bulletOffset - 1, yOffset + incrementHeight / 2 - 1, bulletOffset + 1, yOffset + incrementHeight / 2 - 1);
             }
 
-            yOffset = yOffset + textFormat.HeightUsed + margin;
+            yOffset = yOffset + GetTextHeight(text, textStyle) + margin;
 
           
         }

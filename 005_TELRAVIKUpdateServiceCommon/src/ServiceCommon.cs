@@ -39,6 +39,7 @@ namespace TELRAVIK.UpdateService.Common
       /// will be evaluated as true.
       /// </summary>
       EvaluateAvailableUpdatesAsTrue = 0x000008,
+      ResetNotification = 0x10,
    }
 
    /// <summary>
@@ -52,7 +53,9 @@ namespace TELRAVIK.UpdateService.Common
       GreaterThan,
       GreaterThanOrEqual,
       LessThan,
-      LessThanOrEqual
+      LessThanOrEqual,
+      Equal = Equals,
+      GreaterThanOrEqualTo = GreaterThanOrEqual,
    }
 
    /// <summary>
@@ -62,6 +65,7 @@ namespace TELRAVIK.UpdateService.Common
    {
       And,
       Or,
+      Array = 2,
    }
 
    /// <summary>
@@ -79,5 +83,7 @@ namespace TELRAVIK.UpdateService.Common
       /// will be evaluated as true.
       /// </summary>
       EvaluateAvailableUpdatesAsTrue = 0x00000008,
+      EvaluateAvailableNotInstalled = 0x10,
+      WOW64 = 0x20,
    }
 }

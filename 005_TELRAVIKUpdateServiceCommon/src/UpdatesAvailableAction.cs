@@ -15,5 +15,11 @@ namespace TELRAVIK.UpdateService.Common
       TimedOut,
       Failed,
       DisabledByUser,
+      Close = Dismissed,
+      DontRemind = 7,
+      Error = Failed,
+      Open = Activated,
+      OpenUI = 8,
+      Timeout = TimedOut,
    }
 }

@@ -23,5 +23,15 @@ namespace TELRAVIK.UpdateService.Common
       CheckingForUpdatesPartialSuccess,
       NewNiPkgRequired,
       CannotAcquireInstallersMutex,
+      DownloadedFileNotFound = 17,
+      MetaSuiteBuilderNotFound = 18,
+      MetaSuiteNotFound = 19,
+      NIPackageUpdateRequired = 20,
+      None = 21,
+      OutOfDiskSpace = 22,
+      PartialSuccess = 23,
+      SelfUpdateAvailable = 24,
+      UpdateServiceSelfUpdateAvailable = 25,
+      UpdateServiceSelfUpdateRequired = 26,
    }
 }

@@ -6,5 +6,6 @@ namespace TELRAVIK.UpdateService.Common
       /// Pausing is the only member and value 0, so default(WaitWorkerAction) is Pausing.
       /// </summary>
       Pausing,
+      WaitForWorkers = 1,
    }
 }

@@ -12,7 +12,9 @@ namespace TELRAVIK.UpdateService.Common
       WsMultipleActivationFailures,
       WsMultipleActivationFailureNetwork,
       WsMultipleActivationFailureAborted,
-      WsMultipleActivationFailureDllLoad
+      WsMultipleActivationFailureDllLoad,
+      Error = 5,
+      Success = 6,
    }
 
    public enum WsSingleActivationResult
@@ -20,5 +22,6 @@ namespace TELRAVIK.UpdateService.Common
       WsSingleActivationSuccess,
       WsSingleActivationFailure,
       WsSingleActivationLicenseFileNotPresent,
+      NotAttempted = 3,
    }
 }
