@@ -100,7 +100,7 @@ namespace TELRAVIK.UpdateService.Common
             }
         }
 
-        public IEnumerable<string> GetItems(string section, bool throwExceptions = false)
+        public string[] GetItems(string section, bool throwExceptions = false)
         {
             lock (sections)
             {
@@ -110,7 +110,7 @@ namespace TELRAVIK.UpdateService.Common
                     throw new UpdateServiceException(ErrorType.ConfigError, "Section [{0}] not found in {1}", section, path);
                 }
 
-                return items == null ? new List<string>() : items.Keys.ToList();
+                return items == null ? new string[0] : items.Keys.ToArray();
             }
         }
 

@@ -347,6 +347,11 @@ namespace TELRAVIK.UpdateService.Common
         Undefined = 0x20000,
         Unknown = 0x40000,
         Validated = VerificationComplete,
+        CancelledForInstall = 0x80000,
+        ReadyForLocal = 0x100000,
+        ReadyForStagingDownload = 0x200000,
+        RunningInstaller = 0x400000,
+        UnknownInstall = 0x800000,
     }
 
     /// <summary>

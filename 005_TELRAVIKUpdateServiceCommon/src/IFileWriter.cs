@@ -64,7 +64,7 @@ namespace TELRAVIK.UpdateService.Common
         /// </summary>
         /// <param name="text">Text to write.</param>
         /// <param name="textStyle">DrawString parameters.</param>
-        /// <param name="bullet">Whether or not the line needs to be preceded by a bullet.</param>
-        void DrawParagraph(string text, FileWriterStyle textStyle, bool bullet);
+        /// <param name="splitType">Whether or not the line needs to be preceded by a bullet.</param>
+        void DrawParagraph(string text, FileWriterStyle textStyle, bool splitType);
     }
 }

@@ -53,7 +53,7 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Lists the item names in a section.
         /// </summary>
-        IEnumerable<string> GetItems(string section, bool throwExceptions = false);
+        string[] GetItems(string section, bool throwExceptions = false);
 
         /// <summary>
         /// Lets callers test for an item without relying on exceptions or default values.

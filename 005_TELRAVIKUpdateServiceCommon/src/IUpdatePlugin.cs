@@ -73,7 +73,7 @@ namespace TELRAVIK.UpdateService.Common
         /// When loadingCachedCatalog is true, catalogs come from the cache instead of a fresh
         /// download.
         /// </summary>
-        CatalogParseResult ParseCatalogs(IUpdateEngine engine, bool loadingCachedCatalog);
+        CatalogParseResult ParseCatalogs(IUpdateEngine engine, bool loadingCachedCatalog = false);
 
         /// <summary>
         /// Catalogs known to the plugin.

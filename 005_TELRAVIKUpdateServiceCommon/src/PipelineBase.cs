@@ -23,7 +23,7 @@ namespace TELRAVIK.UpdateService.Common
 
         protected abstract int _Submit(uint maxHits, uint timeout);
         protected abstract int _Check(uint wait);
-        protected abstract int _Reset();
+        protected virtual int _Reset() { return 0; }
         protected abstract int _Cancel();
 
         #region QueryVersions

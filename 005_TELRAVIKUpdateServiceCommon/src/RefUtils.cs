@@ -12,7 +12,7 @@ namespace TELRAVIK.UpdateService.Common
         /// <summary>
         /// Throws ArgumentNullException naming the argument when value is null.
         /// </summary>
-        public static T Validate<T>(this T value, string name)
+        public static T Validate<T>(T value, string name)
         {
             if (value == null)
             {
@@ -33,9 +33,26 @@ namespace TELRAVIK.UpdateService.Common
             }
         }
 
-        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> items)
+        public static IEnumerable<T> EmptyIfNull<T>(IEnumerable<T> items)
         {
             return items ?? Enumerable.Empty<T>();
+        }
+    }
+
+    /// <summary>
+    /// The RefUtils checks in extension form (kept apart so that "using static RefUtils" still
+    /// gives the plain calls).
+    /// </summary>
+    public static class RefUtilsExtensions
+    {
+        public static T Validate<T>(this T value, string name)
+        {
+            return RefUtils.Validate(value, name);
+        }
+
+        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> items)
+        {
+            return RefUtils.EmptyIfNull(items);
         }
     }
 }

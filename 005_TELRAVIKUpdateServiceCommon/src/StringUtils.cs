@@ -120,6 +120,11 @@ namespace TELRAVIK.UpdateService.Common
             }
         }
 
+        public static bool StartsWithInvariantCultureIgnoreCase(this string value, string prefix)
+        {
+            return value.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase);
+        }
+
         private static readonly Regex UrlRegex =
             new Regex("(^|\\s|\\(|\\[|\\<)[a-zA-Z][a-zA-Z0-9+.-]*://[-a-zA-Z0-9._~\\[\\]:/!@#$%&*?()=+,;']*",
                 RegexOptions.ExplicitCapture | RegexOptions.Compiled);

@@ -804,6 +804,7 @@ namespace TELRAVIK.UpdateService.Common
             NoTemplate,
             Standard,
             LVDriver,
+            LVDrivers = LVDriver,
             UnrecognizedTemplate
         }
 
@@ -818,7 +819,17 @@ namespace TELRAVIK.UpdateService.Common
             ProductNameAndEarlier,
             ProductNameAndLater,
             UnknownProductName,
-            UnknownProductNameExpression
+            UnknownProductNameExpression,
+            Error_ProductExprInCorrect = UnknownProductNameExpression,
+            InvalidExpr_SpecifiedMin_OnlyMax = ProductNameVersionRangeInverted,
+            OnlyMin_And_OnlyMax = ProductNameVersionRange,
+            OnlyMin_SpecifiedMax_Desc = ProductNameVersionAndLater,
+            OnlyMin_SpecifiedMax_Ver = ProductNameAndLater,
+            SpecifiedMin_And_SpecifiedMax_InAscOrder = ProductNameVersion,
+            SpecifiedMin_And_SpecifiedMax_InDescOrder = ProductName,
+            SpecifiedMin_OnlyMax_Desc = ProductNameVersionAndEarlier,
+            SpecifiedMin_OnlyMax_Ver = ProductNameAndEarlier,
+            Unknown_TypeOrDesc = UnknownProductName,
         }
 
         public enum NotificationTextType
@@ -837,7 +848,20 @@ namespace TELRAVIK.UpdateService.Common
             UpdateExpression_List,
             UpdateExpression_Hidden,
             UpdateExpression_ShowHiddenUpdates,
-            UpdateExpression_ShowHiddenUpdates_Menu
+            UpdateExpression_ShowHiddenUpdates_Menu,
+            Driver_NotSupported = LVDriver_NotSupported,
+            Driver_ReinstallLabVIEW = LVDriver_Reinstall,
+            Driver_ReinstallOrUpdate = LVDriver_ReinstallOrUpdate,
+            Driver_ReinstallOrUpdate_Multiple = LVDriver_ReinstallOrUpdate_Multiple,
+            Driver_Update = LVDriver_Update,
+            Driver_Update_Multiple = LVDriver_Update_Multiple,
+            Expression_HiddenUpdate = UpdateExpression_Hidden,
+            Expression_UpdateList = UpdateExpression_List,
+            Incompatibility_Tip = UpdateExpression_ShowHiddenUpdates_Menu,
+            ShowHiddenUpdates = UpdateExpression_ShowHiddenUpdates,
+            Standard_Multiple_Resolvable = Standard_Resolvable_Multiple,
+            Standard_OtherInstalled = Standard_InstalledProduct,
+            Standard_Unresolvable = Standard_AnotherUpdate,
         }
 
         public enum UpdateDescriptionType

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace TELRAVIK.UpdateService.Common
 {
@@ -38,6 +39,11 @@ namespace TELRAVIK.UpdateService.Common
         public static Image CreateShieldIcon()
         {
             return new Icon(SystemIcons.Shield, 16, 16).ToBitmap();
+        }
+
+        public static bool IsLeft(this MouseButtons buttons)
+        {
+            return (buttons & MouseButtons.Left) == MouseButtons.Left;
         }
 
         [DllImport("user32.dll")]

@@ -9,6 +9,8 @@ namespace TELRAVIK.UpdateService.Common
             Product,
             Distribution,
             Package,
+            DistributionUpdate = Distribution,
+            ProductUpdate = Product,
         }
 
         public UpdateComponentIdentifier(UpdateComponentType type, string id, string version)
