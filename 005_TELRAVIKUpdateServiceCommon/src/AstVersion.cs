@@ -4,13 +4,14 @@ using System.Globalization;
 namespace TELRAVIK.UpdateService.Common
 {
     /// <summary>
-    /// A dotted version of two to four parts. Missing parts are -1 (as in System.Version) and sort
-    /// before 0; ToString gives back the parsed text form, so stored versions round-trip.
+    /// A dotted version of two to four parts. Missing parts read as -1 (as in System.Version) but
+    /// compare as 0, so 1.0 equals 1.0.0.0; ToString gives back the parsed form, so stored
+    /// versions round-trip.
     /// </summary>
     [Serializable]
     public class AstVersion : AstComparable<AstVersion>
     {
-        public static readonly AstVersion MinValue = new AstVersion(0, 0, 0, 0);
+        public static readonly AstVersion MinValue = new AstVersion(0, 0);
         public static readonly AstVersion MaxValue = new AstVersion(int.MaxValue, int.MaxValue, int.MaxValue, int.MaxValue);
 
         public AstVersion() : this(0, 0) { }
@@ -78,7 +79,7 @@ namespace TELRAVIK.UpdateService.Common
 
         public override int GetHashCode()
         {
-            return ((Major * 397 ^ Minor) * 397 ^ Build) * 397 ^ Revision;
+            return ((Major * 397 ^ Minor) * 397 ^ Math.Max(Build, 0)) * 397 ^ Math.Max(Revision, 0);
         }
 
         public override string ToString()
@@ -100,8 +101,8 @@ namespace TELRAVIK.UpdateService.Common
         {
             int result = Major.CompareTo(other.Major);
             result = result != 0 ? result : Minor.CompareTo(other.Minor);
-            result = result != 0 ? result : Build.CompareTo(other.Build);
-            return result != 0 ? result : Revision.CompareTo(other.Revision);
+            result = result != 0 ? result : Math.Max(Build, 0).CompareTo(Math.Max(other.Build, 0));
+            return result != 0 ? result : Math.Max(Revision, 0).CompareTo(Math.Max(other.Revision, 0));
         }
     }
 }
