@@ -10,8 +10,6 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
     /// </summary>
     public interface IListOfUpdatesPageView
     {
-        event EventHandler CheckForUpgradesRequested;
-
         IListOfUpdatesPagePresenter Presenter
         {
             get;

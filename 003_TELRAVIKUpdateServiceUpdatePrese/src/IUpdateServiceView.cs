@@ -10,7 +10,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
     {
         IUpdateServicePresenter Presenter { get; }
 
-        void SetParentView(IMainWindowView parentView);
+        IMainWindowView ParentView { get; set; }
 
         /// <summary>
         /// With Invoke below, mirrors Control so calls from worker threads can be marshalled to the
@@ -75,7 +75,6 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
 		void ShowDiskSpaceWarningDialog();
         void ShowDuplicateUpdatesDialog(string[] updateNames);
         void ShowFat32WarningDialog(string[] updateNames);
-        void ShowRunningInstallerWarningDialog();
 
         /// <summary>
         /// max and value set the progress shown for the item with this id.

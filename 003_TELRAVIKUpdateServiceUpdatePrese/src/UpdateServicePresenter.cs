@@ -1294,7 +1294,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
                 }
                 else if (!this.Engine.CanAcquireNIInstallerMutex())
                 {
-                    this.View.ShowRunningInstallerWarningDialog();
+                    this.View.DisplayNIInstallerRunningMessage();
                 }
                 else
                 {

@@ -736,7 +736,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
         {
             // Weekly schedule at the current day and hour. Example: Tuesday 14:35 gives every
             // Tuesday at hour 14.
-            this.engine.Options.ScheduleDay = DateTime.Now.DayOfWeek;
+            this.engine.Options.ScheduleDay = (OptionsScheduleDay)DateTime.Now.DayOfWeek;
             this.engine.Options.ScheduleHour = DateTime.Now.Hour;
 
             this.engine.Options.ScheduledChecking = true;
@@ -750,7 +750,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
         /// </summary>
         private void SetupSingleSilentCheck()
         {
-            this.backgroundChecker.ScheduleSingleBackgroundCheck(DateTime.Now.DayOfWeek, DateTime.Now.Hour);
+            this.backgroundChecker.ScheduleSingleBackgroundCheck((OptionsScheduleDay)DateTime.Now.DayOfWeek, DateTime.Now.Hour);
         }
 
         private void RecordException(ErrorCode errorCode, string location, bool userVisible, Exception ex, bool submit)

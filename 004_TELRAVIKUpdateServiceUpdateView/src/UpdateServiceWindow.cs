@@ -190,7 +190,7 @@ namespace TELRAVIK.UpdateService.UpdateView
                 case UserNotificationType.MetaSuiteBuilderError:
                 case UserNotificationType.MetaSuiteNotFound:
                 case UserNotificationType.PartialSuccess:
-                    Presenter.CheckForUpdatesPressed();
+                    Presenter.CheckForUpdates(System.Threading.CancellationToken.None);
                     break;
                 default:
                     break;
@@ -219,7 +219,7 @@ namespace TELRAVIK.UpdateService.UpdateView
 
         private void startOverButton_Click(object sender, EventArgs e)
         {
-            Presenter.StartOverPressed();
+            Presenter.StartOverPressed(System.Threading.CancellationToken.None);
         }
 
         private void pauseButton_Click(object sender, EventArgs e)
@@ -250,23 +250,23 @@ namespace TELRAVIK.UpdateService.UpdateView
             // Only some items depend on ActiveView: export, the two select items, the status label
             // and the install, resume and cancel buttons. Pause, open directory, check for
             // updates, hidden updates and preferences follow their own flags alone.
-            bool ActiveView = (elements & UIElements.ActiveView) != 0;
+            bool ActiveView = (elements & UIElements.UpdatesAvailable) != 0;
 
-            exportListBarButtonItem.Enabled = ActiveView && (elements & UIElements.ExportButton) != 0;
-            selectAllCriticalBarButtonItem.Enabled = ActiveView && (elements & UIElements.SelectAllButton) != 0;
-            selectNoneBarButtonItem.Enabled = ActiveView && (elements & UIElements.SelectNoneButton) != 0;
-            checkForUpdatesBarButtonItem.Enabled = (elements & UIElements.CheckUpdateButton) != 0;
-            showHiddenUpdatesBarCheckItem.Enabled = (elements & UIElements.HideUpdatesMenu) != 0;
+            exportListBarButtonItem.Enabled = ActiveView && (elements & UIElements.SaveLink) != 0;
+            selectAllCriticalBarButtonItem.Enabled = ActiveView && (elements & UIElements.SelectAllCriticalLink) != 0;
+            selectNoneBarButtonItem.Enabled = ActiveView && (elements & UIElements.SelectNoneLink) != 0;
+            checkForUpdatesBarButtonItem.Enabled = (elements & UIElements.CheckForUpdatesButton) != 0;
+            showHiddenUpdatesBarCheckItem.Enabled = (elements & UIElements.ShowHiddenUpdates) != 0;
             preferencesBarButtonItem.Enabled = (elements & UIElements.Preferences) != 0;
 
-            ToggleControlVisibility(dxStatusLabelLayoutControlItem, ActiveView && (elements & UIElements.StatusLabel) != 0);
+            ToggleControlVisibility(dxStatusLabelLayoutControlItem, ActiveView && (elements & UIElements.SelectedItemStatusLabel) != 0);
             ToggleControlVisibility(dxInstallButtonLayoutControlItem, ActiveView && (elements & UIElements.InstallButton) != 0);
             ToggleControlVisibility(dxResumeButtonLayoutControlItem, ActiveView && (elements & UIElements.ResumeButton) != 0);
             // In the designer this layout item hosts startOverButton, so the CancelButton flag
             // controls the start over button.
             ToggleControlVisibility(dxCancelButtonLayoutControlItem, ActiveView && (elements & UIElements.CancelButton) != 0);
             ToggleControlVisibility(dxPauseButtonLayoutControlItem, (elements & UIElements.PauseButton) != 0);
-            ToggleControlVisibility(dxOpenDirectoryLayoutControlItem, (elements & UIElements.OpenDownloadDirButton) != 0);
+            ToggleControlVisibility(dxOpenDirectoryLayoutControlItem, (elements & UIElements.OpenButton) != 0);
 
             // The visibility is read back after the toggles above. This way the two spacers above
             // and below the button row show only when at least one button in that row is visible.
@@ -1060,7 +1060,7 @@ namespace TELRAVIK.UpdateService.UpdateView
             // The current state is discarded before a new check starts, so nothing from the old
             // results carries over.
             Presenter.DiscardCurrentState();
-            Presenter.CheckForUpdatesPressed();
+            Presenter.CheckForUpdates(System.Threading.CancellationToken.None);
         }
 
         /// <summary>

@@ -660,7 +660,7 @@ namespace TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl
 
                 case PlaceholderGroupStatus.ExpandPossible:
                     e.Allow = false;
-                    UpdateServicePresenter.CheckForUpdatesPressed(OptionsUpdateSearchType.FromWeb, StartupCheckType.Manual);
+                    UpdateServicePresenter.CheckForUpdates(System.Threading.CancellationToken.None, OptionsUpdateSearchType.FromWeb, StartupCheckType.Manual);
                     break;
             }
         }
