@@ -1,7 +1,7 @@
 namespace TELRAVIK.UpdateService.Common
 {
     /// <summary>
-    /// Codes of reported errors under the names the presenters use; numbered apart from <see cref="ErrorCode" />.
+    /// Error codes the start-up presenter reports under, beside those of ErrorCode.
     /// </summary>
     public static class ErrorCodes
     {

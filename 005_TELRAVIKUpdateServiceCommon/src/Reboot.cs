@@ -3,13 +3,15 @@ using System.Diagnostics;
 namespace TELRAVIK.UpdateService.Common
 {
     /// <summary>
-    /// Restarts the computer after an installation that needs it.
+    /// Restarts the computer after an install that needs it.
     /// </summary>
     public static class Reboot
     {
         public static void InitiateReboot()
         {
-            Process.Start(new ProcessStartInfo("shutdown.exe", "/r /t 0") { UseShellExecute = false, CreateNoWindow = true });
+            using (Process.Start(new ProcessStartInfo("shutdown", "/r /t 0") { UseShellExecute = false, CreateNoWindow = true }))
+            {
+            }
         }
     }
 }
