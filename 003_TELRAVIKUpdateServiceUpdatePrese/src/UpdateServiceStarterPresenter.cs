@@ -389,19 +389,19 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
 
         private void DisplayAccessModeMessage(AccessMode accessMode)
         {
-            // FullAccess and any value not listed show nothing.
+            // FullyEnabled and any value not listed show nothing.
             switch (accessMode)
             {
-                case AccessMode.FullAccess:
+                case AccessMode.FullyEnabled:
                     {
                         return;
                     }
-                case AccessMode.Disabled:
+                case AccessMode.FullyDisabled:
                     {
                         this.View.DisplayUpdateServiceDisabledMessage();
                         return;
                     }
-                case AccessMode.CriticalOnly:
+                case AccessMode.CriticalEnabled:
                     {
                         this.View.DisplayCriticalOnlyMessage();
                         return;
@@ -411,7 +411,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
                         this.View.DisplayInformationalOnlyMessage();
                         return;
                     }
-                case AccessMode.UacPrivilegesNotInstalled:
+                case AccessMode.UacDisabled:
                     {
                         this.View.DisplayUacDisabledMessage();
                         return;

@@ -1,0 +1,231 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using TELRAVIK.UpdateService.Common;
+using TELRAVIK.UpdateService.UpdatePresentation;
+using Xunit;
+using Line = TELRAVIK.UpdateService.UpdatePresentation.CommandLine;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules the update program's user-interface jobs rest on (003): the command line, the starter's
+    /// dispatch of each mode, the pre-selection of urgent updates and the worker sequences.
+    /// </summary>
+    public class PresentationTests
+    {
+        /// <summary>
+        /// Records every call made on an interface as "Name(arg,arg)" and answers from preset values (by member name),
+        /// from values set earlier, or with an empty value; interfaces are answered with another recorder.
+        /// </summary>
+        private class Recorder : RealProxy
+        {
+            private readonly List<string> calls;
+            private readonly Dictionary<string, object> values;
+
+            private Recorder(Type type, List<string> calls, Dictionary<string, object> values)
+                : base(type)
+            {
+                this.calls = calls;
+                this.values = values;
+            }
+
+            public static T Of<T>(List<string> calls, Dictionary<string, object> values)
+            {
+                return (T)new Recorder(typeof(T), calls, values).GetTransparentProxy();
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                var method = (MethodInfo)call.MethodBase;
+                string name = method.Name.StartsWith("get_") || method.Name.StartsWith("set_") ? method.Name.Substring(4) : method.Name;
+                string key = method.DeclaringType.Name + "." + name;
+                lock (calls)
+                {
+                    calls.Add(method.Name + "(" + string.Join(",", call.Args.Select(a => a is IEnumerable<string> s ? string.Join("|", s) : Convert.ToString(a, CultureInfo.InvariantCulture))) + ")");
+                    object result = null;
+                    if (method.Name.StartsWith("set_"))
+                    {
+                        values[key] = call.Args[0];
+                    }
+                    else if (!values.TryGetValue(key, out result) && !values.TryGetValue(name, out result))
+                    {
+                        Type type = method.ReturnType;
+                        result = type == typeof(void) ? null
+                            : type.IsAssignableFrom(typeof(string[])) ? new string[0]
+                            : type.IsInterface && !typeof(IEnumerable).IsAssignableFrom(type) ? new Recorder(type, calls, values).GetTransparentProxy()
+                            : type.IsValueType ? Activator.CreateInstance(type) : null;
+                        if (method.Name.StartsWith("get_"))
+                        {
+                            values[key] = result;
+                        }
+                    }
+                    return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
+                }
+            }
+        }
+
+        private class TestUpdate : Update
+        {
+            public TestUpdate(UpdateSeverity severity)
+                : base(Recorder.Of<IContext>(new List<string>(), new Dictionary<string, object>()), null, null)
+            {
+                Severity = severity;
+            }
+        }
+
+        private static Line Parse(string args)
+        {
+            var line = new Line();
+            line.Parse(args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            return line;
+        }
+
+        [Theory]
+        [InlineData("-autoInstall a,,b", "AutoInstall", "a|b")]
+        [InlineData("/autoInstall 'a'", "AutoInstall", "a")]
+        [InlineData("-autoCheckIds a,b -autoInstall b,c", "InitiallyCheckedIds", "a|b|c")]
+        [InlineData("-autoCheckIds a -autoSelfUpdate X", "InitiallyCheckedIds", "X")]
+        [InlineData("-alreadyPresent YES", "IsUpdateServiceDetected", "True")]
+        [InlineData("-alreadyPresent yes", "IsUpdateServiceDetected", "False")]
+        [InlineData("", "IsUpdateServiceRequested", "True")]
+        [InlineData("-updateServiceRequested 0", "IsUpdateServiceRequested", "False")]
+        [InlineData("-silent yes", "IsSilent", "False")]
+        [InlineData("-c", "IsCheckForUpdates", "True")]
+        [InlineData("-CHECKFORUPDATES -c", "IsCheckForUpdates", "True")]
+        [InlineData("-unknown x -task", "IsScheduledTask", "True")]
+        [InlineData("-l de -lang 1031", "Locale", "de")]
+        [InlineData("-versionNumeric x", "UpdateServiceVersionNumeric", "0")]
+        [InlineData("-goto optionsdialog", "RelaunchLocation", "OptionsDialog")]
+        [InlineData("-goto nowhere", "RelaunchLocation", "")]
+        [InlineData("-log us.log -lang 1031 -savework -recheck", "PassThroughArgs", " -log \"us.log\" -lang 1031 -saveWork")]
+        public void CommandLineOptionsMeanWhatTheStartReads(string args, string property, string expected)
+        {
+            object value = typeof(Line).GetProperty(property).GetValue(Parse(args));
+            Assert.Equal(expected, value is IEnumerable<string> ids ? string.Join("|", ids) : Convert.ToString(value, CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// Each mode of the starter leaves its own marks on the engine, the view, the background checker and the
+        /// presenter; the first option in the starter's order wins.
+        /// </summary>
+        [Theory]
+        [InlineData("", "RunMainWindow(,True,CheckForCriticalAndInformational,CheckForUpdates)")]
+        [InlineData("-checkForAll -uacRelaunch", "RunMainWindow(,True,All,CheckForUpdates)")]
+        [InlineData("-goto OptionsDialog", "RunMainWindow(OptionsDialog,False")]
+        [InlineData("-newInstallAsk -silent 1 -newInstall -recheck", "ScheduleBackgroundChecking(True")]
+        [InlineData("-newInstallAsk -alreadyPresent YES", "")]
+        [InlineData("-newInstallAsk", "DisplayNewInstallMessage()")]
+        [InlineData("-newInstall -rebootRequired 1 -startupTask", "SetObject(Startup,newInstall")]
+        [InlineData("-autoSelfUpdate X -autoInstall a", "CheckForUpdates(ForceLoad AutoDownloadUpdates(X) RunMainWindow(,False")]
+        [InlineData("-autoInstall a,,b -recheck", "CheckForUpdates(ForceLoad AutoDownloadUpdates(a|b) RunMainWindow(,False")]
+        [InlineData("-recheck -c", "RunMainWindow(,False,CheckForCriticalAndInformational,CheckForUpdates)")]
+        [InlineData("-c -startupTask", "CheckForUpdates(CheckCacheFirst,CommandLineForNewInstall,All SetObject(Startup,FirstPeriodicFailure SetObject(Startup,NextPeriodicFailureWarning", CheckForUpdatesResult.Failure)]
+        [InlineData("-startupTask", "ActivateSavedPackages()")]
+        public void StarterDispatchesEachMode(string args, string expected, CheckForUpdatesResult check = CheckForUpdatesResult.Success)
+        {
+            var calls = new List<string>();
+            var values = new Dictionary<string, object> { ["IsEnabled"] = true, ["IsTriggerEnabled"] = true, ["DefaultInstallerCacheDir"] = Path.GetTempPath(), ["CheckForUpdates"] = check };
+            var starter = new UpdateServiceStarterPresenter(Recorder.Of<IUpdateEngine>(calls, values), Recorder.Of<IUpdateServiceStarterView>(calls, values),
+                Recorder.Of<IUpdateServicePresenter>(calls, values), Recorder.Of<IBackgroundChecker>(calls, values));
+            using (var single = new SingleInstance("presentation-tests-" + Guid.NewGuid().ToString("N")))
+            {
+                starter.StartUpdateService(Parse(args), single);
+            }
+
+            string[] marks = { "ScheduleBackgroundChecking", "DisplayNewInstallMessage", "SetObject", "CheckForUpdates", "AutoDownloadUpdates", "RunMainWindow", "ActivateSavedPackages" };
+            string[] seen = calls.Where(c => marks.Any(m => c.StartsWith(m + "("))).ToArray();
+            string[] wanted = expected.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.True(wanted.Length == seen.Length, string.Join(" ", seen));
+            for (int i = 0; i < wanted.Length; i++)
+            {
+                Assert.StartsWith(wanted[i], seen[i]);
+            }
+        }
+
+        [Theory]
+        [InlineData("Urgent", AccessMode.FullyEnabled, false, true)]
+        [InlineData("Urgent", AccessMode.CriticalEnabled, false, false)]
+        [InlineData("Urgent", AccessMode.UacDisabled, false, false)]
+        [InlineData("Urgent", AccessMode.FullyEnabled, true, false)]
+        [InlineData("Critical", AccessMode.FullyEnabled, false, false)]
+        public void UrgentUpdatesArePreselectedOnlyWithFullAccess(string severity, AccessMode mode, bool incomplete, bool expected)
+        {
+            var values = new Dictionary<string, object> { ["IUpdateServiceAccessMode.AccessMode"] = mode, ["HasIncompleteUpdates"] = incomplete };
+            var update = new TestUpdate((UpdateSeverity)typeof(UpdateSeverity).GetField(severity).GetValue(null));
+
+            Assert.Equal(expected, UpdateSeverityBehavior.CheckedByDefault(update, Recorder.Of<IUpdateEngine>(new List<string>(), values)));
+            Assert.Equal(severity == "Urgent", UpdateSeverityBehavior.CheckedByDefault(update, null));
+        }
+
+        /// <summary>
+        /// Runs a sequence of three workers; "stop" makes the first wait for cancellation and stops the sequence,
+        /// "fail" makes the first fail fatally with one retry allowed. Returns the workers run, the progress shown
+        /// and whether the sequence reported its end.
+        /// </summary>
+        private static string RunSequence(string how, bool expectedCancellation = false)
+        {
+            var calls = new List<string>();
+            var ran = new List<string>();
+            var presenter = Recorder.Of<IUpdateServicePresenter>(calls, new Dictionary<string, object>());
+            var done = new ManualResetEventSlim();
+            var firstEnded = new ManualResetEventSlim();
+            using (var sequence = new WorkerSequence(presenter, (s, e) => done.Set(), Recorder.Of<ILogger>(new List<string>(), new Dictionary<string, object>()), null))
+            {
+                sequence.SetupWorker("first", ProgressStatus.DownloadingUpdatePackages, ErrorCode.DownloadFailed, (s, e) =>
+                {
+                    lock (ran) { ran.Add("first"); }
+                    while (how == "stop" && !((BackgroundWorker)s).CancellationPending)
+                    {
+                        Thread.Sleep(10);
+                    }
+                    e.Cancel = how == "stop";
+                    if (how == "fail")
+                    {
+                        presenter.Exception = new UpdateServiceException(ErrorType.DownloadFailed, "failed");
+                    }
+                }, (s, e) => firstEnded.Set(), null, (exception, count) => count < 2);
+                foreach (string name in new[] { "second", "third" })
+                {
+                    sequence.SetupWorker(name, ProgressStatus.InstallingUpdates, ErrorCode.InstallFailed, (s, e) => { lock (ran) { ran.Add(name); } });
+                }
+
+                sequence.RunSequence(ProgressStatus.Downloading_Initializing);
+                if (how == "stop")
+                {
+                    while (ran.Count == 0)
+                    {
+                        Thread.Sleep(10);
+                    }
+                    sequence.StopWorkers(expectedCancellation);
+                }
+                bool ended = done.Wait(how == "stop" && expectedCancellation ? 1000 : 10000);
+                return string.Join(",", ran) + " / " + string.Join(",", calls.Where(c => c.StartsWith("UpdateProgressText") || c == "DisplayError()").Select(c => c.Replace("UpdateProgressText", ""))) + " / " + ended;
+            }
+        }
+
+        [Fact]
+        public void WorkerSequenceRunsWorkersInOrder()
+        {
+            Assert.Equal("first,second,third / (Downloading_Initializing),(DownloadingUpdatePackages),(InstallingUpdates),(InstallingUpdates) / True", RunSequence("run"));
+        }
+
+        [Theory]
+        [InlineData("stop", false, "first / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown) / True")]
+        [InlineData("stop", true, "first / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown) / False")]
+        [InlineData("fail", false, "first,first / (Downloading_Initializing),(DownloadingUpdatePackages),DisplayError() / True")]
+        public void WorkerSequenceStopsOnCancellationAndFatalErrors(string how, bool expectedCancellation, string expected)
+        {
+            Assert.Equal(expected, RunSequence(how, expectedCancellation));
+        }
+    }
+}
