@@ -389,19 +389,19 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
 
         private void DisplayAccessModeMessage(AccessMode accessMode)
         {
-            // FullAccess and any value not listed show nothing.
+            // FullyEnabled and any value not listed show nothing.
             switch (accessMode)
             {
-                case AccessMode.FullAccess:
+                case AccessMode.FullyEnabled:
                     {
                         return;
                     }
-                case AccessMode.Disabled:
+                case AccessMode.FullyDisabled:
                     {
                         this.View.DisplayUpdateServiceDisabledMessage();
                         return;
                     }
-                case AccessMode.CriticalOnly:
+                case AccessMode.CriticalEnabled:
                     {
                         this.View.DisplayCriticalOnlyMessage();
                         return;
@@ -411,7 +411,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
                         this.View.DisplayInformationalOnlyMessage();
                         return;
                     }
-                case AccessMode.UacPrivilegesNotInstalled:
+                case AccessMode.UacDisabled:
                     {
                         this.View.DisplayUacDisabledMessage();
                         return;
@@ -736,7 +736,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
         {
             // Weekly schedule at the current day and hour. Example: Tuesday 14:35 gives every
             // Tuesday at hour 14.
-            this.engine.Options.ScheduleDay = DateTime.Now.DayOfWeek;
+            this.engine.Options.ScheduleDay = (OptionsScheduleDay)DateTime.Now.DayOfWeek;
             this.engine.Options.ScheduleHour = DateTime.Now.Hour;
 
             this.engine.Options.ScheduledChecking = true;
@@ -750,7 +750,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
         /// </summary>
         private void SetupSingleSilentCheck()
         {
-            this.backgroundChecker.ScheduleSingleBackgroundCheck(DateTime.Now.DayOfWeek, DateTime.Now.Hour);
+            this.backgroundChecker.ScheduleSingleBackgroundCheck((OptionsScheduleDay)DateTime.Now.DayOfWeek, DateTime.Now.Hour);
         }
 
         private void RecordException(ErrorCode errorCode, string location, bool userVisible, Exception ex, bool submit)
