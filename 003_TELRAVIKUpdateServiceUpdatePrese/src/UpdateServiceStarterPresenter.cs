@@ -389,19 +389,19 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
 
         private void DisplayAccessModeMessage(AccessMode accessMode)
         {
-            // FullyEnabled and any value not listed show nothing.
+            // FullAccess and any value not listed show nothing.
             switch (accessMode)
             {
-                case AccessMode.FullyEnabled:
+                case AccessMode.FullAccess:
                     {
                         return;
                     }
-                case AccessMode.FullyDisabled:
+                case AccessMode.Disabled:
                     {
                         this.View.DisplayUpdateServiceDisabledMessage();
                         return;
                     }
-                case AccessMode.CriticalEnabled:
+                case AccessMode.CriticalOnly:
                     {
                         this.View.DisplayCriticalOnlyMessage();
                         return;
@@ -411,7 +411,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
                         this.View.DisplayInformationalOnlyMessage();
                         return;
                     }
-                case AccessMode.UacDisabled:
+                case AccessMode.UacPrivilegesNotInstalled:
                     {
                         this.View.DisplayUacDisabledMessage();
                         return;

@@ -34,10 +34,10 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
                         return false;
                     }
 
-                    // Only full access (the engine's name for the admin modes) preselects an urgent update. Any other mode
+                    // Only these four admin modes preselect an urgent update. Any other mode
                     // leaves it unchecked.
                     var accessMode = engine.AccessMode.AccessMode;
-                    return (accessMode == AccessMode.FullyEnabled
+                    return (accessMode == AccessMode.Admin 
                         || accessMode == AccessMode.AdminThroughAst
                         || accessMode == AccessMode.AdminThroughUac
                         || accessMode == AccessMode.AdminAvailable) ? true : false;

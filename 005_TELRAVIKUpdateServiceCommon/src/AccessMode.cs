@@ -2,7 +2,8 @@ namespace TELRAVIK.UpdateService.Common
 {
     /// <summary>
     /// What the update service may do, from the licence manager, the registry and UAC
-    /// (UpdateServiceAccessMode). Parsed by name from the registry value AccessMode.
+    /// (UpdateServiceAccessMode). Parsed by name from the registry value AccessMode. The other
+    /// parts' names for the same modes share their values.
     /// </summary>
     public enum AccessMode
     {
@@ -12,18 +13,14 @@ namespace TELRAVIK.UpdateService.Common
         CriticalEnabled,
         UacDisabled,
         AccessDenied,
-        Admin,
         AdminAvailable,
         AdminThroughAst,
         AdminThroughUac,
         AutomationNotify,
         AutomationQuery,
         AutomationSettings,
-        CriticalOnly,
         Denied,
-        Disabled,
         DisplayListOnly,
-        FullAccess,
         InsufficientAccess,
         LimitedUser,
         MD5NotAllowed,
@@ -31,6 +28,10 @@ namespace TELRAVIK.UpdateService.Common
         ReadOnly,
         RequiresElevation,
         RetrieveOnly,
-        UacPrivilegesNotInstalled,
+        Admin = FullyEnabled,
+        CriticalOnly = CriticalEnabled,
+        Disabled = FullyDisabled,
+        FullAccess = FullyEnabled,
+        UacPrivilegesNotInstalled = UacDisabled,
     }
 }
