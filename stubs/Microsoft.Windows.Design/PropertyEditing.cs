@@ -33,7 +33,14 @@ namespace Microsoft.Windows.Design.PropertyEditing
 
     public class PropertyValueEditor
     {
-        public DataTemplate InlineEditorTemplate { get; set; }
+        // Held as object, so the class loads where WPF does not (only the property names DataTemplate).
+        private object _inlineEditorTemplate;
+
+        public DataTemplate InlineEditorTemplate
+        {
+            get { return (DataTemplate)_inlineEditorTemplate; }
+            set { _inlineEditorTemplate = value; }
+        }
 
         public static EditorAttribute CreateEditorAttribute(Type propertyValueEditorType)
         {

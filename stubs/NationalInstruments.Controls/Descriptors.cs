@@ -193,7 +193,15 @@ namespace NationalInstruments.DataInfrastructure.Descriptors
             return descriptor?.GetType();
         }
 
-        public static IOpConversion<TSource, TTarget> GetConverter<TSource, TTarget>() => new Converter<TSource, TTarget>();
+        /// <summary>Throws NotSupportedException when either type has no descriptor.</summary>
+        public static IOpConversion<TSource, TTarget> GetConverter<TSource, TTarget>()
+        {
+            if (!_descriptors.ContainsKey(typeof(TSource)) || !_descriptors.ContainsKey(typeof(TTarget)))
+            {
+                throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, "No conversion from {0} to {1}.", typeof(TSource), typeof(TTarget)));
+            }
+            return new Converter<TSource, TTarget>();
+        }
 
         private sealed class Converter<TSource, TTarget> : IOpConversion<TSource, TTarget>
         {
