@@ -140,6 +140,17 @@ namespace Tests
         }
 
         [Fact]
+        public void CoercionModeFactoryParameterDefaultsToAFiniteZero()
+        {
+            var attribute = Table(Numerics).GetCustomAttributes(typeof(NumericPointerCoercionMode)).OfType<ParameterHelperAttribute>().Single();
+            var provider = (ParameterDefaultProvider)Activator.CreateInstance(attribute.ParameterHelperType);
+            var intervalBase = typeof(NumericPointerCoercionMode).GetMethod("CreateToIntervalFromBaseMode").GetParameters().Single();
+            object value;
+            Assert.True(provider.TryGetDefaultValue(intervalBase, out value));
+            Assert.Equal("0 True False False", $"{value} {provider.IsValidValue(intervalBase, -2.5)} {provider.IsValidValue(intervalBase, double.NaN)} {provider.IsValidValue(intervalBase, double.NegativeInfinity)}");
+        }
+
+        [Fact]
         public void RangeConverterOfTheTableWritesLiteralEnds()
         {
             var attribute = Table(Numerics).GetCustomAttributes(typeof(NumericPointer<float, float>), "Range").OfType<TypeConverterAttribute>().Single();
