@@ -150,7 +150,7 @@ namespace NationalInstruments.DataInfrastructure.Descriptors
     public sealed class PrecisionDateTimeDescriptor : TimeStampDescriptor<PrecisionDateTime, PrecisionTimeSpan>, IOpNumeric<PrecisionDateTime>
     {
         internal PrecisionDateTimeDescriptor()
-            : base(new PrecisionDateTime(0d), new PrecisionDateTime(DateTime.MaxValue.Ticks / 1e7), PrecisionTimeSpan.FromSeconds(0), PrecisionTimeSpan.FromSeconds(1), (a, b) => a + b, (a, b) => a - b)
+            : base(new PrecisionDateTime(0d), new PrecisionDateTime(DateTime.MaxValue.Ticks / TimeSpan.TicksPerSecond), PrecisionTimeSpan.FromSeconds(0), PrecisionTimeSpan.FromSeconds(1), (a, b) => a + b, (a, b) => a - b)
         {
         }
 
