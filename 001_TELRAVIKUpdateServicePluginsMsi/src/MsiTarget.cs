@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using TELRAVIK.UpdateService.Common;
-using TELRAVIK.UpdateService.Common.Update;
+using static TELRAVIK.UpdateService.Common.Update;
 using static TELRAVIK.UpdateService.Common.XmlUtils;
 using static TELRAVIK.UpdateService.Common.VersionUtils;
 using static TELRAVIK.UpdateService.Common.RefUtils;
@@ -85,7 +85,7 @@ namespace TELRAVIK.UpdateService.Plugins.Msi
 
         public static MsiTarget FromXml(XmlReader xmlReader, IInstalledSoftwareInfo installedSoftwareInfo)
         {
-            Validate(xmlReader, nameof(xmlReader));
+            RefUtils.Validate(xmlReader, nameof(xmlReader));
 
             MsiTarget result = new MsiTarget(installedSoftwareInfo);
 

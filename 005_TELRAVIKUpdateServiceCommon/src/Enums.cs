@@ -347,6 +347,11 @@ namespace TELRAVIK.UpdateService.Common
         Undefined = 0x20000,
         Unknown = 0x40000,
         Validated = VerificationComplete,
+        ReadyForLocal = 0x2002,
+        ReadyForStagingDownload = 0x2003,
+        RunningInstaller = 0x2004,
+        CancelledForInstall = InstallationCanceled,
+        UnknownInstall = 0x2008,
     }
 
     /// <summary>

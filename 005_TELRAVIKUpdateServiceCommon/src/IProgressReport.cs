@@ -25,6 +25,7 @@ namespace TELRAVIK.UpdateService.Common
         /// </summary>
         HideAll,
         ResetProgressBar = 4,
+        Continuous = Marquee,
     }
 
     /// <summary>

@@ -21,6 +21,7 @@ namespace TELRAVIK.UpdateService.Common
         DownloadAndInstall = Install,
         DownloadOnly = Save,
         WhenInstalling = 4,
+        Never = 5,
     }
 
     /// <summary>

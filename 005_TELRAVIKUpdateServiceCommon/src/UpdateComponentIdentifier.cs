@@ -9,6 +9,8 @@ namespace TELRAVIK.UpdateService.Common
             Product,
             Distribution,
             Package,
+            ProductUpdate = Product,
+            DistributionUpdate = Distribution,
         }
 
         public UpdateComponentIdentifier(UpdateComponentType type, string id, string version)

@@ -187,6 +187,14 @@ namespace TELRAVIK.UpdateService.UpdateEngine
         }
 
         /// <summary>
+        /// Resets the notification conditions of the session
+        /// </summary>
+        protected override int _Reset()
+        {
+            return SafeNativeMethods.ResetConditions(pipelineId, (uint)WsPhoneHomeSessionOptions.ResetNotification);
+        }
+
+        /// <summary>
         /// Cancels getting the notifications
         /// </summary>
         protected override int _Cancel()

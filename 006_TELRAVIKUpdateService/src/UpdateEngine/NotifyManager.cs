@@ -235,7 +235,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
                 GetRequiredUpdates(messageId, this.updates, ref notification);
             }
 
-            if (TemplateTextGeneration.GetNotificationTitleTemplate(notification) == TemplateTextGeneration.NotificationTitleTemplate.LVDrivers)
+            if (TemplateTextGeneration.GetNotificationTitleTemplate(notification) == TemplateTextGeneration.NotificationTitleTemplate.LVDriver)
             {
                 Int32 installedDriverSupported;
                 Int32 suggestReinstall;

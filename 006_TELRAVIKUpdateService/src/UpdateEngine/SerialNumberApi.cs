@@ -168,6 +168,15 @@ namespace TELRAVIK.UpdateService.UpdateEngine
         }
 
         /// <summary>
+        /// Reset the query: the query is cache-based, so the cache is cleared.
+        /// </summary>
+        /// <returns>Return value as documented by particular web pipeline API.</returns>
+        protected override int _Reset()
+        {
+            return SafeNativeMethods.WsSnClearCache(this.pipelineId);
+        }
+
+        /// <summary>
         /// Cancel asynchronous query.
         /// </summary>
         /// <returns>Return value as documented by particular web pipeline API.</returns>

@@ -492,7 +492,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                CatalogParseResult parseResult = plugin.ParseCatalogs(this);
+                CatalogParseResult parseResult = plugin.ParseCatalogs(this, false);
                 foreach (Update update in parseResult.Updates)
                 {
                     updateManager.AddWorkingUpdate(update);
@@ -1824,7 +1824,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
 
             foreach (IUpdatePlugin plugin in GetPlugins())
             {
-                string[] downloadCacheKeys = Config.GetItems("DownloadCache" + plugin.UpdateMethod);
+                string[] downloadCacheKeys = Config.GetItems("DownloadCache").ToArray();
                 foreach (string key in downloadCacheKeys)
                 {
                     if (System.IO.File.Exists(key))
@@ -1842,10 +1842,10 @@ namespace TELRAVIK.UpdateService.UpdateEngine
                     }
                 }
 
-                Config.RemoveSection("DownloadCache" + plugin.UpdateMethod);
+                Config.RemoveSection("DownloadCache");
             }
 
-            string[] uncompressCacheKeys = Config.GetItems("UncompressUpdates");
+            string[] uncompressCacheKeys = Config.GetItems("UncompressUpdates").ToArray();
             foreach (var key in uncompressCacheKeys)
             {
                 string dir = Config.GetString("UncompressUpdates", key, string.Empty);
