@@ -25,7 +25,7 @@ namespace TELRAVIK.UpdateService.Common
         /// </summary>
         HideAll,
         ResetProgressBar = 4,
-        Continuous = Marquee,
+        Continuous = 5,
     }
 
     /// <summary>

@@ -9,8 +9,8 @@ namespace TELRAVIK.UpdateService.Common
             Product,
             Distribution,
             Package,
-            ProductUpdate = Product,
             DistributionUpdate = Distribution,
+            ProductUpdate = Product,
         }
 
         public UpdateComponentIdentifier(UpdateComponentType type, string id, string version)

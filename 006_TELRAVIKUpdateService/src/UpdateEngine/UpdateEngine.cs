@@ -492,7 +492,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                CatalogParseResult parseResult = plugin.ParseCatalogs(this, false);
+                CatalogParseResult parseResult = plugin.ParseCatalogs(this);
                 foreach (Update update in parseResult.Updates)
                 {
                     updateManager.AddWorkingUpdate(update);
@@ -1824,7 +1824,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
 
             foreach (IUpdatePlugin plugin in GetPlugins())
             {
-                string[] downloadCacheKeys = Config.GetItems("DownloadCache").ToArray();
+                string[] downloadCacheKeys = Config.GetItems("DownloadCache");
                 foreach (string key in downloadCacheKeys)
                 {
                     if (System.IO.File.Exists(key))
@@ -1845,7 +1845,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
                 Config.RemoveSection("DownloadCache");
             }
 
-            string[] uncompressCacheKeys = Config.GetItems("UncompressUpdates").ToArray();
+            string[] uncompressCacheKeys = Config.GetItems("UncompressUpdates");
             foreach (var key in uncompressCacheKeys)
             {
                 string dir = Config.GetString("UncompressUpdates", key, string.Empty);
