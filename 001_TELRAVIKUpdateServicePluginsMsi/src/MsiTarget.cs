@@ -85,7 +85,7 @@ namespace TELRAVIK.UpdateService.Plugins.Msi
 
         public static MsiTarget FromXml(XmlReader xmlReader, IInstalledSoftwareInfo installedSoftwareInfo)
         {
-            RefUtils.Validate(xmlReader, nameof(xmlReader));
+            Validate(xmlReader, nameof(xmlReader));
 
             MsiTarget result = new MsiTarget(installedSoftwareInfo);
 

@@ -23,7 +23,7 @@ namespace TELRAVIK.UpdateService.Plugins.Msi
         public OverrideProduct(XmlReader node)
             : this()
         {
-            RefUtils.Validate(node, nameof(node));
+            Validate(node, nameof(node));
 
             // Moves onto the element so its verMin and verMax attributes can be read before
             // ReadString advances past it.

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using TELRAVIK.UpdateService.Common;
+using TELRAVIK.UpdateService.Plugins.EngineComponent;
+using TELRAVIK.UpdateService.Plugins.Msi;
+using TELRAVIK.UpdateService.UpdateEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The engine (006) and its plugins (001, 006): load order, catalog parsing and the MSI and
+    /// launch-conditions decisions, on a context over a config file in a temporary folder.
+    /// </summary>
+    [Collection("UpdateService registry")]
+    public class EngineTests : IDisposable
+    {
+        private const string P = "{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E70}";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+        private readonly Context context;
+
+        public EngineTests()
+        {
+            Directory.CreateDirectory(dir);
+            context = new Context(new RegistryUtils()) { Logger = new Logger(), Config = new AstIniFile(Path.Combine(dir, "config.ini"), null) };
+            context.Config.SetObject("Options", "LaunchConditionsDir", Path.Combine(dir, "lc"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private static string Update(string id, string plugin, string extra = "", string version = "2.0")
+        {
+            return $"<update><productName>Product {id}</productName><ID>{id}</ID><displayVersion>{version}</displayVersion>" +
+                "<critical>false</critical><softwareType code=\"module\"/><requiresSSP>false</requiresSSP>" +
+                $"{extra}<plugin><downloadUrl>{id}.zip</downloadUrl><downloadChecksum>00</downloadChecksum>{plugin}</plugin></update>";
+        }
+
+        private static string Msi(string id, string code, string version, string extra = "", string plugin = "")
+        {
+            return Update(id, $"<updateProductCode>{code}</updateProductCode><updateProductVersion>{version}</updateProductVersion>{plugin}", extra, version);
+        }
+
+        /// <summary>
+        /// Parses a catalog through the MSI plugin of an engine on this machine's installed products.
+        /// </summary>
+        private CatalogParseResult ParseMsi(string body, params Product[] installed)
+        {
+            var engine = new UpdateEngine(context, installedSoftwareInfo: new Installed(installed));
+            var plugin = new MsiPlugin();
+            plugin.Initialize(engine);
+            plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" + body + "</body></anyRoot>");
+            return plugin.ParseCatalogs(engine, false);
+        }
+
+        [Fact]
+        public void PluginsLoadInInstallOrder()
+        {
+            using (var plugins = new PluginManager(null))
+            {
+                Assert.True(plugins.LoadPlugins(new UpdateEngine(context, plugins)));
+                Assert.Equal(new[] { "LaunchConditions", "Firmware", "Package", "MSI", "Information" }, plugins.Plugins.Select(p => p.UpdateMethod));
+                Assert.IsType<EngineComponentPlugin>(plugins.EngineComponents);
+            }
+        }
+
+        [Theory]
+        [InlineData(P, "2.0", "", true)]
+        [InlineData(P, "1.0", "", false)]
+        [InlineData("{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E71}", "2.0", "", false)]
+        [InlineData("{5D0F3C44-7C1B-4E7C-9B0E-1A6E2B7F0004}", "0.0", "", true)]
+        [InlineData(P, "2.0", "<updateMaximumVersion>0.9</updateMaximumVersion>", false)]
+        public void MsiUpdateIsNeededOnlyAboveAnInstalledVersion(string code, string version, string plugin, bool needed)
+        {
+            CatalogParseResult result = ParseMsi(Msi("u", code, version, plugin: plugin), new Product(P, "1.0", false, "0.0"));
+            Assert.Equal(needed, result.Updates.Any());
+        }
+
+        [Fact]
+        public void CatalogEntryMissingAnElementIsLeftOutAndForeignLocaleCounted()
+        {
+            CatalogParseResult result = ParseMsi(
+                Msi("good", P, "2.0") + Update("broken", $"<updateProductCode>{P}</updateProductCode>") + Msi("foreign", P, "2.0", "<locale>xx-ZZ</locale>"),
+                new Product(P, "1.0", false, "0.0"));
+            Assert.Equal("good", Assert.Single(result.Updates).Id);
+            Assert.Equal(1, result.RejectedUpdateCount);
+        }
+
+        [Theory]
+        [InlineData("verMin=\"1.0\" verMax=\"4.0\"", true)]
+        [InlineData("verMin=\"1.0\" verMax=\"2.5\"", false)]
+        [InlineData("disabled=\"true\"", false)]
+        public void InclusionFollowsTheUpgradeRange(string range, bool included)
+        {
+            var updates = ParseMsi(
+                Msi("suite", "{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E72}", "5.0", $"<updateInfo><includedProduct productCode=\"{P}\" version=\"3.0\"/></updateInfo>") +
+                Msi("patch", P, "2.0", $"<upgradeRange {range}/>"),
+                new Product(P, "1.0", false, "0.0"), new Product("{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E72}", "4.0", false, "0.0")).Updates.ToList();
+            var plugin = new MsiPlugin();
+            plugin.Initialize(new UpdateEngine(context));
+            plugin.ProcessUpdateInclusion(updates);
+            Assert.Equal(included, updates.Single(u => u.Id == "patch").IncludedBy.Any(u => u.Id == "suite"));
+        }
+
+        [Theory]
+        [InlineData(false, "0.0", true)]
+        [InlineData(true, "1.5", true)]
+        [InlineData(true, "2.5", false)]
+        public void SideBySideUpdateIsHiddenWhenItsVersionIsInstalled(bool sideBySide, string sideBySideMin, bool hidden)
+        {
+            var updates = ParseMsi(
+                Msi("u", P, "2.0", $"<sideBySideHiding enable=\"true\"/><updateInfo><includedProduct productCode=\"{P}\" version=\"2.0\"/></updateInfo>"),
+                new Product(P, "1.0", false, "0.0"), new Product(P, "2.0", sideBySide, sideBySideMin)).Updates;
+            var engine = new UpdateEngine(context);
+            var plugin = new MsiPlugin();
+            plugin.Initialize(engine);
+            Assert.Equal(hidden, plugin.EvaluateUpdates(updates, OptionsUpdateSearchType.All).Any());
+        }
+
+        [Theory]
+        [InlineData("1.5", "", true)]
+        [InlineData("2.5", "", false)]
+        [InlineData("2.5", "<chainTo id=\"other\"/>", true)]
+        public void MsiUpdateChainsToALowerTargetOrANamedUpdate(string otherVersion, string chainTo, bool chains)
+        {
+            var updates = ParseMsi(Msi("this", P, "2.0", chainTo) + Msi("other", P, otherVersion), new Product(P, "1.0", false, "0.0")).Updates.ToList();
+            Assert.Equal(chains, updates[0].CanChainTo(updates[1]));
+        }
+
+        [Fact]
+        public void NewestLaunchConditionEvaluatorIsInstalled()
+        {
+            byte[] zip;
+            using (var stream = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry("niMetaUtils.msm").Open()))
+                {
+                    writer.Write("evaluator");
+                }
+
+                zip = stream.ToArray();
+            }
+
+            string checksum = BitConverter.ToString(MD5.Create().ComputeHash(zip)).Replace("-", "");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var requested = new List<string>();
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add($"http://127.0.0.1:{port}/");
+                server.Start();
+                server.BeginGetContext(Serve, null);
+                void Serve(IAsyncResult ar)
+                {
+                    HttpListenerContext call = server.EndGetContext(ar);
+                    requested.Add(call.Request.Url.AbsolutePath);
+                    call.Response.OutputStream.Write(zip, 0, zip.Length);
+                    call.Response.Close();
+                    server.BeginGetContext(Serve, null);
+                }
+
+                string body = string.Concat(new[] { "1.5", "3.0", "2.0" }.Select(v => Update("lc" + v,
+                    $"<updateProductCode>{UpdateConstants.LaunchConditionsUpc}</updateProductCode><updateProductVersion>{v}</updateProductVersion>", version: v)
+                    .Replace($"<downloadUrl>lc{v}.zip</downloadUrl><downloadChecksum>00", $"<downloadUrl>http://127.0.0.1:{port}/lc{v}.zip</downloadUrl><downloadChecksum>{checksum}")));
+                var engine = new UpdateEngine(context);
+                using (var plugin = new EngineComponentPlugin())
+                {
+                    plugin.Initialize(engine);
+                    plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" + body + "</body></anyRoot>");
+                    plugin.EvaluateUpdates(plugin.ParseCatalogs(engine, false).Updates, OptionsUpdateSearchType.All);
+                }
+            }
+
+            Assert.Equal(new[] { "/lc3.0.zip" }, requested);
+            Assert.Equal("evaluator", File.ReadAllText(Path.Combine(dir, "lc", "niMetaUtils.msm")));
+            Assert.Equal("3.0", new LaunchConditionEvaluationMsi(context).Version.ToString());
+        }
+
+        /// <summary>
+        /// Installed software as MIFSystemUtility would list it.
+        /// </summary>
+        private class Installed : InstalledSoftwareInfo
+        {
+            public Installed(params Product[] products)
+            {
+                foreach (Product product in products)
+                {
+                    AddProduct(product);
+                }
+            }
+        }
+    }
+}
