@@ -68,7 +68,7 @@ namespace TELRAVIK.UpdateService.Common
                         // The provider is the first concrete class in the assembly that implements
                         // IHardwareProvider. Failures are reported and leave systemApiProvider
                         // null, so the manager still works with no devices.
-                        var providerAssemblyName = Assembly.Load("niussapi, PublicKeyToken=60ad8d7361f52fdc");
+                        var providerAssemblyName = Assembly.Load("niussapi");
 
                         Type providerType = providerAssemblyName.GetTypes()
                                             .Where(type => type.IsClass && !type.IsAbstract && typeof(IHardwareProvider).IsAssignableFrom(type))
