@@ -138,41 +138,13 @@ namespace Tests
         [Fact]
         public void NewestLaunchConditionEvaluatorIsInstalled()
         {
-            byte[] zip;
-            using (var stream = new MemoryStream())
-            {
-                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(archive.CreateEntry("niMetaUtils.msm").Open()))
-                {
-                    writer.Write("evaluator");
-                }
-
-                zip = stream.ToArray();
-            }
-
-            string checksum = BitConverter.ToString(MD5.Create().ComputeHash(zip)).Replace("-", "");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            byte[] zip = Zip("niMetaUtils.msm", "evaluator");
             var requested = new List<string>();
-            using (var server = new HttpListener())
+            using (HttpListener server = Serve(zip, requested, out string url))
             {
-                server.Prefixes.Add($"http://127.0.0.1:{port}/");
-                server.Start();
-                server.BeginGetContext(Serve, null);
-                void Serve(IAsyncResult ar)
-                {
-                    HttpListenerContext call = server.EndGetContext(ar);
-                    requested.Add(call.Request.Url.AbsolutePath);
-                    call.Response.OutputStream.Write(zip, 0, zip.Length);
-                    call.Response.Close();
-                    server.BeginGetContext(Serve, null);
-                }
-
                 string body = string.Concat(new[] { "1.5", "3.0", "2.0" }.Select(v => Update("lc" + v,
                     $"<updateProductCode>{UpdateConstants.LaunchConditionsUpc}</updateProductCode><updateProductVersion>{v}</updateProductVersion>", version: v)
-                    .Replace($"<downloadUrl>lc{v}.zip</downloadUrl><downloadChecksum>00", $"<downloadUrl>http://127.0.0.1:{port}/lc{v}.zip</downloadUrl><downloadChecksum>{checksum}")));
+                    .Replace($"<downloadUrl>lc{v}.zip</downloadUrl><downloadChecksum>00", $"<downloadUrl>{url}lc{v}.zip</downloadUrl><downloadChecksum>{Md5(zip)}")));
                 var engine = new UpdateEngine(context);
                 using (var plugin = new EngineComponentPlugin())
                 {
@@ -185,6 +157,57 @@ namespace Tests
             Assert.Equal(new[] { "/lc3.0.zip" }, requested);
             Assert.Equal("evaluator", File.ReadAllText(Path.Combine(dir, "lc", "niMetaUtils.msm")));
             Assert.Equal("3.0", new LaunchConditionEvaluationMsi(context).Version.ToString());
+        }
+
+        private static byte[] Zip(string name, string content)
+        {
+            using (var stream = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                {
+                    writer.Write(content);
+                }
+
+                return stream.ToArray();
+            }
+        }
+
+        private static string Md5(byte[] data)
+        {
+            return BitConverter.ToString(MD5.Create().ComputeHash(data)).Replace("-", "");
+        }
+
+        /// <summary>
+        /// A download server on this machine that answers every request with the same file.
+        /// </summary>
+        private static HttpListener Serve(byte[] file, List<string> requested, out string url)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            AsyncCallback serve = null;
+            serve = ar =>
+            {
+                try
+                {
+                    HttpListenerContext call = server.EndGetContext(ar);
+                    requested.Add(call.Request.Url.AbsolutePath);
+                    call.Response.OutputStream.Write(file, 0, file.Length);
+                    call.Response.Close();
+                    server.BeginGetContext(serve, null);
+                }
+                catch (Exception) when (!server.IsListening)
+                {
+                    // The test is over and the server closed.
+                }
+            };
+            server.BeginGetContext(serve, null);
+            return server;
         }
 
         /// <summary>
