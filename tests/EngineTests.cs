@@ -146,6 +146,7 @@ namespace Tests
                     $"<updateProductCode>{UpdateConstants.LaunchConditionsUpc}</updateProductCode><updateProductVersion>{v}</updateProductVersion>", version: v)
                     .Replace($"<downloadUrl>lc{v}.zip</downloadUrl><downloadChecksum>00", $"<downloadUrl>{url}lc{v}.zip</downloadUrl><downloadChecksum>{Md5(zip)}")));
                 var engine = new UpdateEngine(context);
+                using (new Report(context))
                 using (var plugin = new EngineComponentPlugin())
                 {
                     plugin.Initialize(engine);
