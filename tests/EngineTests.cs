@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.Plugins.EngineComponent;
+using TELRAVIK.UpdateService.Plugins.Firmware;
 using TELRAVIK.UpdateService.Plugins.Msi;
 using TELRAVIK.UpdateService.UpdateEngine;
 using Xunit;
@@ -158,6 +159,46 @@ namespace Tests
             Assert.Equal(new[] { "/lc3.0.zip" }, requested);
             Assert.Equal("evaluator", File.ReadAllText(Path.Combine(dir, "lc", "niMetaUtils.msm")));
             Assert.Equal("3.0", new LaunchConditionEvaluationMsi(context).Version.ToString());
+        }
+
+        [Fact]
+        public void FirmwareUpdateIsWrittenWithProgress()
+        {
+            string devices = Path.Combine(dir, "devices.txt");
+            File.WriteAllText(devices, "dev://1\tScope\t7000\t1.0\tA\t1\t1\tPXIe\tPXIe\t0\n");
+            Environment.SetEnvironmentVariable("SYSTEMAPI_DEVICES", devices);
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.SystemApi, "Version", "19.0");
+            byte[] zip = Zip("scope.cfg", "FirmwareRevision=2.0");
+            var progress = new List<int>();
+            var deviceManager = new DeviceManager(context);
+            deviceManager.PopulateDevices();
+            deviceManager.FirmwareUpdateProgressReported += (sender, e) => progress.Add(e.PercentComplete);
+            var engine = new UpdateEngine(context, deviceInfo: deviceManager);
+            using (Serve(zip, new List<string>(), out string url))
+            using (new Report(context))
+            using (var plugin = new FirmwarePlugin())
+            using (var done = new System.Threading.AutoResetEvent(false))
+            {
+                plugin.Initialize(engine);
+                plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" +
+                    Update("fw", "<modelNumber>7000</modelNumber><firmwareRevision>2.0</firmwareRevision>").Replace("fw.zip</downloadUrl><downloadChecksum>00", $"{url}fw.zip</downloadUrl><downloadChecksum>{Md5(zip)}") +
+                    Update("old", "<modelNumber>7000</modelNumber><firmwareRevision>1.0</firmwareRevision>") + "</body></anyRoot>");
+                Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                plugin.SetInstall(update);
+                plugin.PrepareDownloadAndInstall(dir);
+                plugin.Download(() => done.Set());
+                Assert.True(done.WaitOne(30000));
+                plugin.Validate(false, pre => done.Set());
+                Assert.True(done.WaitOne(30000));
+                plugin.Uncompress(() => done.Set());
+                Assert.True(done.WaitOne(30000));
+                plugin.Install(false, (interactive, rebooting, needsReboot) => done.Set());
+                Assert.True(done.WaitOne(0));
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+            }
+
+            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
+            Assert.Contains("\t2.0\t", File.ReadAllText(devices));
         }
 
         private static byte[] Zip(string name, string content)
