@@ -170,6 +170,7 @@ namespace Tests
             context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.SystemApi, "Version", "19.0");
             byte[] zip = Zip("scope.cfg", "FirmwareRevision=2.0");
             var progress = new List<int>();
+            bool installed = false;
             var deviceManager = new DeviceManager(context);
             deviceManager.PopulateDevices();
             deviceManager.FirmwareUpdateProgressReported += (sender, e) => progress.Add(e.PercentComplete);
@@ -177,7 +178,6 @@ namespace Tests
             using (Serve(zip, new List<string>(), out string url))
             using (new Report(context))
             using (var plugin = new FirmwarePlugin())
-            using (var done = new System.Threading.AutoResetEvent(false))
             {
                 plugin.Initialize(engine);
                 plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" +
@@ -186,19 +186,68 @@ namespace Tests
                 Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
                 plugin.SetInstall(update);
                 plugin.PrepareDownloadAndInstall(dir);
+                Fetch(plugin);
+                plugin.Install(false, (interactive, rebooting, needsReboot) => installed = true);
+                Assert.True(installed);
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+            }
+
+            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
+            Assert.Contains("\t2.0\t", File.ReadAllText(devices));
+        }
+
+        [Fact]
+        public void MsiUpdateIsInstalledThroughTheSuite()
+        {
+            string db = Path.Combine(dir, "installed.txt");
+            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", db);
+            string installers = Path.GetDirectoryName(typeof(EngineTests).Assembly.Location);
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "SetupExePath", Path.Combine(installers, "setup.exe"));
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "Path", installers);
+            context.Registry.SetRegistryKey(true, "LaunchConditionsDir", Path.Combine(dir, "lc"));
+            context.InstallerCacheDir = Directory.CreateDirectory(Path.Combine(dir, "cache")).FullName;
+            context.Config.SetObject("Suite", "Path", Path.Combine(dir, "cache", "suite"));
+            byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{P}=2.0\n");
+            bool installed = false;
+            var plugins = new PluginManager(null);
+            var engine = new UpdateEngine(context, plugins, options: new UpdateOptions(context), resourceUtils: new ResourceUtilsBase(), installedSoftwareInfo: new Installed(new Product(P, "1.0", false, "0.0")));
+            using (Serve(zip, new List<string>(), out string url))
+            using (var report = new Report(context))
+            using (plugins)
+            {
+                context.Statistics = new UpdateStats(report);
+                var plugin = new MsiPlugin();
+                plugin.Initialize(engine);
+                plugins.AddPlugin(plugin);
+                plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" +
+                    Msi("msi", P, "2.0").Replace("msi.zip</downloadUrl><downloadChecksum>00", $"{url}msi.zip</downloadUrl><downloadChecksum>{Md5(zip)}") + "</body></anyRoot>");
+                Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                plugin.SetInstall(update);
+                engine.PrepareDownloadAndInstall();
+                Fetch(plugin);
+                plugin.StageInstall(engine.SuiteFolder, false);
+                plugin.Install(false, (interactive, rebooting, needsReboot) => installed = true);
+                Assert.True(installed);
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+            }
+
+            Assert.Contains(P, File.ReadAllText(db));
+        }
+
+        /// <summary>
+        /// Downloads, validates and unpacks what the plugin was asked to install.
+        /// </summary>
+        private static void Fetch(TELRAVIK.UpdateService.Plugins.Base.Plugin plugin)
+        {
+            using (var done = new System.Threading.AutoResetEvent(false))
+            {
                 plugin.Download(() => done.Set());
                 Assert.True(done.WaitOne(30000));
                 plugin.Validate(false, pre => done.Set());
                 Assert.True(done.WaitOne(30000));
                 plugin.Uncompress(() => done.Set());
                 Assert.True(done.WaitOne(30000));
-                plugin.Install(false, (interactive, rebooting, needsReboot) => done.Set());
-                Assert.True(done.WaitOne(0));
-                Assert.Equal(UpdateState.InstallationComplete, update.State);
             }
-
-            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
-            Assert.Contains("\t2.0\t", File.ReadAllText(devices));
         }
 
         private static byte[] Zip(string name, string content)
