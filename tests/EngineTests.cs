@@ -73,6 +73,21 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void SavedDownloadsAreDiscarded()
+        {
+            string file = Path.Combine(dir, "saved.tmp");
+            File.WriteAllText(file, "download");
+            TELRAVIK.UpdateService.Plugins.Base.TemporaryDownloadCache.RecordDownloadCache(context.Config, "00", file);
+            using (var plugins = new PluginManager(null))
+            {
+                new UpdateEngine(context, plugins).DiscardSavedUpdates(false);
+            }
+
+            Assert.False(File.Exists(file));
+            Assert.Empty(context.Config.GetItems("DownloadCache"));
+        }
+
         [Theory]
         [InlineData(P, "2.0", "", true)]
         [InlineData(P, "1.0", "", false)]
@@ -192,6 +207,7 @@ namespace Tests
                 Assert.Equal(UpdateState.InstallationComplete, update.State);
             }
 
+            Environment.SetEnvironmentVariable("SYSTEMAPI_DEVICES", null);
             Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
             Assert.Contains("\t2.0\t", File.ReadAllText(devices));
         }
@@ -199,8 +215,6 @@ namespace Tests
         [Fact]
         public void MsiUpdateIsInstalledThroughTheSuite()
         {
-            string db = Path.Combine(dir, "installed.txt");
-            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", db);
             string installers = Path.GetDirectoryName(typeof(EngineTests).Assembly.Location);
             context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "SetupExePath", Path.Combine(installers, "setup.exe"));
             context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "Path", installers);
@@ -229,9 +243,8 @@ namespace Tests
                 plugin.Install(false, (interactive, rebooting, needsReboot) => installed = true);
                 Assert.True(installed);
                 Assert.Equal(UpdateState.InstallationComplete, update.State);
+                Assert.Equal("msi", Assert.Single(plugin.InstallHistory).UpdateId);
             }
-
-            Assert.Contains(P, File.ReadAllText(db));
         }
 
         /// <summary>
