@@ -247,6 +247,41 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void UpgradablePackagesAreListedAndInstalledByThePackageManager()
+        {
+            string state = Directory.CreateDirectory(Path.Combine(dir, "nipkg")).FullName;
+            string feed = Directory.CreateDirectory(Path.Combine(dir, "feed")).FullName;
+            File.WriteAllText(Path.Combine(state, "Feeds"), $"Name: main\nUri: {feed}\nupdate-service-severity: critical\n");
+            File.WriteAllText(Path.Combine(state, "Installed"), "Package: tool\nVersion: 1.0\n\nPackage: lib\nVersion: 1.0\n");
+            File.WriteAllText(Path.Combine(feed, "Packages"), "Package: tool\nVersion: 2.0\nDisplayName: Tool\nUserVisible: yes\n\nPackage: lib\nVersion: 2.0\n");
+            string nipkg = Path.Combine(dir, "nipkg.sh");
+            File.WriteAllText(nipkg, $"#!/bin/sh\necho \"$@\" > {dir}/args\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + nipkg).WaitForExit();
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.NiPkgKey, "GUIExecutableFullPath", nipkg);
+            Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", state);
+            try
+            {
+                var engine = new UpdateEngine(context, packageSource: new PackageSource(context));
+                using (var plugin = new TELRAVIK.UpdateService.Plugins.Package.PackagePlugin())
+                {
+                    plugin.Initialize(engine);
+                    Assert.Equal(DownloadCatalogResult.Success, plugin.DownloadCatalog(OptionsUpdateSearchType.Critical, System.Threading.CancellationToken.None));
+                    Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                    Assert.Equal("tool=2.0", update.Id);
+                    plugin.SetInstall(update);
+                    plugin.Install(false, null);
+                    Assert.Equal(UpdateState.InstallationComplete, update.State);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", null);
+            }
+
+            Assert.Equal("install tool=2.0", File.ReadAllText(Path.Combine(dir, "args")).Trim());
+        }
+
         /// <summary>
         /// Downloads, validates and unpacks what the plugin was asked to install.
         /// </summary>
