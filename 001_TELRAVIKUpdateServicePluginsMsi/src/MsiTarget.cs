@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using TELRAVIK.UpdateService.Common;
-using TELRAVIK.UpdateService.Common.Update;
+using static TELRAVIK.UpdateService.Common.Update;
 using static TELRAVIK.UpdateService.Common.XmlUtils;
 using static TELRAVIK.UpdateService.Common.VersionUtils;
 using static TELRAVIK.UpdateService.Common.RefUtils;
