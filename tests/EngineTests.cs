@@ -12,6 +12,7 @@ using TELRAVIK.UpdateService.Plugins.Firmware;
 using TELRAVIK.UpdateService.Plugins.Msi;
 using TELRAVIK.UpdateService.UpdateEngine;
 using Xunit;
+using static Tests.UpdateTestHelpers;
 
 namespace Tests
 {
@@ -36,18 +37,6 @@ namespace Tests
         public void Dispose()
         {
             Directory.Delete(dir, true);
-        }
-
-        private static string Update(string id, string plugin, string extra = "", string version = "2.0")
-        {
-            return $"<update><productName>Product {id}</productName><ID>{id}</ID><displayVersion>{version}</displayVersion>" +
-                "<critical>false</critical><softwareType code=\"module\"/><requiresSSP>false</requiresSSP>" +
-                $"{extra}<plugin><downloadUrl>{id}.zip</downloadUrl><downloadChecksum>00</downloadChecksum>{plugin}</plugin></update>";
-        }
-
-        private static string Msi(string id, string code, string version, string extra = "", string plugin = "")
-        {
-            return Update(id, $"<updateProductCode>{code}</updateProductCode><updateProductVersion>{version}</updateProductVersion>{plugin}", extra, version);
         }
 
         /// <summary>
@@ -296,25 +285,6 @@ namespace Tests
                 plugin.Uncompress(() => done.Set());
                 Assert.True(done.WaitOne(30000));
             }
-        }
-
-        private static byte[] Zip(string name, string content)
-        {
-            using (var stream = new MemoryStream())
-            {
-                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
-                {
-                    writer.Write(content);
-                }
-
-                return stream.ToArray();
-            }
-        }
-
-        private static string Md5(byte[] data)
-        {
-            return BitConverter.ToString(MD5.Create().ComputeHash(data)).Replace("-", "");
         }
 
         /// <summary>

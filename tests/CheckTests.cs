@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using TELRAVIK.UpdateService.Common;
+using UpdateServer;
+using Xunit;
+using static Tests.UpdateTestHelpers;
+
+namespace Tests
+{
+    /// <summary>
+    /// Checking for updates (issue 5) through the engine as the program composes it, against the update-server
+    /// stand-in and the installed products the MIFSystemUtility stand-in lists.
+    /// </summary>
+    [Collection("UpdateService registry")]
+    public class CheckTests : IDisposable
+    {
+        private const string InstalledCode = "{2C7E0A51-9B34-4F1D-8E62-7A0B3D5C9F10}";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "check-" + Guid.NewGuid().ToString("N"));
+        private readonly UpdateWebServer server;
+
+        public CheckTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "files"));
+            File.WriteAllText(Path.Combine(dir, "installed.txt"), $"product\tInstalled\t{{3F0C2B77-1E5A-4C08-9D41-6B2E8A7F0C35}}\t1.0\t\t{InstalledCode}\t1.0\n");
+            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", Path.Combine(dir, "installed.txt"));
+            string served = "<contentType>UPDATE</contentType><targetClient>Update Service</targetClient><status>live</status>" +
+                $"<pluginType>MSI</pluginType><locale>{LocaleUtils.CurrentSupportedLocaleStringForPipelineQuery}</locale>";
+            File.WriteAllText(Path.Combine(dir, "catalog.xml"), "<catalog>" +
+                Msi("fix", InstalledCode, "2.0", served).Replace("<critical>false", "<critical>true") +
+                Msi("universal", UpdateConstants.UniversalQueryUpc.OriginalValue, "0.0", served) +
+                Msi("other", "{9A4D6E20-5C1F-4B83-A7E9-0D2C8B6F4A11}", "2.0", served) + "</catalog>");
+            server = new UpdateWebServer(0, Path.Combine(dir, "catalog.xml"), Path.Combine(dir, "files"));
+            server.Start();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", null);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void CheckFindsTheUpdatesThatApply()
+        {
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                Assert.Equal(CheckForUpdatesResult.Success, engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None));
+                Assert.Equal(new[] { "fix Product fix 2.0 True", "universal Product universal 0.0 False" },
+                    engine.Updates.Select(u => $"{u.Id} {u.ProductName} {u.DisplayVersion} {u.Severity.IsCritical}").OrderBy(u => u));
+            }
+        }
+
+        [Fact]
+        public void CheckFailsWhenTheServerIsDown()
+        {
+            server.Stop();
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                var error = Assert.Throws<UpdateServiceException>(() => engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None));
+                Assert.Equal(ErrorType.InternetDisconnected, error.GetErrorType);
+                Assert.Empty(engine.Updates);
+            }
+        }
+    }
+}
