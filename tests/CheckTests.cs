@@ -23,12 +23,15 @@ namespace Tests
         public CheckTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "files"));
+            byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{InstalledCode}=2.0\n");
+            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), zip);
+            Environment.SetEnvironmentVariable("NIWSRP_LOG", Path.Combine(dir, "report.log"));
             File.WriteAllText(Path.Combine(dir, "installed.txt"), $"product\tInstalled\t{{3F0C2B77-1E5A-4C08-9D41-6B2E8A7F0C35}}\t1.0\t\t{InstalledCode}\t1.0\n");
             Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", Path.Combine(dir, "installed.txt"));
             string served = "<contentType>UPDATE</contentType><targetClient>Update Service</targetClient><status>live</status>" +
                 $"<pluginType>MSI</pluginType><locale>{LocaleUtils.CurrentSupportedLocaleStringForPipelineQuery}</locale>";
             File.WriteAllText(Path.Combine(dir, "catalog.xml"), "<catalog>" +
-                Msi("fix", InstalledCode, "2.0", served).Replace("<critical>false", "<critical>true") +
+                Msi("fix", InstalledCode, "2.0", served).Replace("<critical>false", "<critical>true").Replace("<downloadChecksum>00", "<downloadChecksum>" + Md5(zip)) +
                 Msi("universal", UpdateConstants.UniversalQueryUpc.OriginalValue, "0.0", served) +
                 Msi("other", "{9A4D6E20-5C1F-4B83-A7E9-0D2C8B6F4A11}", "2.0", served) + "</catalog>");
             server = new UpdateWebServer(0, Path.Combine(dir, "catalog.xml"), Path.Combine(dir, "files"));
@@ -39,7 +42,39 @@ namespace Tests
         {
             server.Dispose();
             Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", null);
+            Environment.SetEnvironmentVariable("NIWSRP_LOG", null);
             Directory.Delete(dir, true);
+        }
+
+        private static CheckForUpdatesResult Check(IUpdateEngine engine)
+        {
+            return engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// Starts one of the engine's asynchronous steps and waits for its end; true when it ended without error.
+        /// </summary>
+        private static bool Run(Action start, Func<bool> finished, Func<bool> failed)
+        {
+            start();
+            for (int i = 0; i < 300 && !finished() && !failed(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            return finished() && !failed();
+        }
+
+        /// <summary>
+        /// Selects the update and runs the steps the presenter runs before the install; true when all succeeded.
+        /// </summary>
+        private static bool Fetch(IUpdateEngine engine, string id)
+        {
+            engine.SetInstall(id);
+            engine.PrepareDownloadAndInstall();
+            return Run(engine.Download, engine.IsFinishedDownloading, engine.IsErrorDownloading)
+                && Run(() => engine.Validate(false), engine.IsFinishedValidating, engine.IsErrorValidating)
+                && Run(engine.Uncompress, engine.IsFinishedUncompressing, engine.IsErrorUncompressing);
         }
 
         [Fact]
@@ -47,10 +82,42 @@ namespace Tests
         {
             using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
             {
-                Assert.Equal(CheckForUpdatesResult.Success, engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None));
+                Assert.Equal(CheckForUpdatesResult.Success, Check(engine));
                 Assert.Equal(new[] { "fix Product fix 2.0 True", "universal Product universal 0.0 False" },
                     engine.Updates.Select(u => $"{u.Id} {u.ProductName} {u.DisplayVersion} {u.Severity.IsCritical}").OrderBy(u => u));
             }
+        }
+
+        [Fact]
+        public void SelectedUpdateIsDownloadedAndInstalledAndNoLongerOffered()
+        {
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                Check(engine);
+                Assert.True(Fetch(engine, "fix"));
+                engine.StageInstall();
+                engine.Install(false);
+                Assert.Equal(UpdateState.Installed, engine.GetUpdate("fix").State);
+                Assert.Equal(CheckForUpdatesResult.Success, Check(engine));
+                Assert.Equal("universal", Assert.Single(engine.Updates).Id);
+            }
+
+            Assert.Contains("installStatistic.updateId = fix\ninstallStatistic.success = True", File.ReadAllText(Path.Combine(dir, "report.log")));
+        }
+
+        [Fact]
+        public void DownloadNotMatchingItsChecksumIsNotInstalled()
+        {
+            File.WriteAllText(Path.Combine(dir, "files", "fix.zip"), "not the update");
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                Check(engine);
+                Assert.False(Fetch(engine, "fix"));
+                Assert.True(engine.IsErrorValidating());
+                Assert.NotEqual(UpdateState.Installed, engine.GetUpdate("fix").State);
+            }
+
+            Assert.DoesNotContain("2.0", File.ReadAllText(Path.Combine(dir, "installed.txt")));
         }
 
         [Fact]

@@ -11,10 +11,10 @@
 //   DistPackageGUID={...}
 //   [Products]
 //   {update product code}=<update product version> one line per product recorded as installed
-// Each installed product and distribution is appended, in the format the MIFSystemUtility stand-in
-// reads (stubs/native/MIFSystemUtility.c), to the file named by the environment variable
-// MIFSYSTEMUTILITY_DB (nothing is recorded when it is unset), so the next check no longer offers
-// the update. The results file gets one <distribution id name result="Success|Error"/> per
+// Each installed product (replacing the lines of the same update product code) and distribution is
+// added, in the format the MIFSystemUtility stand-in reads (stubs/native/MIFSystemUtility.c), to
+// the file named by the environment variable MIFSYSTEMUTILITY_DB (nothing is recorded when it is
+// unset), so the next check no longer offers the update. The results file gets one <distribution id name result="Success|Error"/> per
 // distribution and an <errorText> for each failure, as 001 MsiPlugin.LoadHistoryFromFile reads it.
 // Exit code 0 when every distribution installed, 1 otherwise.
 using System;
@@ -97,7 +97,10 @@ namespace Stubs.Installer
             string database = Environment.GetEnvironmentVariable("MIFSYSTEMUTILITY_DB");
             if (!string.IsNullOrEmpty(database))
             {
-                File.AppendAllLines(database, lines);
+                // As an upgrade does, a product replaces the versions installed under its update product code.
+                string[] installed = File.Exists(database) ? File.ReadAllLines(database) : new string[0];
+                File.WriteAllLines(database, installed.Where(l => !(l.StartsWith("product\t") && products != null
+                    && products.ContainsKey(l.Split('\t').ElementAtOrDefault(5) ?? string.Empty))).Concat(lines));
             }
 
             return null;
