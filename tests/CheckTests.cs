@@ -22,20 +22,16 @@ namespace Tests
 
         public CheckTests()
         {
-            Directory.CreateDirectory(Path.Combine(dir, "files"));
             byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{InstalledCode}=2.0\n");
-            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), zip);
-            Environment.SetEnvironmentVariable("NIWSRP_LOG", Path.Combine(dir, "report.log"));
+            Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "installed.txt"), $"product\tInstalled\t{{3F0C2B77-1E5A-4C08-9D41-6B2E8A7F0C35}}\t1.0\t\t{InstalledCode}\t1.0\n");
             Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", Path.Combine(dir, "installed.txt"));
-            string served = "<contentType>UPDATE</contentType><targetClient>Update Service</targetClient><status>live</status>" +
-                $"<pluginType>MSI</pluginType><locale>{LocaleUtils.CurrentSupportedLocaleStringForPipelineQuery}</locale>";
-            File.WriteAllText(Path.Combine(dir, "catalog.xml"), "<catalog>" +
-                Msi("fix", InstalledCode, "2.0", served).Replace("<critical>false", "<critical>true").Replace("<downloadChecksum>00", "<downloadChecksum>" + Md5(zip)) +
-                Msi("universal", UpdateConstants.UniversalQueryUpc.OriginalValue, "0.0", served) +
-                Msi("other", "{9A4D6E20-5C1F-4B83-A7E9-0D2C8B6F4A11}", "2.0", served) + "</catalog>");
-            server = new UpdateWebServer(0, Path.Combine(dir, "catalog.xml"), Path.Combine(dir, "files"));
-            server.Start();
+            Environment.SetEnvironmentVariable("NIWSRP_LOG", Path.Combine(dir, "report.log"));
+            server = Serve(dir,
+                ServedMsi("fix", InstalledCode, "2.0").Replace("<critical>false", "<critical>true").Replace("<downloadChecksum>00", "<downloadChecksum>" + Md5(zip)),
+                ServedMsi("universal"),
+                ServedMsi("other", "{9A4D6E20-5C1F-4B83-A7E9-0D2C8B6F4A11}", "2.0"));
+            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), zip);
         }
 
         public void Dispose()
@@ -46,9 +42,9 @@ namespace Tests
             Directory.Delete(dir, true);
         }
 
-        private static CheckForUpdatesResult Check(IUpdateEngine engine)
+        private static CheckForUpdatesResult Check(IUpdateEngine engine, UpdateCheckCacheLoadMethod cacheLoad = UpdateCheckCacheLoadMethod.DoNotLoad)
         {
-            return engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+            return engine.CheckForUpdates(cacheLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
         }
 
         /// <summary>
@@ -77,12 +73,19 @@ namespace Tests
                 && Run(engine.Uncompress, engine.IsFinishedUncompressing, engine.IsErrorUncompressing);
         }
 
-        [Fact]
-        public void CheckFindsTheUpdatesThatApply()
+        /// <summary>
+        /// As the window (AvoidLoadingFromCacheWhenPossible) and the silent check (CheckCacheFirst) ask for it, with
+        /// no saved cache.
+        /// </summary>
+        [Theory]
+        [InlineData(UpdateCheckCacheLoadMethod.AvoidLoadingFromCacheWhenPossible)]
+        [InlineData(UpdateCheckCacheLoadMethod.CheckCacheFirst)]
+        public void CheckFindsTheUpdatesThatApply(UpdateCheckCacheLoadMethod cacheLoad)
         {
             using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
             {
-                Assert.Equal(CheckForUpdatesResult.Success, Check(engine));
+                engine.DeleteUpdateServiceSavedState();
+                Assert.Equal(CheckForUpdatesResult.Success, Check(engine, cacheLoad));
                 Assert.Equal(new[] { "fix Product fix 2.0 True", "universal Product universal 0.0 False" },
                     engine.Updates.Select(u => $"{u.Id} {u.ProductName} {u.DisplayVersion} {u.Severity.IsCritical}").OrderBy(u => u));
             }

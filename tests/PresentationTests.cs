@@ -12,6 +12,7 @@ using System.Threading;
 using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.UpdatePresentation;
 using Xunit;
+using static Tests.UpdateTestHelpers;
 using Line = TELRAVIK.UpdateService.UpdatePresentation.CommandLine;
 
 namespace Tests
@@ -20,8 +21,20 @@ namespace Tests
     /// The rules the update program's user-interface jobs rest on (003): the command line, the starter's
     /// dispatch of each mode, the pre-selection of urgent updates and the worker sequences.
     /// </summary>
-    public class PresentationTests
+    [Collection("UpdateService registry")]
+    public class PresentationTests : IDisposable
     {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "presentation-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            new RegistryUtils().DeleteRegistryValue(true, RegistryUtils.USRegKey.UpdateServiceRootKey, "AccessMode");
+            if (Directory.Exists(dir))
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         /// <summary>
         /// Records every call made on an interface as "Name(arg,arg)" and answers from preset values (by member name),
         /// from values set earlier, or with an empty value; interfaces are answered with another recorder.
@@ -76,8 +89,8 @@ namespace Tests
 
         private class TestUpdate : Update
         {
-            public TestUpdate(UpdateSeverity severity)
-                : base(Recorder.Of<IContext>(new List<string>(), new Dictionary<string, object>()), null, null)
+            public TestUpdate(IContext context, UpdateSeverity severity)
+                : base(context, null, null)
             {
                 Severity = severity;
             }
@@ -115,8 +128,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Each mode of the starter leaves its own marks on the engine, the view, the background checker and the
-        /// presenter; the first option in the starter's order wins.
+        /// Each mode of the starter leaves its own marks on the view and the background checker, and on the engine
+        /// composed as the program composes it (the startup items it saves, the saved packages it activates, the
+        /// updates it selects); the first option in the starter's order wins. With <paramref name="cached"/>, a check
+        /// against the update server (updates X, a and b) is saved first, as the run before an auto-install leaves it;
+        /// otherwise the server is down.
         /// </summary>
         [Theory]
         [InlineData("", "RunMainWindow(,True,CheckForCriticalAndInformational,CheckForUpdates)")]
@@ -125,46 +141,78 @@ namespace Tests
         [InlineData("-newInstallAsk -silent 1 -newInstall -recheck", "ScheduleBackgroundChecking(True")]
         [InlineData("-newInstallAsk -alreadyPresent YES", "")]
         [InlineData("-newInstallAsk", "DisplayNewInstallMessage()")]
-        [InlineData("-newInstall -rebootRequired 1 -startupTask", "SetObject(Startup,newInstall")]
-        [InlineData("-autoSelfUpdate X -autoInstall a", "CheckForUpdates(ForceLoad AutoDownloadUpdates(X) RunMainWindow(,False")]
-        [InlineData("-autoInstall a,,b -recheck", "CheckForUpdates(ForceLoad AutoDownloadUpdates(a|b) RunMainWindow(,False")]
+        [InlineData("-newInstall -rebootRequired 1 -startupTask", "Startup:newInstall")]
+        [InlineData("-autoSelfUpdate X -autoInstall a", "Selected:X RunMainWindow(,False", true)]
+        [InlineData("-autoInstall a,,b -recheck", "Selected:a|b RunMainWindow(,False", true)]
         [InlineData("-recheck -c", "RunMainWindow(,False,CheckForCriticalAndInformational,CheckForUpdates)")]
-        [InlineData("-c -startupTask", "CheckForUpdates(CheckCacheFirst,CommandLineForNewInstall,All SetObject(Startup,FirstPeriodicFailure SetObject(Startup,NextPeriodicFailureWarning", CheckForUpdatesResult.Failure)]
-        [InlineData("-startupTask", "ActivateSavedPackages()")]
-        public void StarterDispatchesEachMode(string args, string expected, CheckForUpdatesResult check = CheckForUpdatesResult.Success)
+        [InlineData("-c -startupTask", "Startup:FirstPeriodicFailure Startup:NextPeriodicFailureWarning")]
+        [InlineData("-startupTask", "ActivateSavedPackages")]
+        public void StarterDispatchesEachMode(string args, string expected, bool cached = false)
         {
             var calls = new List<string>();
-            var values = new Dictionary<string, object> { ["IsEnabled"] = true, ["IsTriggerEnabled"] = true, ["DefaultInstallerCacheDir"] = Path.GetTempPath(), ["CheckForUpdates"] = check };
-            var starter = new UpdateServiceStarterPresenter(Recorder.Of<IUpdateEngine>(calls, values), Recorder.Of<IUpdateServiceStarterView>(calls, values),
-                Recorder.Of<IUpdateServicePresenter>(calls, values), Recorder.Of<IBackgroundChecker>(calls, values));
-            using (var single = new SingleInstance("presentation-tests-" + Guid.NewGuid().ToString("N")))
+            var values = new Dictionary<string, object>();
+            var checker = Recorder.Of<IBackgroundChecker>(calls, values);
+            Line line = Parse(args);
+            var seen = new List<string>();
+            if (cached)
             {
-                starter.StartUpdateService(Parse(args), single);
+                using (var updates = Serve(dir, ServedMsi("X"), ServedMsi("a"), ServedMsi("b")))
+                using (IUpdateEngine earlier = ComposedEngine(dir, updates.Url))
+                {
+                    earlier.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+                    earlier.SaveUpdateServiceState();
+                }
             }
 
-            string[] marks = { "ScheduleBackgroundChecking", "DisplayNewInstallMessage", "SetObject", "CheckForUpdates", "AutoDownloadUpdates", "RunMainWindow", "ActivateSavedPackages" };
-            string[] seen = calls.Where(c => marks.Any(m => c.StartsWith(m + "("))).ToArray();
+            using (IUpdateEngine engine = ComposedEngine(dir, "http://127.0.0.1:1/"))
+            using (var single = new SingleInstance("presentation-tests-" + Guid.NewGuid().ToString("N")))
+            {
+                engine.Config.SetObject("Startup", "activate", "none");
+                var presenter = new UpdateServicePresenter(engine, line, checker, Recorder.Of<IUpdateServiceView>(calls, values), single);
+                new UpdateServiceStarterPresenter(engine, Recorder.Of<IUpdateServiceStarterView>(calls, values), presenter, checker).StartUpdateService(line, single);
+
+                seen.AddRange(engine.Config.GetItems("Startup").Where(item => item != "activate").Select(item => "Startup:" + item));
+                string selected = string.Join("|", engine.Updates.Where(u => u.State != UpdateState.Unselected).Select(u => u.Id).OrderBy(id => id));
+                seen.AddRange(new[] { engine.Config.ContainsItem("Startup", "activate") ? null : "ActivateSavedPackages", selected == "" ? null : "Selected:" + selected }.Where(m => m != null));
+            }
+
+            string[] marks = { "ScheduleBackgroundChecking", "DisplayNewInstallMessage", "RunMainWindow" };
+            seen.AddRange(calls.Where(c => marks.Any(m => c.StartsWith(m + "("))));
             string[] wanted = expected.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.True(wanted.Length == seen.Length, string.Join(" ", seen));
+            Assert.True(wanted.Length == seen.Count, string.Join(" ", seen));
             for (int i = 0; i < wanted.Length; i++)
             {
                 Assert.StartsWith(wanted[i], seen[i]);
             }
         }
 
+        /// <summary>
+        /// Pre-selection on the composed engine: the access mode comes from the registry and the elevation check,
+        /// pending work from an update selected after a check.
+        /// </summary>
         [Theory]
-        [InlineData("Urgent", AccessMode.FullyEnabled, false, true)]
-        [InlineData("Urgent", AccessMode.CriticalEnabled, false, false)]
-        [InlineData("Urgent", AccessMode.UacDisabled, false, false)]
-        [InlineData("Urgent", AccessMode.FullyEnabled, true, false)]
-        [InlineData("Critical", AccessMode.FullyEnabled, false, false)]
-        public void UrgentUpdatesArePreselectedOnlyWithFullAccess(string severity, AccessMode mode, bool incomplete, bool expected)
+        [InlineData("Urgent", "FullyEnabled", true, false, true)]
+        [InlineData("Urgent", "CriticalEnabled", true, false, false)]
+        [InlineData("Urgent", "FullyEnabled", false, false, false)]
+        [InlineData("Urgent", "FullyEnabled", true, true, false)]
+        [InlineData("Critical", "FullyEnabled", true, false, false)]
+        public void UrgentUpdatesArePreselectedOnlyWithFullAccess(string severity, string mode, bool elevated, bool incomplete, bool expected)
         {
-            var values = new Dictionary<string, object> { ["IUpdateServiceAccessMode.AccessMode"] = mode, ["HasIncompleteUpdates"] = incomplete };
-            var update = new TestUpdate((UpdateSeverity)typeof(UpdateSeverity).GetField(severity).GetValue(null));
+            new RegistryUtils().SetRegistryKey(true, RegistryUtils.USRegKey.UpdateServiceRootKey, "AccessMode", mode);
+            using (new OSUtils.OverrideOS(() => elevated, null, null))
+            using (var server = Serve(dir, ServedMsi("u")))
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                if (incomplete)
+                {
+                    engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+                    engine.SetInstall("u");
+                }
 
-            Assert.Equal(expected, UpdateSeverityBehavior.CheckedByDefault(update, Recorder.Of<IUpdateEngine>(new List<string>(), values)));
-            Assert.Equal(severity == "Urgent", UpdateSeverityBehavior.CheckedByDefault(update, null));
+                var update = new TestUpdate(engine.Context, (UpdateSeverity)typeof(UpdateSeverity).GetField(severity).GetValue(null));
+                Assert.Equal(expected, UpdateSeverityBehavior.CheckedByDefault(update, engine));
+                Assert.Equal(severity == "Urgent", UpdateSeverityBehavior.CheckedByDefault(update, null));
+            }
         }
 
         /// <summary>

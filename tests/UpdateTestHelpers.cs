@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Security.Cryptography;
 using TELRAVIK.UpdateService;
 using TELRAVIK.UpdateService.Common;
+using UpdateWebServer = UpdateServer.UpdateWebServer;
 
 namespace Tests
 {
@@ -15,7 +17,8 @@ namespace Tests
     {
         /// <summary>
         /// Seeds the settings the start script seeds (the data folder, here <paramref name="dir"/>, and the
-        /// launch-condition folder in it; the update server's address; the installer programs beside the tests) and composes the engine as the program does.
+        /// launch-condition folder in it, and the installer cache that setup creates; the update
+        /// server's address; the installer programs beside the tests) and composes the engine as the program does.
         /// </summary>
         public static IUpdateEngine ComposedEngine(string dir, string serverUrl)
         {
@@ -26,7 +29,32 @@ namespace Tests
             registry.SetRegistryKey(true, "LaunchConditionsDir", Path.Combine(dir, "LaunchConditions"));
             registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "SetupExePath", Path.Combine(installers, "setup.exe"));
             registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "Path", installers);
+            Directory.CreateDirectory(Path.Combine(dir, "Update Service", "Installers"));
             return Program.CreateEngine(new ResourceUtilsBase(), null);
+        }
+
+        /// <summary>
+        /// Starts the update-server stand-in on a free port with a catalog of these entries, serving the files in
+        /// <paramref name="dir"/>/files.
+        /// </summary>
+        public static UpdateWebServer Serve(string dir, params string[] updates)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "files"));
+            File.WriteAllText(Path.Combine(dir, "catalog.xml"), "<catalog>" + string.Concat(updates) + "</catalog>");
+            var server = new UpdateWebServer(0, Path.Combine(dir, "catalog.xml"), Path.Combine(dir, "files"));
+            server.Start();
+            return server;
+        }
+
+        /// <summary>
+        /// An MSI update as the server serves it to this client's query (content type, client, status, plugin
+        /// type and locale); the universal product code when none is given.
+        /// </summary>
+        public static string ServedMsi(string id, string code = null, string version = "0.0")
+        {
+            return Msi(id, code ?? UpdateConstants.UniversalQueryUpc.OriginalValue, version,
+                "<contentType>UPDATE</contentType><targetClient>Update Service</targetClient><status>live</status>" +
+                $"<pluginType>MSI</pluginType><locale>{LocaleUtils.CurrentSupportedLocaleStringForPipelineQuery}</locale>");
         }
 
         public static string Update(string id, string plugin, string extra = "", string version = "2.0")

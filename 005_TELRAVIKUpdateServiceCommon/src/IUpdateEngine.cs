@@ -22,12 +22,12 @@ namespace TELRAVIK.UpdateService.Common
         /// The cache is loaded and its updates are evaluated again.
         /// </summary>
         LoadCacheAndEvaluate = 2,
-        AvoidLoadingFromCacheWhenPossible = 3,
-        CheckCacheFirst = 4,
-        DoNotLoad = 5,
-        ForceLoad = 6,
-        LoadCheckEvaluateApply = 7,
-        LoadFromCacheWhenPossible = 8,
+        AvoidLoadingFromCacheWhenPossible = DoNotLoadCache,
+        CheckCacheFirst = LoadCacheAndEvaluate,
+        DoNotLoad = DoNotLoadCache,
+        ForceLoad = LoadCacheAndRestore,
+        LoadCheckEvaluateApply = LoadCacheAndEvaluate,
+        LoadFromCacheWhenPossible = LoadCacheAndEvaluate,
     }
 
     /// <summary>
