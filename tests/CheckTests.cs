@@ -129,7 +129,7 @@ namespace Tests
             server.Stop();
             using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
             {
-                var error = Assert.Throws<UpdateServiceException>(() => engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None));
+                var error = Assert.Throws<UpdateServiceException>(() => Check(engine));
                 Assert.Equal(ErrorType.InternetDisconnected, error.GetErrorType);
                 Assert.Empty(engine.Updates);
             }
