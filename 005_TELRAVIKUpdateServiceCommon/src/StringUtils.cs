@@ -137,7 +137,7 @@ namespace TELRAVIK.UpdateService.Common
         /// A list of all of the URLs found in text. They are returned as 2-tuples of index and length. If no URLs exist in text,
         /// then an empty enumerable is returned. This method never returns null.
         /// </returns>
-        public static IReadOnlyCollection<(int Index, int Length)> FindUrls(string text)
+        public static IReadOnlyCollection<(int Index, int Length)> FindUrls(this string text)
         {
             if (String.IsNullOrEmpty(text))
             {
