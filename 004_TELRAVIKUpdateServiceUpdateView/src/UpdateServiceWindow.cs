@@ -604,30 +604,38 @@ namespace TELRAVIK.UpdateService.UpdateView
                     progressText = Properties.Resources.CheckingForUpdates_CollectingInformation;
                     break;
                 case ProgressStatus.CheckingForUpdates_CheckingWeb:
+                case ProgressStatus.CheckForUpdates1:
                     progressText = Properties.Resources.CheckingForUpdates_CheckingWeb;
                     break;
                 case ProgressStatus.CheckingForUpdates_ProcessingResults:
                     progressText = Properties.Resources.CheckingForUpdates_ProcessingResults;
                     break;
                 case ProgressStatus.CheckingForNotifications:
+                case ProgressStatus.CheckForNotifications:
                     progressText = Properties.Resources.CheckingForNotifications;
                     break;
                 case ProgressStatus.Downloading_Initializing:
+                case ProgressStatus.DownloadingUpdatePackages:
                     progressText = Properties.Resources.Downloading_Initializing;
                     break;
                 case ProgressStatus.Downloading_Validating:
+                case ProgressStatus.ValidatingUpdatePackages:
                     progressText = Properties.Resources.Downloading_Validating;
                     break;
                 case ProgressStatus.Downloading_Uncompressing:
+                case ProgressStatus.ExtractingUpdatePackages:
                     progressText = Properties.Resources.Downloading_Uncompressing;
                     break;
                 case ProgressStatus.InstallProgress_StagingInstall:
+                case ProgressStatus.StagingInstall:
                     progressText = Properties.Resources.InstallProgress_StagingInstall;
                     break;
                 case ProgressStatus.InstallProgress_InstallingUpdates:
+                case ProgressStatus.InstallingUpdates:
                     progressText = Properties.Resources.InstallProgress_InstallingUpdates;
                     break;
                 case ProgressStatus.ProgressStatus_Canceling:
+                case ProgressStatus.Shutdown:
                     progressText = Properties.Resources.ProgressStatus_Canceling;
                     break;
             }

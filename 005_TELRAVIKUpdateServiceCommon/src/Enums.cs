@@ -43,15 +43,16 @@ namespace TELRAVIK.UpdateService.Common
         /// The group is organized by severity.
         /// </summary>
         Severity = 3,
-        ExpandPossible = 4,
-        GroupHeader = 5,
-        GroupHeaderPlaceHolder = 6,
-        NoUpdatesAvailable = 7,
-        NoUpdatesFound = 8,
-        None = 9,
-        NotChecked = 10,
-        NothingPossible = 11,
-        ViewMore = 12,
+        // The presenter (003), the grid and the description panel (004) name the same states each in their own words.
+        ExpandPossible = ExpandToCheck,
+        GroupHeader = Severity,
+        GroupHeaderPlaceHolder = Severity,
+        NoUpdatesAvailable = Empty,
+        NoUpdatesFound = Empty,
+        None = Normal,
+        NotChecked = ExpandToCheck,
+        NothingPossible = Empty,
+        ViewMore = ExpandToCheck,
     }
 
     /// <summary>
