@@ -1824,7 +1824,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
 
             foreach (IUpdatePlugin plugin in GetPlugins())
             {
-                string[] downloadCacheKeys = Config.GetItems("DownloadCache" + plugin.UpdateMethod);
+                string[] downloadCacheKeys = Config.GetItems("DownloadCache");
                 foreach (string key in downloadCacheKeys)
                 {
                     if (System.IO.File.Exists(key))
@@ -1842,7 +1842,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
                     }
                 }
 
-                Config.RemoveSection("DownloadCache" + plugin.UpdateMethod);
+                Config.RemoveSection("DownloadCache");
             }
 
             string[] uncompressCacheKeys = Config.GetItems("UncompressUpdates");

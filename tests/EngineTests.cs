@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using TELRAVIK.UpdateService.Common;
+using TELRAVIK.UpdateService.Plugins.EngineComponent;
+using TELRAVIK.UpdateService.Plugins.Firmware;
+using TELRAVIK.UpdateService.Plugins.Msi;
+using TELRAVIK.UpdateService.UpdateEngine;
+using Xunit;
+using static Tests.UpdateTestHelpers;
+
+namespace Tests
+{
+    /// <summary>
+    /// The engine (006) and its plugins (001, 006): load order, catalog parsing and the MSI and
+    /// launch-conditions decisions, on a context over a config file in a temporary folder.
+    /// </summary>
+    [Collection("UpdateService registry")]
+    public class EngineTests : IDisposable
+    {
+        private const string P = "{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E70}";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+        private readonly Context context;
+
+        public EngineTests()
+        {
+            Directory.CreateDirectory(dir);
+            context = new Context(new RegistryUtils()) { Logger = new Logger(), Config = new AstIniFile(Path.Combine(dir, "config.ini"), null) };
+            context.Config.SetObject("Options", "LaunchConditionsDir", Path.Combine(dir, "lc"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// Parses a catalog through the MSI plugin of an engine on this machine's installed products.
+        /// </summary>
+        private CatalogParseResult ParseMsi(string body, params Product[] installed)
+        {
+            var engine = new UpdateEngine(context, installedSoftwareInfo: new Installed(installed));
+            var plugin = new MsiPlugin();
+            plugin.Initialize(engine);
+            plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" + body + "</body></anyRoot>");
+            return plugin.ParseCatalogs(engine, false);
+        }
+
+        [Fact]
+        public void PluginsLoadInInstallOrder()
+        {
+            using (var plugins = new PluginManager(null))
+            {
+                Assert.True(plugins.LoadPlugins(new UpdateEngine(context, plugins)));
+                Assert.Equal(new[] { "LaunchConditions", "Firmware", "Package", "MSI", "Information" }, plugins.Plugins.Select(p => p.UpdateMethod));
+                Assert.IsType<EngineComponentPlugin>(plugins.EngineComponents);
+            }
+        }
+
+        [Fact]
+        public void SavedDownloadsAreDiscarded()
+        {
+            string file = Path.Combine(dir, "saved.tmp");
+            File.WriteAllText(file, "download");
+            TELRAVIK.UpdateService.Plugins.Base.TemporaryDownloadCache.RecordDownloadCache(context.Config, "00", file);
+            using (var plugins = new PluginManager(null))
+            {
+                new UpdateEngine(context, plugins).DiscardSavedUpdates(false);
+            }
+
+            Assert.False(File.Exists(file));
+            Assert.Empty(context.Config.GetItems("DownloadCache"));
+        }
+
+        [Theory]
+        [InlineData(P, "2.0", "", true)]
+        [InlineData(P, "1.0", "", false)]
+        [InlineData("{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E71}", "2.0", "", false)]
+        [InlineData("{5D0F3C44-7C1B-4E7C-9B0E-1A6E2B7F0004}", "0.0", "", true)]
+        [InlineData(P, "2.0", "<updateMaximumVersion>0.9</updateMaximumVersion>", false)]
+        public void MsiUpdateIsNeededOnlyAboveAnInstalledVersion(string code, string version, string plugin, bool needed)
+        {
+            CatalogParseResult result = ParseMsi(Msi("u", code, version, plugin: plugin), new Product(P, "1.0", false, "0.0"));
+            Assert.Equal(needed, result.Updates.Any());
+        }
+
+        [Fact]
+        public void CatalogEntryMissingAnElementIsLeftOutAndForeignLocaleCounted()
+        {
+            CatalogParseResult result = ParseMsi(
+                Msi("good", P, "2.0") + Update("broken", $"<updateProductCode>{P}</updateProductCode>") + Msi("foreign", P, "2.0", "<locale>xx-ZZ</locale>"),
+                new Product(P, "1.0", false, "0.0"));
+            Assert.Equal("good", Assert.Single(result.Updates).Id);
+            Assert.Equal(1, result.RejectedUpdateCount);
+        }
+
+        [Theory]
+        [InlineData("verMin=\"1.0\" verMax=\"4.0\"", true)]
+        [InlineData("verMin=\"1.0\" verMax=\"2.5\"", false)]
+        [InlineData("disabled=\"true\"", false)]
+        public void InclusionFollowsTheUpgradeRange(string range, bool included)
+        {
+            var updates = ParseMsi(
+                Msi("suite", "{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E72}", "5.0", $"<updateInfo><includedProduct productCode=\"{P}\" version=\"3.0\"/></updateInfo>") +
+                Msi("patch", P, "2.0", $"<upgradeRange {range}/>"),
+                new Product(P, "1.0", false, "0.0"), new Product("{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E72}", "4.0", false, "0.0")).Updates.ToList();
+            var plugin = new MsiPlugin();
+            plugin.Initialize(new UpdateEngine(context));
+            plugin.ProcessUpdateInclusion(updates);
+            Assert.Equal(included, updates.Single(u => u.Id == "patch").IncludedBy.Any(u => u.Id == "suite"));
+        }
+
+        [Theory]
+        [InlineData(false, "0.0", true)]
+        [InlineData(true, "1.5", true)]
+        [InlineData(true, "2.5", false)]
+        public void SideBySideUpdateIsHiddenWhenItsVersionIsInstalled(bool sideBySide, string sideBySideMin, bool hidden)
+        {
+            var updates = ParseMsi(
+                Msi("u", P, "2.0", $"<sideBySideHiding enable=\"true\"/><updateInfo><includedProduct productCode=\"{P}\" version=\"2.0\"/></updateInfo>"),
+                new Product(P, "1.0", false, "0.0"), new Product(P, "2.0", sideBySide, sideBySideMin)).Updates;
+            var engine = new UpdateEngine(context);
+            var plugin = new MsiPlugin();
+            plugin.Initialize(engine);
+            Assert.Equal(hidden, plugin.EvaluateUpdates(updates, OptionsUpdateSearchType.All).Any());
+        }
+
+        [Theory]
+        [InlineData("1.5", "", true)]
+        [InlineData("2.5", "", false)]
+        [InlineData("2.5", "<chainTo id=\"other\"/>", true)]
+        public void MsiUpdateChainsToALowerTargetOrANamedUpdate(string otherVersion, string chainTo, bool chains)
+        {
+            var updates = ParseMsi(Msi("this", P, "2.0", chainTo) + Msi("other", P, otherVersion), new Product(P, "1.0", false, "0.0")).Updates.ToList();
+            Assert.Equal(chains, updates[0].CanChainTo(updates[1]));
+        }
+
+        [Fact]
+        public void NewestLaunchConditionEvaluatorIsInstalled()
+        {
+            byte[] zip = Zip("niMetaUtils.msm", "evaluator");
+            var requested = new List<string>();
+            using (HttpListener server = Serve(zip, requested, out string url))
+            {
+                string body = string.Concat(new[] { "1.5", "3.0", "2.0" }.Select(v => Update("lc" + v,
+                    $"<updateProductCode>{UpdateConstants.LaunchConditionsUpc}</updateProductCode><updateProductVersion>{v}</updateProductVersion>", version: v)
+                    .Replace($"<downloadUrl>lc{v}.zip</downloadUrl><downloadChecksum>00", $"<downloadUrl>{url}lc{v}.zip</downloadUrl><downloadChecksum>{Md5(zip)}")));
+                var engine = new UpdateEngine(context);
+                using (new Report(context))
+                using (var plugin = new EngineComponentPlugin())
+                {
+                    plugin.Initialize(engine);
+                    plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" + body + "</body></anyRoot>");
+                    plugin.EvaluateUpdates(plugin.ParseCatalogs(engine, false).Updates, OptionsUpdateSearchType.All);
+                }
+            }
+
+            Assert.Equal(new[] { "/lc3.0.zip" }, requested);
+            Assert.Equal("evaluator", File.ReadAllText(Path.Combine(dir, "lc", "niMetaUtils.msm")));
+            Assert.Equal("3.0", new LaunchConditionEvaluationMsi(context).Version.ToString());
+        }
+
+        [Fact]
+        public void FirmwareUpdateIsWrittenWithProgress()
+        {
+            string devices = Path.Combine(dir, "devices.txt");
+            File.WriteAllText(devices, "dev://1\tScope\t7000\t1.0\tA\t1\t1\tPXIe\tPXIe\t0\n");
+            Environment.SetEnvironmentVariable("SYSTEMAPI_DEVICES", devices);
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.SystemApi, "Version", "19.0");
+            byte[] zip = Zip("scope.cfg", "FirmwareRevision=2.0");
+            var progress = new List<int>();
+            bool installed = false;
+            var deviceManager = new DeviceManager(context);
+            deviceManager.PopulateDevices();
+            deviceManager.FirmwareUpdateProgressReported += (sender, e) => progress.Add(e.PercentComplete);
+            var engine = new UpdateEngine(context, deviceInfo: deviceManager);
+            using (Serve(zip, new List<string>(), out string url))
+            using (new Report(context))
+            using (var plugin = new FirmwarePlugin())
+            {
+                plugin.Initialize(engine);
+                plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" +
+                    Update("fw", "<modelNumber>7000</modelNumber><firmwareRevision>2.0</firmwareRevision>").Replace("fw.zip</downloadUrl><downloadChecksum>00", $"{url}fw.zip</downloadUrl><downloadChecksum>{Md5(zip)}") +
+                    Update("old", "<modelNumber>7000</modelNumber><firmwareRevision>1.0</firmwareRevision>") + "</body></anyRoot>");
+                Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                plugin.SetInstall(update);
+                plugin.PrepareDownloadAndInstall(dir);
+                Fetch(plugin);
+                plugin.Install(false, (interactive, rebooting, needsReboot) => installed = true);
+                Assert.True(installed);
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+            }
+
+            Environment.SetEnvironmentVariable("SYSTEMAPI_DEVICES", null);
+            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
+            Assert.Contains("\t2.0\t", File.ReadAllText(devices));
+        }
+
+        [Fact]
+        public void MsiUpdateIsInstalledThroughTheSuite()
+        {
+            string installers = Path.GetDirectoryName(typeof(EngineTests).Assembly.Location);
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "SetupExePath", Path.Combine(installers, "setup.exe"));
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.MetaSuiteKey, "Path", installers);
+            context.Registry.SetRegistryKey(true, "LaunchConditionsDir", Path.Combine(dir, "lc"));
+            context.InstallerCacheDir = Directory.CreateDirectory(Path.Combine(dir, "cache")).FullName;
+            context.Config.SetObject("Suite", "Path", Path.Combine(dir, "cache", "suite"));
+            byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{P}=2.0\n");
+            bool installed = false;
+            var plugins = new PluginManager(null);
+            var engine = new UpdateEngine(context, plugins, options: new UpdateOptions(context), resourceUtils: new ResourceUtilsBase(), installedSoftwareInfo: new Installed(new Product(P, "1.0", false, "0.0")));
+            using (Serve(zip, new List<string>(), out string url))
+            using (var report = new Report(context))
+            using (plugins)
+            {
+                context.Statistics = new UpdateStats(report);
+                var plugin = new MsiPlugin();
+                plugin.Initialize(engine);
+                plugins.AddPlugin(plugin);
+                plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" +
+                    Msi("msi", P, "2.0").Replace("msi.zip</downloadUrl><downloadChecksum>00", $"{url}msi.zip</downloadUrl><downloadChecksum>{Md5(zip)}") + "</body></anyRoot>");
+                Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                plugin.SetInstall(update);
+                engine.PrepareDownloadAndInstall();
+                Fetch(plugin);
+                plugin.StageInstall(engine.SuiteFolder, false);
+                plugin.Install(false, (interactive, rebooting, needsReboot) => installed = true);
+                Assert.True(installed);
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+                Assert.Equal("msi", Assert.Single(plugin.InstallHistory).UpdateId);
+            }
+        }
+
+        [Fact]
+        public void UpgradablePackagesAreListedAndInstalledByThePackageManager()
+        {
+            string state = Directory.CreateDirectory(Path.Combine(dir, "nipkg")).FullName;
+            string feed = Directory.CreateDirectory(Path.Combine(dir, "feed")).FullName;
+            File.WriteAllText(Path.Combine(state, "Feeds"), $"Name: main\nUri: {feed}\nupdate-service-severity: critical\n");
+            File.WriteAllText(Path.Combine(state, "Installed"), "Package: tool\nVersion: 1.0\n\nPackage: lib\nVersion: 1.0\n");
+            File.WriteAllText(Path.Combine(feed, "Packages"), "Package: tool\nVersion: 2.0\nDisplayName: Tool\nUserVisible: yes\n\nPackage: lib\nVersion: 2.0\n");
+            string nipkg = Path.Combine(dir, "nipkg.sh");
+            File.WriteAllText(nipkg, $"#!/bin/sh\necho \"$@\" > {dir}/args\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + nipkg).WaitForExit();
+            context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.NiPkgKey, "GUIExecutableFullPath", nipkg);
+            Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", state);
+            try
+            {
+                var engine = new UpdateEngine(context, packageSource: new PackageSource(context));
+                using (var plugin = new TELRAVIK.UpdateService.Plugins.Package.PackagePlugin())
+                {
+                    plugin.Initialize(engine);
+                    Assert.Equal(DownloadCatalogResult.Success, plugin.DownloadCatalog(OptionsUpdateSearchType.Critical, System.Threading.CancellationToken.None));
+                    Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
+                    Assert.Equal("tool=2.0", update.Id);
+                    plugin.SetInstall(update);
+                    plugin.Install(false, null);
+                    Assert.Equal(UpdateState.InstallationComplete, update.State);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", null);
+            }
+
+            Assert.Equal("install tool=2.0", File.ReadAllText(Path.Combine(dir, "args")).Trim());
+        }
+
+        /// <summary>
+        /// Downloads, validates and unpacks what the plugin was asked to install.
+        /// </summary>
+        private static void Fetch(TELRAVIK.UpdateService.Plugins.Base.Plugin plugin)
+        {
+            using (var done = new System.Threading.AutoResetEvent(false))
+            {
+                plugin.Download(() => done.Set());
+                Assert.True(done.WaitOne(30000));
+                plugin.Validate(false, pre => done.Set());
+                Assert.True(done.WaitOne(30000));
+                plugin.Uncompress(() => done.Set());
+                Assert.True(done.WaitOne(30000));
+            }
+        }
+
+        /// <summary>
+        /// A download server on this machine that answers every request with the same file.
+        /// </summary>
+        private static HttpListener Serve(byte[] file, List<string> requested, out string url)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            AsyncCallback serve = null;
+            serve = ar =>
+            {
+                try
+                {
+                    HttpListenerContext call = server.EndGetContext(ar);
+                    requested.Add(call.Request.Url.AbsolutePath);
+                    call.Response.OutputStream.Write(file, 0, file.Length);
+                    call.Response.Close();
+                    server.BeginGetContext(serve, null);
+                }
+                catch (Exception) when (!server.IsListening)
+                {
+                    // The test is over and the server closed.
+                }
+            };
+            server.BeginGetContext(serve, null);
+            return server;
+        }
+
+        /// <summary>
+        /// Installed software as MIFSystemUtility would list it.
+        /// </summary>
+        private class Installed : InstalledSoftwareInfo
+        {
+            public Installed(params Product[] products)
+            {
+                foreach (Product product in products)
+                {
+                    AddProduct(product);
+                }
+            }
+        }
+    }
+}
