@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.UpdatePresentation;
@@ -99,13 +101,22 @@ namespace TELRAVIK.UpdateService.Start
 
         public void RunMainWindow(RelaunchLocation? location, bool showSplashScreen, OptionsUpdateSearchType initialSearchType, StartupCheckType startupCheckType)
         {
-            if (showSplashScreen)
-            {
-                FrmSplashScreen.ShowSplashScreen(presenter);
-            }
-
             using (var window = new MainWindow(presenter, location, initialSearchType, startupCheckType))
             {
+                // The splash runs on a thread of its own. Under Mono, libgdiplus draws text wrongly (or fails)
+                // when two threads draw at once, and the thread that makes the first control receives what the
+                // first check posts back: the window is built first, and the splash closed before it shows.
+                if (showSplashScreen)
+                {
+                    FrmSplashScreen.ShowSplashScreen(presenter);
+                    Thread.Sleep(1500);
+                    FrmSplashScreen.HideSplashScreen();
+                    while (Application.OpenForms.OfType<FrmSplashScreen>().Any())
+                    {
+                        Thread.Sleep(50);
+                    }
+                }
+
                 Application.Run(window);
             }
         }
