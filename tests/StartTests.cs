@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Program = TELRAVIK.UpdateService.Program;
+using TELRAVIK.UpdateService.Common;
+using TELRAVIK.UpdateService.Start;
+using TELRAVIK.UpdateService.UpdatePresentation;
+using TELRAVIK.UpdateService.UpdateView;
+using UpdateWebServer = UpdateServer.UpdateWebServer;
+using Windows.UI.Notifications;
+using Xunit;
+using static Tests.UpdateTestHelpers;
+
+namespace Tests
+{
+    /// <summary>
+    /// The update program (issue 10) as Main composes it, on the settings the start script seeds, against the
+    /// update-server stand-in; the window is driven through its presenter on the program's thread.
+    /// </summary>
+    [Collection("UpdateService registry")]
+    public class StartTests : IDisposable
+    {
+        private const string InstalledCode = "{2C7E0A51-9B34-4F1D-8E62-7A0B3D5C9F10}";
+
+        /// <summary>
+        /// Mono posts every WinForms continuation to the thread that made the first control: one thread runs
+        /// each program start in turn.
+        /// </summary>
+        private static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+        private readonly UpdateWebServer server;
+
+        static StartTests()
+        {
+            var thread = new Thread(() =>
+            {
+                foreach (Action work in UiWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
+        public StartTests()
+        {
+            byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{InstalledCode}=2.0\n");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "installed.txt"), $"product\tInstalled\t{{3F0C2B77-1E5A-4C08-9D41-6B2E8A7F0C35}}\t1.0\t\t{InstalledCode}\t1.0\n");
+            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", Path.Combine(dir, "installed.txt"));
+            Environment.SetEnvironmentVariable("NIWSRP_LOG", Path.Combine(dir, "report.log"));
+            server = Serve(dir, ServedMsi("fix", InstalledCode, "2.0").Replace("<critical>false", "<critical>true").Replace("<downloadChecksum>00", "<downloadChecksum>" + Md5(zip)));
+            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), zip);
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                engine.DeleteUpdateServiceSavedState();
+            }
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", null);
+            Environment.SetEnvironmentVariable("NIWSRP_LOG", null);
+            Directory.Delete(dir, true);
+        }
+
+        private static Task OnUiThread(Action action)
+        {
+            var done = new TaskCompletionSource<bool>();
+            UiWork.Add(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
+        }
+
+        private static T WaitFor<T>(Func<T> find) where T : class
+        {
+            for (int i = 0; i < 600; i++)
+            {
+                T found = find();
+                if (found != null)
+                {
+                    return found;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            throw new TimeoutException();
+        }
+
+        /// <summary>
+        /// Starts the program with these arguments and waits for its window to list the update <paramref name="id"/>.
+        /// </summary>
+        private static (Task Main, MainWindow Window, IUpdateServicePresenter Presenter) Open(string id, params string[] args)
+        {
+            Task main = OnUiThread(() => Program.Main(args));
+            MainWindow window = WaitFor(() => Application.OpenForms.OfType<MainWindow>().FirstOrDefault());
+            var presenter = (IUpdateServicePresenter)window.Invoke(new Func<object>(() => window.Controls.OfType<UpdateServiceWindow>().Single().Presenter));
+            WaitFor(() => (bool)window.Invoke(new Func<object>(() => presenter.ListOfUpdatesPresenter.AreUpdatesDisplayed() && presenter.Engine.GetUpdate(id) != null)) ? window : null);
+            return (main, window, presenter);
+        }
+
+        private static void Close((Task Main, MainWindow Window, IUpdateServicePresenter Presenter) program)
+        {
+            if (!program.Main.IsCompleted)
+            {
+                program.Window.BeginInvoke(new Action(program.Window.Close));
+            }
+
+            Assert.True(program.Main.Wait(30000));
+        }
+
+        [Fact]
+        public void WindowChecksListsTheUpdateAndSavesItsLayoutOnClose()
+        {
+            var program = Open("fix");
+            Close(program);
+            Assert.Contains("[MainWindow]", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
+        }
+
+        [Fact]
+        public void SelectedCriticalUpdateIsInstalled()
+        {
+            var program = Open("fix", "-recheck");
+            program.Window.Invoke(new Action(() =>
+            {
+                program.Presenter.Engine.Context.CurrentUpdateServiceExe = "true";
+                program.Presenter.SelectAllCriticalPressed();
+                program.Presenter.InstallPressed();
+            }));
+            WaitFor(() => File.ReadAllText(Path.Combine(dir, "installed.txt")).Contains(InstalledCode + "\t2.0") ? dir : null);
+            Close(program);
+        }
+
+        [Fact]
+        public void ClickedToastOpensTheWindow()
+        {
+            UpdatesAvailableAction action = UpdatesAvailableAction.None;
+            Task toast = OnUiThread(() => action = new UpdateServiceStarterView(null).DisplayToast(1, 2, null));
+            ToastWindow window = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
+            window.Invoke(new Action(window.ClickToast));
+            Assert.True(toast.Wait(30000));
+            Assert.Equal(UpdatesAvailableAction.OpenUI, action);
+        }
+    }
+}
