@@ -9,7 +9,7 @@ namespace TELRAVIK.UpdateService.UpdateView.Dialogs
 {
     /// <summary>
     /// The preferences: the scheduled check (on or off, day and hour) and whether updates are only downloaded.
-    /// OK stores them in the engine's options and schedules the background check accordingly.
+    /// After OK, ShowDialog stores them in the engine's options and schedules the background check accordingly.
     /// </summary>
     public class UpdateOptionsDialog : XtraForm
     {
@@ -17,6 +17,7 @@ namespace TELRAVIK.UpdateService.UpdateView.Dialogs
         private readonly ComboBox day = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DataSource = Enum.GetValues(typeof(OptionsScheduleDay)) };
         private readonly NumericUpDown hour = new NumericUpDown { Minimum = 0, Maximum = 23, Width = 50 };
         private readonly CheckBox downloadOnly = new CheckBox { Text = Resources.Options_DownloadOnly, AutoSize = true };
+        private readonly Action save;
 
         public UpdateOptionsDialog(IUpdateEngine engine, IBackgroundChecker backgroundChecker)
         {
@@ -43,7 +44,7 @@ namespace TELRAVIK.UpdateService.UpdateView.Dialogs
             Load += (s, e) => day.SelectedItem = options.ScheduleDay;
             hour.Value = Math.Max(0, Math.Min(23, options.ScheduleHour));
             downloadOnly.Checked = options.DownloadMode == OptionsDownloadMode.DownloadOnly;
-            ok.Click += (s, e) =>
+            save = () =>
             {
                 options.ScheduledChecking = scheduled.Checked;
                 options.ScheduleDay = (OptionsScheduleDay)day.SelectedItem;
@@ -51,6 +52,20 @@ namespace TELRAVIK.UpdateService.UpdateView.Dialogs
                 options.DownloadMode = downloadOnly.Checked ? OptionsDownloadMode.DownloadOnly : OptionsDownloadMode.DownloadAndInstall;
                 backgroundChecker.ScheduleBackgroundChecking(options.ScheduledChecking, options.ScheduleDay, options.ScheduleHour);
             };
+        }
+
+        /// <summary>
+        /// Shows the dialog; after OK stores the options and schedules the check, so that a failure reaches the caller.
+        /// </summary>
+        public new DialogResult ShowDialog()
+        {
+            DialogResult result = base.ShowDialog();
+            if (result == DialogResult.OK)
+            {
+                save();
+            }
+
+            return result;
         }
     }
 }
