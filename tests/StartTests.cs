@@ -10,6 +10,7 @@ using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.Start;
 using TELRAVIK.UpdateService.UpdatePresentation;
 using TELRAVIK.UpdateService.UpdateView;
+using TELRAVIK.UpdateService.UpdateView.Dialogs;
 using UpdateWebServer = UpdateServer.UpdateWebServer;
 using Windows.UI.Notifications;
 using Xunit;
@@ -147,6 +148,26 @@ namespace Tests
             }));
             WaitFor(() => File.ReadAllText(Path.Combine(dir, "installed.txt")).Contains(InstalledCode + "\t2.0") ? dir : null);
             Close(program);
+        }
+
+        /// <summary>
+        /// OK stores the options, then the Task Scheduler, which cannot start under Mono, fails: the code's own error shows.
+        /// </summary>
+        [Fact]
+        public void PreferencesAreSavedAndTheSchedulersFailureShowsItsError()
+        {
+            var program = Open("fix", "-recheck");
+            program.Window.BeginInvoke(new Action(program.Presenter.DisplayOptionsDialog));
+            UpdateOptionsDialog dialog = WaitFor(() => Application.OpenForms.OfType<UpdateOptionsDialog>().FirstOrDefault());
+            dialog.Invoke(new Action(() =>
+            {
+                dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<CheckBox>()).Last().Checked = true;
+                ((Button)dialog.AcceptButton).PerformClick();
+            }));
+            MessageBoxDialog error = WaitFor(() => Application.OpenForms.OfType<MessageBoxDialog>().FirstOrDefault());
+            error.Invoke(new Action(error.Close));
+            Close(program);
+            Assert.Contains("DownloadMode=DownloadOnly", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
         }
 
         [Fact]
