@@ -135,7 +135,7 @@ namespace Tests
         /// otherwise the server is down.
         /// </summary>
         [Theory]
-        [InlineData("", "RunMainWindow(,True,CheckForCriticalAndInformational,CheckForUpdates)")]
+        [InlineData("", "RunMainWindow(,True,Critical,CheckForUpdates)")]
         [InlineData("-checkForAll -uacRelaunch", "RunMainWindow(,True,All,CheckForUpdates)")]
         [InlineData("-goto OptionsDialog", "RunMainWindow(OptionsDialog,False")]
         [InlineData("-newInstallAsk -silent 1 -newInstall -recheck", "ScheduleBackgroundChecking(True")]
@@ -144,7 +144,7 @@ namespace Tests
         [InlineData("-newInstall -rebootRequired 1 -startupTask", "Startup:newInstall")]
         [InlineData("-autoSelfUpdate X -autoInstall a", "Selected:X RunMainWindow(,False", true)]
         [InlineData("-autoInstall a,,b -recheck", "Selected:a|b RunMainWindow(,False", true)]
-        [InlineData("-recheck -c", "RunMainWindow(,False,CheckForCriticalAndInformational,CheckForUpdates)")]
+        [InlineData("-recheck -c", "RunMainWindow(,False,Critical,CheckForUpdates)")]
         [InlineData("-c -startupTask", "Startup:FirstPeriodicFailure Startup:NextPeriodicFailureWarning")]
         [InlineData("-startupTask", "ActivateSavedPackages")]
         public void StarterDispatchesEachMode(string args, string expected, bool cached = false)
