@@ -45,7 +45,7 @@ namespace TELRAVIK.UpdateService.Start
 
         public UpdatesAvailableAction DisplayToast(int newUpdates, int totalUpdates, string customMessage)
         {
-            return Toast(customMessage ?? $"{newUpdates} new updates are available ({totalUpdates} in all). Click here to review them.");
+            return Toast(!string.IsNullOrEmpty(customMessage) ? customMessage : $"{newUpdates} new updates are available ({totalUpdates} in all). Click here to review them.");
         }
 
         public UpdatesAvailableAction DisplayToastError(int daysSinceLastSuccess, out bool continueAlerting)
