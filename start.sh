@@ -2,7 +2,7 @@
 # Starts the update program (001-006, 008, 009) on this machine's stand-ins: builds what is missing, serves the
 # sample catalog (sample/) with the update-server stand-in, seeds the program's settings in a registry of its own
 # under out/start, and opens the window (under Xvfb when there is no display). Arguments go to the program.
-# The server stops when the program ends.
+# The server stops when the program (and any instance it started) ends.
 set -euo pipefail
 cd "$(dirname "$0")"
 [ -e out/TELRAVIK.UpdateService.exe ] || ./build.sh
@@ -36,4 +36,8 @@ seed "metasuite" "$(value SetupExePath "$root/out/setup.exe")$(value Path "$root
 export MIFSYSTEMUTILITY_DB=$state/installed.txt NIWSRP_LOG=$state/report.log XDG_DATA_HOME=$state/home MONO_IOMAP=all
 display=()
 [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
-"${display[@]}" mono out/TELRAVIK.UpdateService.exe "$@"
+"${display[@]}" mono "$root/out/TELRAVIK.UpdateService.exe" "$@"
+# The program starts itself again (-recheck after an install): the server stays until the last one ends.
+while pgrep -f "$root/out/TELRAVIK.UpdateService.exe" > /dev/null; do
+    sleep 1
+done
