@@ -118,6 +118,27 @@ namespace Tests
             return (main, window, presenter);
         }
 
+        /// <summary>
+        /// Waits for the modal dialog, then acts on it until it has closed (an act before its loop runs is lost).
+        /// </summary>
+        private static void Answer<T>(Action<T> act) where T : Form
+        {
+            T dialog = WaitFor(() => Application.OpenForms.OfType<T>().FirstOrDefault());
+            WaitFor(() =>
+            {
+                try
+                {
+                    dialog.Invoke(new Action(() => act(dialog)));
+                    Thread.Sleep(200);
+                }
+                catch (Exception e) when (e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                }
+
+                return Application.OpenForms.OfType<T>().Any() ? null : dialog;
+            });
+        }
+
         private static void Close((Task Main, MainWindow Window, IUpdateServicePresenter Presenter) program)
         {
             if (!program.Main.IsCompleted)
@@ -128,12 +149,18 @@ namespace Tests
             Assert.True(program.Main.Wait(30000));
         }
 
+        /// <summary>
+        /// With -log (a relative path, as a leading '/' reads as an option) the log holds the check.
+        /// </summary>
         [Fact]
-        public void WindowChecksListsTheUpdateAndSavesItsLayoutOnClose()
+        public void WindowChecksListsTheUpdateLogsAndSavesItsLayoutOnClose()
         {
-            var program = Open("fix");
+            string log = Path.GetFileName(dir) + ".log";
+            var program = Open("fix", "-log", log);
             Close(program);
             Assert.Contains("[MainWindow]", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
+            Assert.Contains("UpdateEngine.CheckForUpdates: Committing", File.ReadAllText(log));
+            File.Delete(log);
         }
 
         [Fact]
@@ -158,14 +185,12 @@ namespace Tests
         {
             var program = Open("fix", "-recheck");
             program.Window.BeginInvoke(new Action(program.Presenter.DisplayOptionsDialog));
-            UpdateOptionsDialog dialog = WaitFor(() => Application.OpenForms.OfType<UpdateOptionsDialog>().FirstOrDefault());
-            dialog.Invoke(new Action(() =>
+            Answer<UpdateOptionsDialog>(dialog =>
             {
                 dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<CheckBox>()).Last().Checked = true;
                 ((Button)dialog.AcceptButton).PerformClick();
-            }));
-            MessageBoxDialog error = WaitFor(() => Application.OpenForms.OfType<MessageBoxDialog>().FirstOrDefault());
-            error.Invoke(new Action(error.Close));
+            });
+            Answer<MessageBoxDialog>(error => error.Close());
             Close(program);
             Assert.Contains("DownloadMode=DownloadOnly", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
         }
