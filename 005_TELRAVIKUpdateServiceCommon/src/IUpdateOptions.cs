@@ -20,7 +20,7 @@ namespace TELRAVIK.UpdateService.Common
         Decoupled = 3,
         DownloadAndInstall = Install,
         DownloadOnly = Save,
-        WhenInstalling = 4,
+        WhenInstalling = Save,
         Never = 5,
     }
 
