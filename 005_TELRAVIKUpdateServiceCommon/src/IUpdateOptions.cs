@@ -20,7 +20,7 @@ namespace TELRAVIK.UpdateService.Common
         Decoupled = 3,
         DownloadAndInstall = Install,
         DownloadOnly = Save,
-        WhenInstalling = 4,
+        WhenInstalling = Save,
         Never = 5,
     }
 
@@ -88,10 +88,10 @@ namespace TELRAVIK.UpdateService.Common
         None = 3,
         AskBeforeCheckingForUpdates = 4,
         CheckForAll = All,
-        CheckForCriticalAndInformational = 5,
+        CheckForCriticalAndInformational = Critical,
         Drivers = 6,
         DriversAndInstalled = 7,
-        FromWeb = 8,
+        FromWeb = NonCritical,
         Normal = 9,
         Software = 10,
         SoftwareAndInstalled = 11,
