@@ -24,13 +24,55 @@ namespace Tests
     /// grouped and pre-selected, the selection commands, the description panel and the export. The engine is a
     /// double that answers the updates of a catalog parsed by the common library.
     /// </summary>
-    public class ViewTests : IDisposable
+    public class ViewTests : IDisposable, IClassFixture<ViewTests.UiThread>
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "views-" + Guid.NewGuid().ToString("N"));
+        private readonly UiThread ui;
 
-        public ViewTests()
+        public ViewTests(UiThread ui)
         {
+            this.ui = ui;
             Directory.CreateDirectory(dir);
+        }
+
+        /// <summary>
+        /// One STA thread with a message loop for every window of these tests (Mono's WinForms keeps to one UI thread),
+        /// ended after the last test.
+        /// </summary>
+        public sealed class UiThread : IDisposable
+        {
+            private readonly Thread thread;
+            private volatile bool stopping;
+
+            public UiThread()
+            {
+                var ready = new ManualResetEventSlim();
+                thread = new Thread(() =>
+                {
+                    Marshal = new Control();
+                    Marshal.CreateControl();
+                    ready.Set();
+                    // Mono's loop also ends when the window of a test closes: start it again for the next one.
+                    while (!stopping)
+                    {
+                        Application.Run();
+                    }
+                    Marshal.Dispose();
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.IsBackground = true;
+                thread.Start();
+                ready.Wait();
+            }
+
+            public Control Marshal { get; private set; }
+
+            public void Dispose()
+            {
+                stopping = true;
+                Marshal.BeginInvoke(new Action(Application.ExitThread));
+                thread.Join(TimeSpan.FromSeconds(10));
+            }
         }
 
         public void Dispose()
@@ -102,31 +144,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// One STA thread with a message loop for every window of these tests (Mono's WinForms keeps to one UI thread).
-        /// </summary>
-        private static readonly Lazy<Control> UiThread = new Lazy<Control>(() =>
-        {
-            Control marshal = null;
-            var ready = new ManualResetEventSlim();
-            var thread = new Thread(() =>
-            {
-                marshal = new Control();
-                marshal.CreateControl();
-                ready.Set();
-                // Mono's loop also ends when the window of a test closes: start it again for the next one.
-                while (true)
-                {
-                    Application.Run();
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            ready.Wait();
-            return marshal;
-        });
-
-        /// <summary>
         /// Opens the main window on the UI thread, checks for updates through the presenter and runs the job on the
         /// window with the list shown.
         /// </summary>
@@ -134,7 +151,7 @@ namespace Tests
         {
             Exception failure = null;
             var done = new ManualResetEventSlim();
-            UiThread.Value.BeginInvoke(new Action(async () =>
+            ui.Marshal.BeginInvoke(new Action(async () =>
             {
                 var context = new Context(null) { Logger = new Logger(), Config = new AstIniFile(Path.Combine(dir, "config.ini"), null) };
                 var values = new Dictionary<string, object>
