@@ -43,7 +43,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
 
         void DisplayHelp(string page);
         void DisplayOptionsDialog();
-        void DisplayAboutBox(DateTime lastUpdateDate, DateTime lastInstallDate);
+        void DisplayAboutBox(DateTime lastCheckDate, DateTime lastUpdateDate);
         void HideUpdateService();
         void ShowUpdateService();
         void SelectAllCriticalUpdates();

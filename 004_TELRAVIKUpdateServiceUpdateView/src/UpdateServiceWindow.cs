@@ -420,14 +420,14 @@ namespace TELRAVIK.UpdateService.UpdateView
         /// Launch the about box
         /// </summary>
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "The exception will be logged and reported.")]
-        public void DisplayAboutBox(DateTime lastUpdateDate, DateTime lastInstallDate)
+        public void DisplayAboutBox(DateTime lastCheckDate, DateTime lastUpdateDate)
         {
             try
             {
                 using (UpdateServiceAboutBox dialog = new UpdateServiceAboutBox(Presenter.Engine.Context))
                 {
-                    dialog.LastUpdateDate = lastUpdateDate;
-                    dialog.LastInstallDate = lastInstallDate;
+                    dialog.LastCheckDate = lastCheckDate;
+                    dialog.LastInstallDate = lastUpdateDate;
                     dialog.ShowDialog();
                 }
             }

@@ -35,14 +35,14 @@ namespace TELRAVIK.UpdateService.UpdateView.Dialogs
                     + Environment.NewLine + StringUtils.FormatLocal(Resources.Copyright, 2018)
             });
             Controls.Add(buttons);
-            Load += (s, e) => dates.Text = StringUtils.FormatLocal(Resources.About_LastCheck, DateText(LastUpdateDate))
+            Load += (s, e) => dates.Text = StringUtils.FormatLocal(Resources.About_LastCheck, DateText(LastCheckDate))
                 + Environment.NewLine + StringUtils.FormatLocal(Resources.About_LastInstall, DateText(LastInstallDate));
         }
 
         /// <summary>
         /// When updates were last checked for.
         /// </summary>
-        public DateTime LastUpdateDate { get; set; }
+        public DateTime LastCheckDate { get; set; }
 
         /// <summary>
         /// When updates were last installed.
