@@ -7,11 +7,9 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH=$(mktemp -d)
 trap 'rm -rf "$MONO_REGISTRY_PATH"' EXIT
-# The runner runs beside the tests with the legacy unhandled-exception policy, as the update program
-# does: under Mono, a Task Scheduler service that failed to start throws again from its finalizer.
+# The runner runs beside the tests.
 runner="$packages/xunit.runner.console/2.9.3/tools/net48"
-cp "$runner/xunit.console.exe" "$runner/xunit.runner."*.dll out/
-sed 's|<runtime>|<runtime><legacyUnhandledExceptionPolicy enabled="1" />|' "$runner/xunit.console.exe.config" > out/xunit.console.exe.config
+cp "$runner/xunit.console.exe"* "$runner/xunit.runner."*.dll out/
 rm -f out/TestResults*.xml
 # Mono's WinForms posts every continuation to the thread that made the first control, so the tests
 # that drive windows run each in a process of their own; extra arguments run once as given.

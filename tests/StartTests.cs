@@ -111,7 +111,11 @@ namespace Tests
         /// </summary>
         private static (Task Main, MainWindow Window, IUpdateServicePresenter Presenter) Open(string id, params string[] args)
         {
-            Task main = OnUiThread(() => Program.Main(args));
+            return Listed(OnUiThread(() => Program.Main(args)), id);
+        }
+
+        private static (Task Main, MainWindow Window, IUpdateServicePresenter Presenter) Listed(Task main, string id)
+        {
             MainWindow window = WaitFor(() => Application.OpenForms.OfType<MainWindow>().FirstOrDefault());
             var presenter = (IUpdateServicePresenter)window.Invoke(new Func<object>(() => window.Controls.OfType<UpdateServiceWindow>().Single().Presenter));
             WaitFor(() => (bool)window.Invoke(new Func<object>(() => presenter.ListOfUpdatesPresenter.AreUpdatesDisplayed() && presenter.Engine.GetUpdate(id) != null)) ? window : null);
@@ -178,32 +182,38 @@ namespace Tests
         }
 
         /// <summary>
-        /// OK stores the options, then the Task Scheduler, which cannot start under Mono, fails: the code's own error shows.
+        /// OK stores the options, then schedules the weekly check: the Task Scheduler stand-in takes no task, and the
+        /// code reports its own error.
         /// </summary>
         [Fact]
-        public void PreferencesAreSavedAndTheSchedulersFailureShowsItsError()
+        public void PreferencesAreSavedAndTheSchedulersRefusalIsReported()
         {
             var program = Open("fix", "-recheck");
             program.Window.BeginInvoke(new Action(program.Presenter.DisplayOptionsDialog));
             Answer<UpdateOptionsDialog>(dialog =>
             {
-                dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<CheckBox>()).Last().Checked = true;
+                foreach (CheckBox option in dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<CheckBox>()))
+                {
+                    option.Checked = true; // the weekly check and download only
+                }
                 ((Button)dialog.AcceptButton).PerformClick();
             });
-            Answer<MessageBoxDialog>(error => error.Close());
             Close(program);
             Assert.Contains("DownloadMode=DownloadOnly", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
+            Assert.Contains("Error publishing scheduled task", File.ReadAllText(Path.Combine(dir, "report.log")));
         }
 
+        /// <summary>
+        /// The scheduled task's silent check finds the critical update and toasts it; clicking the toast opens the
+        /// window.
+        /// </summary>
         [Fact]
-        public void ClickedToastOpensTheWindow()
+        public void ScheduledCheckToastsAndTheClickedToastOpensTheWindow()
         {
-            UpdatesAvailableAction action = UpdatesAvailableAction.None;
-            Task toast = OnUiThread(() => action = new UpdateServiceStarterView(null).DisplayToast(1, 2, null));
-            ToastWindow window = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
-            window.Invoke(new Action(window.ClickToast));
-            Assert.True(toast.Wait(30000));
-            Assert.Equal(UpdatesAvailableAction.OpenUI, action);
+            Task main = OnUiThread(() => Program.Main(new[] { "-checkForUpdates", "-task" }));
+            ToastWindow toast = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
+            toast.Invoke(new Action(toast.ClickToast));
+            Close(Listed(main, "fix"));
         }
     }
 }

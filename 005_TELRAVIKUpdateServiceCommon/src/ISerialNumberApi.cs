@@ -55,15 +55,16 @@ namespace TELRAVIK.UpdateService.Common
         /// No SSP is needed.
         /// </summary>
         NotRequired = 4,
-        EXPIRED = 5,
-        INVALID = 6,
-        IN_PROGRESS = 7,
-        NotFound = 8,
-        NotReachableReserveLocked = 9,
-        ReachableSasEligible = 10,
-        SSP_NOT_REQUIRED = 11,
-        Unknown = 12,
-        VALID = 13,
+        // The names the engine (006) and the presenters (003, 004) use for the same states.
+        VALID = Active,
+        INVALID = NotActive,
+        EXPIRED = Expired,
+        IN_PROGRESS = Undetermined,
+        Unknown = Undetermined,
+        SSP_NOT_REQUIRED = NotRequired,
+        NotFound = NotActive,
+        ReachableSasEligible = Active,
+        NotReachableReserveLocked = NotRequired,
     }
 
     /// <summary>
