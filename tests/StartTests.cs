@@ -167,6 +167,24 @@ namespace Tests
             File.Delete(log);
         }
 
+        /// <summary>
+        /// The "Expand to check for more updates" group stays collapsed; expanding it checks for the other updates.
+        /// </summary>
+        [Fact]
+        public void ExpandingThePlaceholderChecksForTheOtherUpdates()
+        {
+            var program = Open("fix");
+            program.Window.Invoke(new Action(() =>
+            {
+                var grid = ViewTests.Grid(program.Window.Controls.OfType<UpdateServiceWindow>().Single());
+                int placeholder = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle).Last();
+                Assert.True(grid.IsGroupRow(placeholder));
+                grid.ExpandGroupRow(placeholder);
+            }));
+            WaitFor(() => program.Presenter.Engine.LastSuccessfulCheckType == OptionsUpdateSearchType.FromWeb ? dir : null);
+            Close(program);
+        }
+
         [Fact]
         public void SelectedCriticalUpdateIsInstalled()
         {

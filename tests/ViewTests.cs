@@ -193,7 +193,7 @@ namespace Tests
             }
         }
 
-        private static GridView Grid(UpdateServiceWindow window)
+        internal static GridView Grid(UpdateServiceWindow window)
         {
             return Field<GridView>(Field<UsXtraGridView>(Field<UsXtraGridPage>(window, "usXtraGridPage"), "usXtraGridView1"), "gridView");
         }
@@ -222,7 +222,7 @@ namespace Tests
                 Assert.Equal(
                     "Critical Updates (3)\n Drivers\n  [ ] Driver Fix 1.0\n  [x] Driver Urgent 1.0\n Run-Time Engines\n  [ ] Runtime Fix 1.0\n" +
                     "Patches (1)\n Modules\n  [ ] Module Patch 1.0\n" +
-                    "Other Updates (1)\n Toolkits\n  [ ] Toolkit Two 1.0\nOther Updates\n \n  Expand to check for more updates",
+                    "Other Updates (1)\n Toolkits\n  [ ] Toolkit Two 1.0\nOther Updates",
                     Outline(Grid(window)));
                 Assert.Equal("1 item selected, 3 MB\r\nA restart may be required.".Replace("\r\n", Environment.NewLine),
                     Field<Control>(window, "selectedItemStatusLabel").Text);
@@ -256,7 +256,7 @@ namespace Tests
                 var grid = Grid(window);
                 var description = Field<UsXtraUpdateDescription>(Field<UsXtraGridPage>(window, "usXtraGridPage"), "usXtraUpdateDescription1");
                 int handle = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle)
-                    .First(h => (grid.GetRow(h) as DisplayUpdate)?.DisplayTitle == "Module Patch 1.0");
+                    .First(h => grid.IsDataRow(h) && ((DisplayUpdate)grid.GetRow(h)).DisplayTitle == "Module Patch 1.0");
                 grid.FocusedRowHandle = handle;
                 Assert.Equal("Module Patch 1.0", Field<Control>(description, "titleLabelControl").Text);
                 Assert.Equal("What Module Patch brings.", Field<Control>(description, "descriptionLabelControl").Text);
