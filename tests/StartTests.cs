@@ -200,6 +200,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// A download whose checksum does not match the catalog's shows the checksum error, not a network error.
+        /// </summary>
+        [Fact]
+        public void DownloadWithAnotherChecksumShowsTheChecksumError()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), Zip("nidist.id", "[Volume Id]\n"));
+            var program = Open("fix", "-recheck");
+            var window = (UpdateServiceWindow)program.Window.Invoke(new Func<object>(() =>
+            {
+                program.Presenter.SelectAllCriticalPressed();
+                program.Presenter.InstallPressed();
+                return program.Window.Controls.OfType<UpdateServiceWindow>().Single();
+            }));
+            WaitFor(() => window.CurrentlyDisplayedUserNotification == UserNotificationType.ChecksumError ? window : null);
+            program.Window.BeginInvoke(new Action(program.Window.Close));
+            // Closing asks before it leaves the unfinished install: OK closes.
+            Answer<MessageBoxDialog>(box => box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>())
+                .First(b => b.DialogResult != DialogResult.Cancel).PerformClick());
+            Close(program);
+        }
+
+        /// <summary>
         /// OK stores the options, then schedules the weekly check: the Task Scheduler stand-in takes no task, and the
         /// code reports its own error.
         /// </summary>
