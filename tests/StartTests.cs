@@ -200,6 +200,25 @@ namespace Tests
         }
 
         /// <summary>
+        /// -autoInstall (what the program passes to itself when it relaunches elevated) loads the saved check and
+        /// installs the named updates when the window shows. (The program then starts itself again with -recheck: here
+        /// that is the test runner, which ends at once.)
+        /// </summary>
+        [Fact]
+        public void AutoInstallInstallsTheNamedUpdatesOfTheSavedCheck()
+        {
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+                engine.SaveUpdateServiceState();
+            }
+
+            Task main = OnUiThread(() => Program.Main(new[] { "-autoInstall", "fix" }));
+            WaitFor(() => File.ReadAllText(Path.Combine(dir, "installed.txt")).Contains(InstalledCode + "\t2.0") ? dir : null);
+            Assert.True(main.Wait(30000));
+        }
+
+        /// <summary>
         /// A download whose checksum does not match the catalog's shows the checksum error, not a network error.
         /// </summary>
         [Fact]
