@@ -200,6 +200,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// -startupTask runs a scheduled check that was missed (its saved time has passed): silently, then the toast.
+        /// </summary>
+        [Fact]
+        public void StartupTaskRunsTheMissedScheduledCheck()
+        {
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                engine.Options.NextScheduledCheck = DateTime.Now.AddDays(-1);
+            }
+
+            Task main = OnUiThread(() => Program.Main(new[] { "-startupTask" }));
+            ToastWindow toast = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
+            toast.Invoke(new Action(toast.Close));
+            Assert.True(main.Wait(30000));
+        }
+
+        /// <summary>
         /// -autoInstall (what the program passes to itself when it relaunches elevated) loads the saved check and
         /// installs the named updates when the window shows. (The program then starts itself again with -recheck: here
         /// that is the test runner, which ends at once.)
