@@ -5,12 +5,17 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraLayout;
+using DevExpress.XtraLayout.Utils;
 using Program = TELRAVIK.UpdateService.Program;
 using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.Start;
 using TELRAVIK.UpdateService.UpdatePresentation;
 using TELRAVIK.UpdateService.UpdateView;
 using TELRAVIK.UpdateService.UpdateView.Dialogs;
+using TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl;
 using UpdateWebServer = UpdateServer.UpdateWebServer;
 using Windows.UI.Notifications;
 using Xunit;
@@ -200,6 +205,48 @@ namespace Tests
         }
 
         /// <summary>
+        /// "Hide this update" in the description keeps the update out of the list from the next check on ("1 update is
+        /// hidden"); -showHiddenUpdates lists it again.
+        /// </summary>
+        [Fact]
+        public void HiddenUpdateIsLeftOutUntilHiddenUpdatesAreShown()
+        {
+            var program = Open("fix");
+            program.Window.Invoke(new Action(() =>
+            {
+                var page = ViewTests.Field<UsXtraGridPage>(program.Window.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage");
+                var grid = ViewTests.Field<GridView>(ViewTests.Field<UsXtraGridView>(page, "usXtraGridView1"), "gridView");
+                grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle).First(grid.IsDataRow);
+                var description = ViewTests.Field<UsXtraUpdateDescription>(page, "usXtraUpdateDescription1");
+                ViewTests.Field<CheckEdit>(description, "doNotShowCheckEdit").Checked = true;
+            }));
+            Close(program);
+
+            Task main = OnUiThread(() => Program.Main(new[] { "-recheck" }));
+            MainWindow shown = WaitFor(() => Application.OpenForms.OfType<MainWindow>().FirstOrDefault());
+            WaitFor(() => (bool)shown.Invoke(new Func<object>(() => ViewTests.Field<LayoutControlItem>(ViewTests.Field<UsXtraGridPage>(
+                shown.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage"), "layoutControlItemUpdatesHidden").Visibility == LayoutVisibility.Always)) ? shown : null);
+            program = (main, shown, null);
+            Close(program);
+            Close(Open("fix", "-showHiddenUpdates"));
+        }
+
+        /// <summary>
+        /// -newInstallAsk asks whether to check every week; Yes stores that and schedules the check, which the Task
+        /// Scheduler stand-in refuses: the code reports its own error.
+        /// </summary>
+        [Fact]
+        public void NewInstallAskSetsUpTheWeeklyCheck()
+        {
+            Task main = OnUiThread(() => Program.Main(new[] { "-newInstallAsk" }));
+            Answer<MessageBoxDialog>(box => box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>())
+                .Single(b => b.DialogResult == DialogResult.Yes).PerformClick());
+            Assert.True(main.Wait(30000));
+            Assert.Contains("Scheduled=True", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
+            Assert.Contains("Error publishing scheduled task", File.ReadAllText(Path.Combine(dir, "report.log")));
+        }
+
+        /// <summary>
         /// -startupTask runs a scheduled check that was missed (its saved time has passed): silently, then the toast.
         /// </summary>
         [Fact]
@@ -214,6 +261,32 @@ namespace Tests
             ToastWindow toast = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
             toast.Invoke(new Action(toast.Close));
             Assert.True(main.Wait(30000));
+        }
+
+        /// <summary>
+        /// With download only, Install downloads, checks and unpacks the update and builds the suite in the installer
+        /// cache; opening its folder then closes the window (Windows' explorer is not here: the code reports that).
+        /// </summary>
+        [Fact]
+        public void DownloadOnlyBuildsTheSuiteAndOpeningItsFolderCloses()
+        {
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                engine.Options.DownloadMode = OptionsDownloadMode.DownloadOnly;
+            }
+
+            var program = Open("fix", "-recheck");
+            program.Window.Invoke(new Action(() =>
+            {
+                program.Presenter.SelectAllCriticalPressed();
+                program.Presenter.InstallPressed();
+            }));
+            IUpdateEngine built = program.Presenter.Engine;
+            WaitFor(() => built.AreUpdatesReadyForInstall() && File.Exists(Path.Combine(built.SuiteFolder, "nisuite.xml")) ? dir : null);
+            Assert.True(File.Exists(Path.Combine(built.SuiteFolder, "Updates", "Product fix 2.0 2.0", "nidist.id")));
+            program.Window.Invoke(new Action(program.Presenter.OpenInstallationFolder));
+            Assert.True(program.Main.Wait(30000));
+            Assert.Contains("open the suite folder", File.ReadAllText(Path.Combine(dir, "report.log")));
         }
 
         /// <summary>
@@ -255,6 +328,26 @@ namespace Tests
             Answer<MessageBoxDialog>(box => box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>())
                 .First(b => b.DialogResult != DialogResult.Cancel).PerformClick());
             Close(program);
+        }
+
+        /// <summary>
+        /// Help says that its help file is missing (there is none beside the program); About shows today's check.
+        /// </summary>
+        [Fact]
+        public void HelpSaysItsFileIsMissingAndAboutShowsTheLastCheck()
+        {
+            var program = Open("fix");
+            program.Window.BeginInvoke(new Action(program.Presenter.HelpPressed));
+            Answer<MessageBoxDialog>(box => box.Close());
+            program.Window.BeginInvoke(new Action(program.Presenter.DisplayAboutBox));
+            string dates = null;
+            Answer<UpdateServiceAboutBox>(box =>
+            {
+                dates = ViewTests.Field<Label>(box, "dates").Text;
+                box.Close();
+            });
+            Close(program);
+            Assert.Contains(DateTime.Now.ToString("d"), dates);
         }
 
         /// <summary>
