@@ -25,6 +25,7 @@ namespace TELRAVIK.UpdateService
             Application.EnableVisualStyles();
             var progress = new ProgressReport();
             using (IUpdateEngine engine = CreateEngine(new UpdateView.ResourceUtils(), progress))
+            using (engine.Logger)
             using (var singleInstance = new SingleInstance(SingleInstanceName, null, engine.Logger, engine.Report))
             {
                 var line = new CommandLine { Report = engine.Report };
