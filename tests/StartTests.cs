@@ -148,6 +148,14 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// Presses the dialog's first button that gives one of these results.
+        /// </summary>
+        private static void Press(MessageBoxDialog box, params DialogResult[] results)
+        {
+            box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()).First(b => results.Contains(b.DialogResult)).PerformClick();
+        }
+
         private static void Close((Task Main, MainWindow Window, IUpdateServicePresenter Presenter) program)
         {
             if (!program.Main.IsCompleted)
@@ -226,8 +234,7 @@ namespace Tests
             MainWindow shown = WaitFor(() => Application.OpenForms.OfType<MainWindow>().FirstOrDefault());
             WaitFor(() => (bool)shown.Invoke(new Func<object>(() => ViewTests.Field<LayoutControlItem>(ViewTests.Field<UsXtraGridPage>(
                 shown.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage"), "layoutControlItemUpdatesHidden").Visibility == LayoutVisibility.Always)) ? shown : null);
-            program = (main, shown, null);
-            Close(program);
+            Close((main, shown, null));
             Close(Open("fix", "-showHiddenUpdates"));
         }
 
@@ -239,8 +246,7 @@ namespace Tests
         public void NewInstallAskSetsUpTheWeeklyCheck()
         {
             Task main = OnUiThread(() => Program.Main(new[] { "-newInstallAsk" }));
-            Answer<MessageBoxDialog>(box => box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>())
-                .Single(b => b.DialogResult == DialogResult.Yes).PerformClick());
+            Answer<MessageBoxDialog>(box => Press(box, DialogResult.Yes));
             Assert.True(main.Wait(30000));
             Assert.Contains("Scheduled=True", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
             Assert.Contains("Error publishing scheduled task", File.ReadAllText(Path.Combine(dir, "report.log")));
@@ -324,9 +330,9 @@ namespace Tests
             }));
             WaitFor(() => window.CurrentlyDisplayedUserNotification == UserNotificationType.ChecksumError ? window : null);
             program.Window.BeginInvoke(new Action(program.Window.Close));
-            // Closing asks before it leaves the unfinished install: OK closes.
-            Answer<MessageBoxDialog>(box => box.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>())
-                .First(b => b.DialogResult != DialogResult.Cancel).PerformClick());
+            // Closing asks before it leaves the unfinished install (Yes or No while the download still winds down, else
+            // OK or Cancel): Yes and OK close.
+            Answer<MessageBoxDialog>(box => Press(box, DialogResult.OK, DialogResult.Yes));
             Close(program);
         }
 
