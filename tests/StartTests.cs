@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -181,20 +182,32 @@ namespace Tests
         }
 
         /// <summary>
-        /// The "Expand to check for more updates" group stays collapsed; expanding it checks for the other updates.
+        /// The "Expand to check for more updates" group stays collapsed; expanding it checks for the other updates and
+        /// leaves no placeholder, and File > Check for Updates then lists the critical and the other updates again.
         /// </summary>
         [Fact]
-        public void ExpandingThePlaceholderChecksForTheOtherUpdates()
+        public void ExpandingThePlaceholderChecksForTheOtherUpdatesAndARecheckKeepsBoth()
         {
+            string catalog = Path.Combine(dir, "catalog.xml");
+            File.WriteAllText(catalog, File.ReadAllText(catalog).Replace("</catalog>", ServedMsi("more") + "</catalog>"));
             var program = Open("fix");
-            program.Window.Invoke(new Action(() =>
+            var window = (UpdateServiceWindow)program.Window.Invoke(new Func<object>(() => program.Window.Controls.OfType<UpdateServiceWindow>().Single()));
+            GridView grid = null;
+            Func<string[]> rows = () => (string[])window.Invoke(new Func<object>(() => Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle)
+                .Select(handle => (DisplayUpdate)grid.GetRow(handle)).Select(row => row.IsPlaceholder ? row.PlaceholderStatus.ToString() : row.UpdateBase.Id).ToArray()));
+            window.Invoke(new Action(() =>
             {
-                var grid = ViewTests.Grid(program.Window.Controls.OfType<UpdateServiceWindow>().Single());
+                grid = ViewTests.Grid(window);
                 int placeholder = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle).Last();
                 Assert.True(grid.IsGroupRow(placeholder));
                 grid.ExpandGroupRow(placeholder);
             }));
-            WaitFor(() => program.Presenter.Engine.LastSuccessfulCheckType == OptionsUpdateSearchType.FromWeb ? dir : null);
+            WaitFor(() => rows().Contains("more") ? dir : null);
+            Assert.DoesNotContain(PlaceholderGroupStatus.ViewMore.ToString(), rows());
+
+            window.Invoke(new Action(() => typeof(UpdateServiceWindow).GetMethod("checkForUpdatesBarButtonItem_ItemClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(window, new object[] { null, null })));
+            WaitFor(() => rows().Contains("fix") && rows().Contains("more") ? dir : null);
             Close(program);
         }
 
