@@ -155,7 +155,7 @@ namespace TELRAVIK.UpdateService.Common
         UpdateService = 2,
         Components = 3,
         Inhibitor = 4,
-        LabVIEW = 5,
+        LabVIEW = UpdateService,
         MetaInstaller = 6,
     }
 
