@@ -96,9 +96,9 @@ namespace NationalInstruments.PackageManagement.Deployment
                 if (!SourceDependenciesHandler.IsPackageASourceDependency(packageMetadata))
                 {
                     ProvidedPackages.Add(packageMetadata);
-                    // EULA packages are split out so they are always exported to the pool,
+                    // License packages are split out so they are always exported to the pool,
                     // whatever the output type.
-                    if (packageMetadata.Plugin == NIPkgPlugin.EulaXml)
+                    if (packageMetadata.Plugin == NIPkgPlugin.License)
                     {
                         eulasToExport.Add(packageMetadata);
                     }

@@ -23,7 +23,8 @@ namespace NationalInstruments.PackageManagement.Core
 
     public enum NIPkgTransactionLockFlag { Write, Read }
 
-    public enum NIPkgPlugin { None, EulaXml }
+    /// <summary>License is the same plugin as EulaXml (the deployment sources name it either way).</summary>
+    public enum NIPkgPlugin { None, EulaXml, License = EulaXml }
 
     /// <summary>Add: not installed yet; Installed: replaces an older installed version; Reinstall: same version again.</summary>
     public enum NIPkgSolverTransaction { None, Add, Installed, Reinstall }
