@@ -101,6 +101,21 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public async Task AbsolutePartialOfInstalledPackagesPointsAtTheFeedThatHoldsThem()
+        {
+            File.Copy(Path.Combine(root, "available", "Packages"), Path.Combine(state, "Installed"));
+            var media = Path.Combine(root, "media");
+            using (var deployment = Deployment())
+            {
+                deployment.AddProduct(new SelfContainedProduct("Gamma Product", "second", "2", new PackageDependenciesSource(new PackageId("gamma", "2.0", "all"), SourceOutputType.AbsolutePartial)));
+                await deployment.Export(media, null, CancellationToken.None);
+            }
+
+            Assert.Equal(new[] { "gamma-eula.nipkg" }, Files(Path.Combine(media, "pool")));
+            Assert.Contains("Filename: ../../../available/delta.nipkg", File.ReadAllText(Path.Combine(media, "feeds", "gamma-absolute", "Packages")));
+        }
+
         [Theory]
         [InlineData("nipkg://store/v1/items", ProtocolController.SearchStoreItem, null, null, true)]
         [InlineData("nipkg://store/v1/item/1234/", ProtocolController.DisplayStoreItem, "1234", null, true)]

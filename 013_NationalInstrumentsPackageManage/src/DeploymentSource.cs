@@ -147,7 +147,13 @@ namespace NationalInstruments.PackageManagement.Deployment
         {
             var name = exportInfo.GenerateUniqueFeedName(GetMainPackage().PackageName + "-absolute");
             var feedPath = System.IO.Path.Combine(exportInfo.FeedsDir, name);
-            var files = packages.Select(package => System.IO.Path.Combine(package.FeedPath, package.GetAttribute("Filename", System.Globalization.CultureInfo.InvariantCulture))).ToList();
+            var files = new List<string>();
+            foreach (var package in packages)
+            {
+                // An installed package has no feed path: its file is taken from the first feed the strategies find for it.
+                var packageFeed = package.FeedPath ?? (await GetPackagesFeeds(new[] { package }, exportInfo)).First().Path;
+                files.Add(System.IO.Path.Combine(packageFeed, package.GetAttribute("Filename", System.Globalization.CultureInfo.InvariantCulture)));
+            }
             using (var request = exportInfo.PackageManager.CreateFeed(feedPath, NIPkgTransactionFlag.Default))
             {
                 await Task.Run(() => request.WaitUntilRequestCompletes());
