@@ -246,8 +246,14 @@ namespace Tests
         public void NewInstallAskSetsUpTheWeeklyCheck()
         {
             Task main = OnUiThread(() => Program.Main(new[] { "-newInstallAsk" }));
-            Answer<MessageBoxDialog>(box => Press(box, DialogResult.Yes));
+            string question = null;
+            Answer<MessageBoxDialog>(box =>
+            {
+                question = box.Controls.OfType<Label>().Single().Text;
+                Press(box, DialogResult.Yes);
+            });
             Assert.True(main.Wait(30000));
+            Assert.Equal("Check for updates every week?", question);
             Assert.Contains("Scheduled=True", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
             Assert.Contains("Error publishing scheduled task", File.ReadAllText(Path.Combine(dir, "report.log")));
         }
@@ -387,6 +393,7 @@ namespace Tests
         {
             Task main = OnUiThread(() => Program.Main(new[] { "-checkForUpdates", "-task" }));
             ToastWindow toast = WaitFor(() => Application.OpenForms.OfType<ToastWindow>().FirstOrDefault());
+            Assert.Contains("1 new updates are available (1 in all).", (string)toast.Invoke(new Func<object>(() => string.Join("|", toast.Controls.OfType<Label>().Select(l => l.Text)))));
             toast.Invoke(new Action(toast.ClickToast));
             Close(Listed(main, "fix"));
         }

@@ -35,7 +35,7 @@ namespace TELRAVIK.UpdateService.Start
 
         public void DisplayAnotherInstanceRunningMessage()
         {
-            Show("Another instance of the update service is running.");
+            Show(ResourceUtils.GetResourceString("AnotherInstanceRunning"));
         }
 
         public void DisplayNIInstallerRunningMessage()
@@ -45,58 +45,58 @@ namespace TELRAVIK.UpdateService.Start
 
         public UpdatesAvailableAction DisplayToast(int newUpdates, int totalUpdates, string customMessage)
         {
-            return Toast(!string.IsNullOrEmpty(customMessage) ? customMessage : $"{newUpdates} new updates are available ({totalUpdates} in all). Click here to review them.");
+            return Toast(!string.IsNullOrEmpty(customMessage) ? customMessage : StringUtils.FormatLocal(ResourceUtils.GetResourceString("ToastMessage"), newUpdates, totalUpdates));
         }
 
         public UpdatesAvailableAction DisplayToastError(int daysSinceLastSuccess, out bool continueAlerting)
         {
             continueAlerting = true;
-            return Toast($"The update service has not been able to check for updates for {daysSinceLastSuccess} days. Click here to open it.");
+            return Toast(StringUtils.FormatLocal(ResourceUtils.GetResourceString("ToastErrorMessage"), daysSinceLastSuccess));
         }
 
         public void DisplayUnknownErrorMessage()
         {
-            Show("An unknown error occurred. The update service will close.", AstMessageBoxIcon.Error);
+            Show(ResourceUtils.GetResourceString("UnknownErrorMessage"), AstMessageBoxIcon.Error);
         }
 
         public void DisplayUpdateServiceDisabledMessage()
         {
-            Show("Your administrator has disabled the update service.");
+            Show(ResourceUtils.GetResourceString("UpdateServiceDisabledMessage"));
         }
 
         public void DisplayInformationalOnlyMessage()
         {
-            Show("Your administrator allows only informational updates: updates are listed but not installed.");
+            Show(ResourceUtils.GetResourceString("InformationalOnlyMessage"));
         }
 
         public void DisplayCriticalOnlyMessage()
         {
-            Show("Your administrator allows only critical updates.");
+            Show(ResourceUtils.GetResourceString("CriticalOnlyMessage"));
         }
 
         public void DisplayUacDisabledMessage()
         {
-            Show("The update service needs administrator rights to install updates, and they cannot be requested on this computer.");
+            Show(ResourceUtils.GetResourceString("UacDisabledMessage"));
         }
 
         public void DisplayMD5NotAllowedMessage()
         {
-            Show("This computer does not allow the MD5 checksums that validate downloaded updates, so updates cannot be installed.");
+            Show(ResourceUtils.GetResourceString("MD5NotAllowedMessage"));
         }
 
         public DialogResult DisplayResumeSessionMessage(IEnumerable<string> selectedUpdates, DateTime lastUpdated)
         {
-            return Show($"Your installation of these updates, last worked on {lastUpdated}, is not finished:\n{string.Join("\n", selectedUpdates)}\n\nResume it?", buttons: AstMessageBoxButtons.YesNo);
+            return Show(StringUtils.FormatLocal(ResourceUtils.GetResourceString("ResumeSessionMessage"), lastUpdated, string.Join("\n", selectedUpdates)), buttons: AstMessageBoxButtons.YesNo);
         }
 
         public bool DisplayNewInstallMessage()
         {
-            return Show("Check for updates every week?", AstMessageBoxIcon.None, AstMessageBoxButtons.YesNo) == DialogResult.Yes;
+            return Show(ResourceUtils.GetResourceString("NewInstallMessage"), AstMessageBoxIcon.None, AstMessageBoxButtons.YesNo) == DialogResult.Yes;
         }
 
         public DialogResult DisplayAskForCredentialsMessage()
         {
-            return Show("Your network needs credentials to reach the update server. Enter them?", buttons: AstMessageBoxButtons.OKCancel);
+            return Show(ResourceUtils.GetResourceString("AskForCredentialsMessage"), buttons: AstMessageBoxButtons.OKCancel);
         }
 
         public void RunMainWindow(RelaunchLocation? location, bool showSplashScreen, OptionsUpdateSearchType initialSearchType, StartupCheckType startupCheckType)
