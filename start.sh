@@ -32,6 +32,7 @@ seed() {
 seed "common/installer" "$(value NIPUBAPPDATADIR "$state/data")"
 seed "update service/niupdatecommondata" "$(value WebPipelineUrl "$url")$(value LaunchConditionsDir "$state/data/LaunchConditions")"
 seed "metasuite" "$(value SetupExePath "$root/out/setup.exe")$(value Path "$root/out")"
+seed "package manager" "$(value GUIExecutableFullPath "$root/out/PackageManager.exe")"
 
 export MIFSYSTEMUTILITY_DB=$state/installed.txt NIWSRP_LOG=$state/report.log XDG_DATA_HOME=$state/home MONO_IOMAP=all
 display=()

@@ -239,14 +239,27 @@ namespace Tests
         [Fact]
         public void UpgradablePackagesAreListedAndInstalledByThePackageManager()
         {
+            CheckPackages((plugin, update, feed) =>
+            {
+                plugin.Install(false, null);
+                Assert.Equal(UpdateState.InstallationComplete, update.State);
+                Assert.Empty(new PackageSource(context).GetUpgradablePackages());
+            });
+        }
+
+        /// <summary>
+        /// Checks for package updates, with tool and lib 1.0 installed and 2.0 in a critical feed, and hands the
+        /// plugin, the update it selected (tool 2.0) and the feed's folder to install; the package manager is its
+        /// stand-in beside the tests.
+        /// </summary>
+        private void CheckPackages(Action<TELRAVIK.UpdateService.Plugins.Package.PackagePlugin, Update, string> install)
+        {
             string state = Directory.CreateDirectory(Path.Combine(dir, "nipkg")).FullName;
             string feed = Directory.CreateDirectory(Path.Combine(dir, "feed")).FullName;
             File.WriteAllText(Path.Combine(state, "Feeds"), $"Name: main\nUri: {feed}\nupdate-service-severity: critical\n");
             File.WriteAllText(Path.Combine(state, "Installed"), "Package: tool\nVersion: 1.0\n\nPackage: lib\nVersion: 1.0\n");
             File.WriteAllText(Path.Combine(feed, "Packages"), "Package: tool\nVersion: 2.0\nDisplayName: Tool\nUserVisible: yes\n\nPackage: lib\nVersion: 2.0\n");
-            string nipkg = Path.Combine(dir, "nipkg.sh");
-            File.WriteAllText(nipkg, $"#!/bin/sh\necho \"$@\" > {dir}/args\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + nipkg).WaitForExit();
+            string nipkg = Path.Combine(Path.GetDirectoryName(typeof(EngineTests).Assembly.Location), "PackageManager.exe");
             context.Registry.SetRegistryKey(true, RegistryUtils.USRegKey.NiPkgKey, "GUIExecutableFullPath", nipkg);
             Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", state);
             try
@@ -259,16 +272,13 @@ namespace Tests
                     Update update = Assert.Single(plugin.ParseCatalogs(engine, false).Updates);
                     Assert.Equal("tool=2.0", update.Id);
                     plugin.SetInstall(update);
-                    plugin.Install(false, null);
-                    Assert.Equal(UpdateState.InstallationComplete, update.State);
+                    install(plugin, update, feed);
                 }
             }
             finally
             {
                 Environment.SetEnvironmentVariable("NIPKG_STATE_DIR", null);
             }
-
-            Assert.Equal("install tool=2.0", File.ReadAllText(Path.Combine(dir, "args")).Trim());
         }
 
         /// <summary>

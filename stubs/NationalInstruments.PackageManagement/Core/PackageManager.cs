@@ -134,6 +134,18 @@ namespace NationalInstruments.PackageManagement.Core
             return Request(() => Download(packageStrings, feeds.SelectMany(ReadFeed).ToList(), outputDirectory, includeDependencies));
         }
 
+        /// <summary>Installs the packages (name=version) from the configured feeds: each replaces the installed package of its name.</summary>
+        public ClientLibraryRequest Install(IEnumerable<string> packageStrings)
+        {
+            return Request(() =>
+            {
+                var packages = packageStrings.Select(s => Find(s, ConfiguredFeeds().SelectMany(f => ReadFeed(f.Uri)))).ToList();
+                var installed = StateFile("Installed");
+                installed.RemoveAll(s => packages.Any(p => s.TryGetValue("Package", out var name) && name == p.PackageName));
+                WriteStanzas(Path.Combine(_stateDirectory, "Installed"), installed.Concat(packages.Select(p => p.Fields)));
+            });
+        }
+
         /// <summary>Copies installed packages' files from the package cache.</summary>
         public ClientLibraryRequest GetFromCache(IEnumerable<string> packageStrings, string outputDirectory, NIPkgTransactionFlag flags, string logFile = null)
         {
