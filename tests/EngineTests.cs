@@ -247,6 +247,17 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void APackageTheFeedNoLongerHoldsFailsToInstall()
+        {
+            CheckPackages((plugin, update, feed) =>
+            {
+                File.WriteAllText(Path.Combine(feed, "Packages"), "Package: tool\nVersion: 1.0\n");
+                Assert.Equal(ErrorType.InstallExecutionError, Assert.Throws<UpdateServiceException>(() => plugin.Install(false, null)).GetErrorType);
+                Assert.Equal(UpdateState.ErrorInstalling, update.State);
+            });
+        }
+
         /// <summary>
         /// Checks for package updates, with tool and lib 1.0 installed and 2.0 in a critical feed, and hands the
         /// plugin, the update it selected (tool 2.0) and the feed's folder to install; the package manager is its

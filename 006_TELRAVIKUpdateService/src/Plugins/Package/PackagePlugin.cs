@@ -126,7 +126,8 @@ namespace TELRAVIK.UpdateService.Plugins.Package
         }
 
         /// <summary>
-        /// Hands the selected packages, as name=version, to the package manager in one install.
+        /// Hands the selected packages, as name=version, to the package manager in one install; throws
+        /// when it does not install them, as the MSI plugin does.
         /// </summary>
         public override void Install(bool interactive, InstallFinished installFinished)
         {
@@ -137,6 +138,7 @@ namespace TELRAVIK.UpdateService.Plugins.Package
                 string arguments = "install " + string.Join(" ", updates.Select(update => "\"" + update.Id + "\""));
                 this.Engine.Logger.Log("PackagePlugin.Install", "Launching package manager: " + this.Engine.Context.NiPkgExe + " " + arguments);
                 int returnCode = -1;
+                Exception launchError = null;
                 try
                 {
                     returnCode = new LaunchProcess().Launch(this.Engine.Context.NiPkgExe, arguments, true, false, interactive, false);
@@ -144,10 +146,15 @@ namespace TELRAVIK.UpdateService.Plugins.Package
                 catch (Exception ex)
                 {
                     Record.ReportError(this.Engine.Report, ErrorCode.InstallFailed, "PackagePlugin.Install", true, ex, "Could not start the package manager");
+                    launchError = ex;
                 }
 
                 this.Engine.Logger.LogInfo("    Package manager returned " + returnCode);
                 updates.ForEach(update => update.State = returnCode == 0 ? UpdateState.InstallationComplete : UpdateState.ErrorInstalling);
+                if (returnCode != 0)
+                {
+                    throw new UpdateServiceException(launchError, ErrorType.InstallExecutionError, "The package manager did not install the packages");
+                }
             }
 
             this.FinishedInstalling = true;
