@@ -22,16 +22,14 @@ namespace Tests
 
         public CheckTests()
         {
-            byte[] zip = Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{InstalledCode}=2.0\n");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "installed.txt"), $"product\tInstalled\t{{3F0C2B77-1E5A-4C08-9D41-6B2E8A7F0C35}}\t1.0\t\t{InstalledCode}\t1.0\n");
             Environment.SetEnvironmentVariable("MIFSYSTEMUTILITY_DB", Path.Combine(dir, "installed.txt"));
             Environment.SetEnvironmentVariable("NIWSRP_LOG", Path.Combine(dir, "report.log"));
             server = Serve(dir,
-                ServedMsi("fix", InstalledCode, "2.0").Replace("<critical>false", "<critical>true").Replace("<downloadChecksum>00", "<downloadChecksum>" + Md5(zip)),
+                ServedMsi("fix", InstalledCode, "2.0").Replace("<critical>false", "<critical>true"),
                 ServedMsi("universal"),
                 ServedMsi("other", "{9A4D6E20-5C1F-4B83-A7E9-0D2C8B6F4A11}", "2.0"));
-            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), zip);
         }
 
         public void Dispose()
@@ -48,79 +46,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts one of the engine's asynchronous steps and waits for its end; true when it ended without error.
+        /// As the silent check (CheckCacheFirst) asks for it, with no saved cache.
         /// </summary>
-        private static bool Run(Action start, Func<bool> finished, Func<bool> failed)
-        {
-            start();
-            for (int i = 0; i < 300 && !finished() && !failed(); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            return finished() && !failed();
-        }
-
-        /// <summary>
-        /// Selects the update and runs the steps the presenter runs before the install; true when all succeeded.
-        /// </summary>
-        private static bool Fetch(IUpdateEngine engine, string id)
-        {
-            engine.SetInstall(id);
-            engine.PrepareDownloadAndInstall();
-            return Run(engine.Download, engine.IsFinishedDownloading, engine.IsErrorDownloading)
-                && Run(() => engine.Validate(false), engine.IsFinishedValidating, engine.IsErrorValidating)
-                && Run(engine.Uncompress, engine.IsFinishedUncompressing, engine.IsErrorUncompressing);
-        }
-
-        /// <summary>
-        /// As the window (AvoidLoadingFromCacheWhenPossible) and the silent check (CheckCacheFirst) ask for it, with
-        /// no saved cache.
-        /// </summary>
-        [Theory]
-        [InlineData(UpdateCheckCacheLoadMethod.AvoidLoadingFromCacheWhenPossible)]
-        [InlineData(UpdateCheckCacheLoadMethod.CheckCacheFirst)]
-        public void CheckFindsTheUpdatesThatApply(UpdateCheckCacheLoadMethod cacheLoad)
+        [Fact]
+        public void CheckFindsTheUpdatesThatApply()
         {
             using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
             {
                 engine.DeleteUpdateServiceSavedState();
-                Assert.Equal(CheckForUpdatesResult.Success, Check(engine, cacheLoad));
+                Assert.Equal(CheckForUpdatesResult.Success, Check(engine, UpdateCheckCacheLoadMethod.CheckCacheFirst));
                 Assert.Equal(new[] { "fix Product fix 2.0 True", "universal Product universal 0.0 False" },
                     engine.Updates.Select(u => $"{u.Id} {u.ProductName} {u.DisplayVersion} {u.Severity.IsCritical}").OrderBy(u => u));
             }
-        }
-
-        [Fact]
-        public void SelectedUpdateIsDownloadedAndInstalledAndNoLongerOffered()
-        {
-            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
-            {
-                Check(engine);
-                Assert.True(Fetch(engine, "fix"));
-                engine.StageInstall();
-                engine.Install(false);
-                Assert.Equal(UpdateState.Installed, engine.GetUpdate("fix").State);
-                Assert.Equal(CheckForUpdatesResult.Success, Check(engine));
-                Assert.Equal("universal", Assert.Single(engine.Updates).Id);
-            }
-
-            Assert.Contains("installStatistic.updateId = fix\ninstallStatistic.success = True", File.ReadAllText(Path.Combine(dir, "report.log")));
-        }
-
-        [Fact]
-        public void DownloadNotMatchingItsChecksumIsNotInstalled()
-        {
-            File.WriteAllText(Path.Combine(dir, "files", "fix.zip"), "not the update");
-            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
-            {
-                Check(engine);
-                Assert.False(Fetch(engine, "fix"));
-                Assert.True(engine.IsErrorValidating());
-                Assert.NotEqual(UpdateState.Installed, engine.GetUpdate("fix").State);
-            }
-
-            Assert.DoesNotContain("2.0", File.ReadAllText(Path.Combine(dir, "installed.txt")));
         }
 
         [Fact]

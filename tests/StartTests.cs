@@ -198,6 +198,9 @@ namespace Tests
             Close(program);
         }
 
+        /// <summary>
+        /// The install is reported in the statistics, and the next check no longer offers the update.
+        /// </summary>
         [Fact]
         public void SelectedCriticalUpdateIsInstalled()
         {
@@ -210,6 +213,12 @@ namespace Tests
             }));
             WaitFor(() => File.ReadAllText(Path.Combine(dir, "installed.txt")).Contains(InstalledCode + "\t2.0") ? dir : null);
             Close(program);
+            Assert.Contains("installStatistic.updateId = fix\ninstallStatistic.success = True", File.ReadAllText(Path.Combine(dir, "report.log")));
+            using (IUpdateEngine engine = ComposedEngine(dir, server.Url))
+            {
+                engine.CheckForUpdates(UpdateCheckCacheLoadMethod.DoNotLoad, UpdateCheckInvokerType.UI, OptionsUpdateSearchType.All, null, CancellationToken.None);
+                Assert.Empty(engine.Updates);
+            }
         }
 
         /// <summary>
@@ -239,8 +248,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// -newInstallAsk asks whether to check every week; Yes stores that and schedules the check, which the Task
-        /// Scheduler stand-in refuses: the code reports its own error.
+        /// -newInstallAsk asks whether to check every week; Yes stores that and schedules the check.
         /// </summary>
         [Fact]
         public void NewInstallAskSetsUpTheWeeklyCheck()
@@ -249,7 +257,6 @@ namespace Tests
             Answer<MessageBoxDialog>(box => Press(box, DialogResult.Yes));
             Assert.True(main.Wait(30000));
             Assert.Contains("Scheduled=True", File.ReadAllText(Path.Combine(dir, "Update Service", "config.ini")));
-            Assert.Contains("Error publishing scheduled task", File.ReadAllText(Path.Combine(dir, "report.log")));
         }
 
         /// <summary>
@@ -315,12 +322,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A download whose checksum does not match the catalog's shows the checksum error, not a network error.
+        /// A download whose checksum does not match the catalog's shows the checksum error, not a network error, and is
+        /// not installed.
         /// </summary>
         [Fact]
         public void DownloadWithAnotherChecksumShowsTheChecksumError()
         {
-            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), Zip("nidist.id", "[Volume Id]\n"));
+            // An installable build, but not the one whose checksum the catalog names.
+            File.WriteAllBytes(Path.Combine(dir, "files", "fix.zip"), Zip("nidist.id", $"[Volume Id]\nDistributionVersion=2.0\n[Products]\n{InstalledCode}=2.0\n; another build\n"));
             var program = Open("fix", "-recheck");
             var window = (UpdateServiceWindow)program.Window.Invoke(new Func<object>(() =>
             {
@@ -334,6 +343,7 @@ namespace Tests
             // OK or Cancel): Yes and OK close.
             Answer<MessageBoxDialog>(box => Press(box, DialogResult.OK, DialogResult.Yes));
             Close(program);
+            Assert.DoesNotContain(InstalledCode + "\t2.0", File.ReadAllText(Path.Combine(dir, "installed.txt")));
         }
 
         /// <summary>

@@ -267,8 +267,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Edit > Export list writes what the list shows with the writer its file type picks (UsXtraGridPage.SaveUpdateList
-        /// after its file dialog).
+        /// Edit > Export list asks for the file and writes what the list shows with the writer its file type picks.
         /// </summary>
         [Theory]
         [InlineData("list.txt", "Driver Urgent 1.0")]
@@ -278,19 +277,26 @@ namespace Tests
             string path = Path.Combine(dir, name);
             RunWindow((window, presenter) =>
             {
-                var shown = Field<UsXtraGridView>(Field<UsXtraGridPage>(window, "usXtraGridPage"), "usXtraGridView1").DisplayUpdates.Select(u => u.UpdateBase).ToList();
-                Assert.Equal(5, shown.Count);
-                if (name.EndsWith(".pdf"))
+                // The user names the file in the dialog and presses Save (a press before the dialog's loop runs is lost).
+                Field<SaveFileDialog>(Field<UsXtraGridPage>(window, "usXtraGridPage"), "saveFileDialog1").FileName = path;
+                ThreadPool.QueueUserWorkItem(state =>
                 {
-                    using (var writer = new PdfWriter())
+                    for (int i = 0; i < 300 && !File.Exists(path); i++)
                     {
-                        UpdateListWriter.WriteFile(path, shown, writer, presenter.Engine);
+                        try
+                        {
+                            Form dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Modal);
+                            dialog?.Invoke(new Action(() => ((Button)dialog.AcceptButton).PerformClick()));
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // The dialog closed meanwhile.
+                        }
+
+                        Thread.Sleep(200);
                     }
-                }
-                else
-                {
-                    UpdateListWriter.WriteFile(path, shown, new PlaintextWriter("* "), presenter.Engine);
-                }
+                });
+                presenter.SaveUpdatesPressed();
             });
             string text = File.ReadAllText(path);
             Assert.Contains(expected, text);
