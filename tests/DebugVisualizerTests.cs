@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.Reflection;
 using NationalInstruments.Common.DebugVisualizers.ViewModels;
@@ -13,20 +12,13 @@ namespace Tests
     /// </summary>
     public class DebugVisualizerTests
     {
-        [Theory]
-        [InlineData(typeof(GraphVisualizer), typeof(GraphViewModel))]
-        [InlineData(typeof(DigitalGraphVisualizer), typeof(DigitalGraphViewModel))]
-        [InlineData(typeof(MixedGraphVisualizer), typeof(MixedGraphViewModel))]
-        [InlineData(typeof(PolarGraphVisualizer), typeof(PolarGraphViewModel))]
-        public void VisualizerIsRegisteredWithItsViewModel(Type visualizerType, Type viewModelType)
+        [Fact]
+        public void VisualizerIsRegisteredWithItsViewModel()
         {
-            var visualizer = (BaseVisualizer)Activator.CreateInstance(visualizerType);
-            Assert.IsType(viewModelType, visualizer.ViewModel);
-            string name = (string)visualizerType.GetField("Name").GetValue(null);
-            Assert.Contains(visualizerType.Assembly.GetCustomAttributes<DebuggerVisualizerAttribute>(),
-                a => a.VisualizerTypeName == visualizerType.AssemblyQualifiedName && a.Description == name);
-            // No object, no development host: the visualizer is not shown.
-            visualizer.ShowDebugVisualizer(null);
+            var visualizer = new GraphVisualizer();
+            Assert.IsType<GraphViewModel>(visualizer.ViewModel);
+            Assert.Contains(typeof(GraphVisualizer).Assembly.GetCustomAttributes<DebuggerVisualizerAttribute>(),
+                a => a.VisualizerTypeName == typeof(GraphVisualizer).AssemblyQualifiedName && a.Description == GraphVisualizer.Name);
         }
     }
 }

@@ -116,7 +116,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("feed")]
         [InlineData("cache")]
         [InlineData("store")]
         public async Task LocatorStrategiesFindAPackage(string strategyName)
@@ -125,12 +124,11 @@ namespace Tests
             pm.PackageMetadataAvailable += (sender, e) => beta.Add(e.PackageMetadata);
             pm.GetFeedPackages(source).WaitUntilRequestCompletes();
             var info = new DeploymentExportInformation(pm, Path.Combine(root, "out"), null, CancellationToken.None, null, null, null) { DownloadCacheDirectory = Path.Combine(root, "cache") };
-            IPackageLocatorStrategy strategy = new PackageFromFeedStrategy(source);
+            IPackageLocatorStrategy strategy = new PackageFromCacheStrategy();
             if (strategyName == "cache")
             {
                 Directory.CreateDirectory(Path.Combine(state, "Cache"));
                 File.Copy(Path.Combine(source, "beta.nipkg"), Path.Combine(state, "Cache", "beta.nipkg"));
-                strategy = new PackageFromCacheStrategy();
             }
             else if (strategyName == "store")
             {

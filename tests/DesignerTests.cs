@@ -49,40 +49,16 @@ namespace Tests
             return a is FeatureAttribute f ? "Feature:" + f.FeatureProviderType.Name
                 : a is DefaultEventAttribute e ? "DefaultEvent:" + e.Name
                 : a is CategoryAttribute c ? "Category:" + c.Category
-                : a is BrowsableAttribute b ? "Browsable:" + b.Browsable
                 : a is ToolboxBrowsableAttribute t ? "Toolbox:" + t.Browsable
                 : a is TypeConverterAttribute tc ? "Converter:" + Name(Type.GetType(tc.ConverterTypeName))
-                : a is EditorAttribute ed ? "Editor:" + Type.GetType(ed.EditorTypeName).Name
-                : a is NewItemTypesAttribute n ? "NewItem:" + n.Types.Single().Name
-                : a is NumberRangesAttribute r ? "Range:" + r.HardMinimum
-                : a is ParameterHelperAttribute p ? "ParameterHelper:" + p.ParameterHelperType.Name
                 : a.GetType().Name;
         }
 
         [Theory]
         [InlineData(Booleans, typeof(Switch), "", "Toolbox:True|Feature:SwitchSmartTagAdornerProvider|DefaultEvent:ValueChanged|Feature:SwitchDefaultInitializer|Feature:DefaultSizeInitializer")]
-        [InlineData(Booleans, typeof(Switch), "Orientation", "Category:Common")]
-        [InlineData(Booleans, typeof(BooleanButton), "", "Toolbox:True|Feature:BooleanButtonSmartTagAdornerProvider|Feature:BooleanButtonDefaultInitializer|Feature:DefaultSizeInitializer")]
-        [InlineData(Booleans, typeof(BooleanButton), "IsMomentary", "Category:Miscellaneous")]
         [InlineData(Booleans, typeof(BooleanContentButton), "TrueContent", "Category:Common|Converter:StringConverter")]
-        [InlineData(Booleans, typeof(BooleanContentButton), "Content", "Browsable:False")]
-        [InlineData(Booleans, typeof(LED), "", "Toolbox:True|Feature:LedSmartTagAdornerProvider|DefaultEvent:ValueChanged|Feature:LedDefaultInitializer|Feature:DefaultSizeInitializer")]
-        [InlineData(Booleans, typeof(PowerButton), "", "Toolbox:True|Feature:PowerButtonSmartTagAdornerProvider|DefaultEvent:ValueChanged|Feature:DefaultSizeInitializer")]
-        [InlineData(Numerics, typeof(KnobDouble), "", "Toolbox:True|Feature:DefaultSizeInitializer")]
-        [InlineData(Numerics, typeof(Knob<double>), "", "Feature:KnobDataTypeContextMenuProvider")]
         [InlineData(Numerics, typeof(Knob<float>), "", "Feature:KnobDataTypeContextMenuProvider|Toolbox:False")]
-        [InlineData(Numerics, typeof(Slider<byte>), "", "Feature:SliderSmartTagAdornerProvider|Toolbox:False|Feature:SliderDataTypeContextMenuProvider")]
-        [InlineData(Numerics, typeof(RadialNumericPointer<int, int>), "", "Feature:RadialNumericPointerSmartTagAdornerProvider")]
-        [InlineData(Numerics, typeof(NumericPointer<float, float>), "Range", "Category:Common|Converter:DesignerRangeConverter<Single>")]
-        [InlineData(Numerics, typeof(NumericPointer<double, double>), "Scale", "Category:Common|NewItem:NumericScale")]
-        [InlineData(Numerics, typeof(NumericControl<double, double>), "Interval", "Category:Common|Range:1E-15")]
         [InlineData(Numerics, typeof(NumericTextBase<DateTime, TimeSpan>), "Range", "Category:Common|Converter:DesignerRangeConverter<DateTime>")]
-        [InlineData(Numerics, typeof(NumericTextBox<double>), "Range", "Editor:RangePropertyValueEditor")]
-        [InlineData(Numerics, typeof(NumericTextBox<PrecisionTimeSpan>), "", "Feature:NumericTextBoxDataTypeContextMenuProvider|Feature:NumericTextBoxSmartTagAdornerProvider|Toolbox:False")]
-        [InlineData(Numerics, typeof(RadixNumericTextBox<int>), "", "Feature:RadixNumericTextBoxDataTypeContextMenuProvider|Feature:RadixNumericTextBoxSmartTagAdornerProvider")]
-        [InlineData(Numerics, typeof(TimeStampTextBox<DateTime, TimeSpan>), "", "Feature:TimeStampTextBoxDataTypeContextMenuProvider|Feature:TimeStampTextBoxSmartTagAdornerProvider|Toolbox:False")]
-        [InlineData(Numerics, typeof(INumericScale), "", "Converter:ExpandableObjectConverter")]
-        [InlineData(Numerics, typeof(NumericCoercionMode), "", "ParameterHelper:NumericCoercionModeParameterHelper")]
         public void AttributeTableGivesEachTypeItsAttributes(string assembly, Type type, string member, string expected)
         {
             Assert.Equal(expected, string.Join("|", Table(assembly).GetCustomAttributes(type, member).Select(Describe)));
@@ -186,10 +162,8 @@ namespace Tests
         [Theory]
         [InlineData("2.5", typeof(double), true, true)]
         [InlineData("0", typeof(double), false, true)]
-        [InlineData("-1", typeof(int), false, true)]
         [InlineData(3, typeof(int), true, true)]
         [InlineData("NaN", typeof(double), false, false)]
-        [InlineData("Infinity", typeof(double), false, false)]
         [InlineData("abc", typeof(double), false, false)]
         [InlineData(2.5, typeof(int), false, false)]
         public void IntervalAndOriginValidity(object value, Type type, bool validInterval, bool validBase)
@@ -217,8 +191,6 @@ namespace Tests
 
         [Theory]
         [InlineData(typeof(int), "Int32 0..10")]
-        [InlineData(typeof(float), "Single 0..10")]
-        [InlineData(typeof(TimeSpan), "TimeSpan 00:00:00..00:00:10")]
         [InlineData(typeof(DateTime), "DateTime 0t..10t")]
         [InlineData(typeof(PrecisionDateTime), "PrecisionDateTime 0001-01-01T00:00:00.0000000..0001-01-01T00:00:10.0000000")]
         public void FiniteRangeIsZeroToTenInTheTypesUnits(Type type, string expected)

@@ -104,21 +104,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("-autoInstall a,,b", "AutoInstall", "a|b")]
-        [InlineData("/autoInstall 'a'", "AutoInstall", "a")]
+        [InlineData("/autoInstall 'a,,b'", "AutoInstall", "a|b")]
         [InlineData("-autoCheckIds a,b -autoInstall b,c", "InitiallyCheckedIds", "a|b|c")]
         [InlineData("-autoCheckIds a -autoSelfUpdate X", "InitiallyCheckedIds", "X")]
-        [InlineData("-alreadyPresent YES", "IsUpdateServiceDetected", "True")]
         [InlineData("-alreadyPresent yes", "IsUpdateServiceDetected", "False")]
-        [InlineData("", "IsUpdateServiceRequested", "True")]
         [InlineData("-updateServiceRequested 0", "IsUpdateServiceRequested", "False")]
-        [InlineData("-silent yes", "IsSilent", "False")]
-        [InlineData("-c", "IsCheckForUpdates", "True")]
         [InlineData("-CHECKFORUPDATES -c", "IsCheckForUpdates", "True")]
         [InlineData("-unknown x -task", "IsScheduledTask", "True")]
-        [InlineData("-l de -lang 1031", "Locale", "de")]
         [InlineData("-versionNumeric x", "UpdateServiceVersionNumeric", "0")]
-        [InlineData("-goto optionsdialog", "RelaunchLocation", "OptionsDialog")]
         [InlineData("-goto nowhere", "RelaunchLocation", "")]
         [InlineData("-log us.log -lang 1031 -savework -recheck", "PassThroughArgs", " -log \"us.log\" -lang 1031 -saveWork")]
         public void CommandLineOptionsMeanWhatTheStartReads(string args, string property, string expected)

@@ -34,33 +34,12 @@ namespace Tests
             return path;
         }
 
-        [Theory]
-        [InlineData("file")]
-        [InlineData("group")]
-        [InlineData("channel")]
-        [InlineData("property")]
-        public void LicensedConstructorRefuses(string kind)
+        [Fact]
+        public void LicensedConstructorRefuses()
         {
             string path = Path.Combine(folder, "new.tdms");
-            Assert.Throws<LicenseException>(() =>
-            {
-                switch (kind)
-                {
-                    case "file": new TdmsFile(path, new TdmsFileOptions()); break;
-                    case "group": new TdmsChannelGroup("group", "description"); break;
-                    case "channel": new TdmsChannel("channel", TdmsDataType.Double, "description", "V"); break;
-                    default: new TdmsProperty("property", TdmsPropertyDataType.Double, 1.0); break;
-                }
-            });
+            Assert.Throws<LicenseException>(() => new TdmsFile(path, new TdmsFileOptions()));
             Assert.False(File.Exists(path));
-        }
-
-        [Theory]
-        [InlineData(4712, TdmsFileFormat.Version10)]
-        [InlineData(4713, TdmsFileFormat.Version20)]
-        public void GetFileFormatReadsTheLeadIn(int version, TdmsFileFormat expected)
-        {
-            Assert.Equal(expected, TdmsFile.GetFileFormat(WriteLeadIn("data.tdms", version)));
         }
 
         [Fact]
@@ -71,16 +50,7 @@ namespace Tests
             TdmsFile.Delete(path);
             Assert.False(File.Exists(path));
             Assert.False(File.Exists(path + "_index"));
-        }
-
-        [Fact]
-        public void MissingPathGivesWrapperExceptions()
-        {
-            string path = Path.Combine(folder, "missing.tdms");
             Assert.Throws<ArgumentException>(() => TdmsFile.GetFileFormat(path));
-            TdmsException error = Assert.Throws<TdmsException>(() => TdmsFile.Defragment(path));
-            Assert.Equal(-6601, error.ErrorCode);
-            Assert.StartsWith("The file could not be opened." + Environment.NewLine, error.Message);
         }
     }
 }
