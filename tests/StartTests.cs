@@ -15,6 +15,7 @@ using TELRAVIK.UpdateService.Common;
 using TELRAVIK.UpdateService.Start;
 using TELRAVIK.UpdateService.UpdatePresentation;
 using TELRAVIK.UpdateService.UpdateView;
+using TELRAVIK.UpdateService.UpdateView.Controls;
 using TELRAVIK.UpdateService.UpdateView.Dialogs;
 using TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl;
 using UpdateWebServer = UpdateServer.UpdateWebServer;
@@ -261,6 +262,29 @@ namespace Tests
         }
 
         /// <summary>
+        /// An informational update (it has no download) is listed, and its description shows the information-only warning.
+        /// </summary>
+        [Fact]
+        public void InformationalUpdateShowsTheInformationOnlyWarning()
+        {
+            string catalog = Path.Combine(dir, "catalog.xml");
+            File.WriteAllText(catalog, File.ReadAllText(catalog).Replace("</catalog>", ServedMsi("note").Replace("<pluginType>MSI", "<pluginType>Information")
+                .Replace("<critical>false", "<critical>true").Replace("<downloadUrl>note.zip</downloadUrl>", "") + "</catalog>"));
+            var program = Open("note");
+            program.Window.Invoke(new Action(() =>
+            {
+                var page = ViewTests.Field<UsXtraGridPage>(program.Window.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage");
+                var grid = ViewTests.Field<GridView>(ViewTests.Field<UsXtraGridView>(page, "usXtraGridView1"), "gridView");
+                grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle)
+                    .First(handle => grid.IsDataRow(handle) && ((DisplayUpdate)grid.GetRow(handle)).UpdateBase.Id == "note");
+                var description = ViewTests.Field<UsXtraUpdateDescription>(page, "usXtraUpdateDescription1");
+                Assert.Equal(new[] { "This update is for information only and cannot be installed from here." }, ViewTests.Field<Control>(description, "notificationsGroupControl")
+                    .Controls.OfType<UsXtraNotificationControl>().Select(notification => ViewTests.Field<Control>(notification, "title").Text));
+            }));
+            Close(program);
+        }
+
+        /// <summary>
         /// -newInstallAsk asks whether to check every week; Yes stores that and schedules the check.
         /// </summary>
         [Fact]
@@ -314,7 +338,9 @@ namespace Tests
                 program.Presenter.InstallPressed();
             }));
             IUpdateEngine built = program.Presenter.Engine;
-            WaitFor(() => built.AreUpdatesReadyForInstall() && File.Exists(Path.Combine(built.SuiteFolder, "nisuite.xml")) ? dir : null);
+            // Open is offered once the suite is built and the install sequence has ended.
+            WaitFor(() => built.AreUpdatesReadyForInstall() && File.Exists(Path.Combine(built.SuiteFolder, "nisuite.xml"))
+                && !((UpdateServicePresenter)program.Presenter).IsStagingInstall() ? dir : null);
             Assert.True(File.Exists(Path.Combine(built.SuiteFolder, "Updates", "Product fix 2.0 2.0", "nidist.id")));
             program.Window.Invoke(new Action(program.Presenter.OpenInstallationFolder));
             Assert.True(program.Main.Wait(30000));
