@@ -171,6 +171,8 @@ namespace Tests
 
             string[] marks = { "ScheduleBackgroundChecking", "DisplayNewInstallMessage", "RunMainWindow" };
             seen.AddRange(calls.Where(c => marks.Any(m => c.StartsWith(m + "("))));
+            // The search types have aliases, and a value prints as any one of its names: the expected ones as they print.
+            expected = expected.Replace(",Critical,", $",{OptionsUpdateSearchType.Critical},").Replace(",All,", $",{OptionsUpdateSearchType.All},");
             string[] wanted = expected.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.True(wanted.Length == seen.Count, string.Join(" ", seen));
             for (int i = 0; i < wanted.Length; i++)

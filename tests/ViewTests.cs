@@ -168,6 +168,7 @@ namespace Tests
                     ["IUpdateServiceAccessMode.AccessMode"] = AccessMode.Admin,
                     ["IUpdateServiceAccessMode.IsEnabled"] = true,
                     ["IUpdateOptions.DownloadMode"] = OptionsDownloadMode.DownloadAndInstall,
+                    ["IUpdateEngine.LastSuccessfulCheckType"] = OptionsUpdateSearchType.Critical,
                 };
                 var presenter = new UpdateServicePresenter(Double.Of<IUpdateEngine>(values), new TELRAVIK.UpdateService.UpdatePresentation.CommandLine(), Double.Of<IBackgroundChecker>(values), null);
                 var form = new Form { Width = 800, Height = 600 };
