@@ -245,8 +245,9 @@ namespace Tests
             var program = Open("fix");
             program.Window.Invoke(new Action(() =>
             {
-                var page = ViewTests.Field<UsXtraGridPage>(program.Window.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage");
-                var grid = ViewTests.Field<GridView>(ViewTests.Field<UsXtraGridView>(page, "usXtraGridView1"), "gridView");
+                var window = program.Window.Controls.OfType<UpdateServiceWindow>().Single();
+                var page = ViewTests.Field<UsXtraGridPage>(window, "usXtraGridPage");
+                var grid = ViewTests.Grid(window);
                 grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle).First(grid.IsDataRow);
                 var description = ViewTests.Field<UsXtraUpdateDescription>(page, "usXtraUpdateDescription1");
                 ViewTests.Field<CheckEdit>(description, "doNotShowCheckEdit").Checked = true;
@@ -273,8 +274,9 @@ namespace Tests
             var program = Open("note");
             program.Window.Invoke(new Action(() =>
             {
-                var page = ViewTests.Field<UsXtraGridPage>(program.Window.Controls.OfType<UpdateServiceWindow>().Single(), "usXtraGridPage");
-                var grid = ViewTests.Field<GridView>(ViewTests.Field<UsXtraGridView>(page, "usXtraGridView1"), "gridView");
+                var window = program.Window.Controls.OfType<UpdateServiceWindow>().Single();
+                var page = ViewTests.Field<UsXtraGridPage>(window, "usXtraGridPage");
+                var grid = ViewTests.Grid(window);
                 grid.FocusedRowHandle = Enumerable.Range(0, grid.RowCount).Select(grid.GetVisibleRowHandle)
                     .First(handle => grid.IsDataRow(handle) && ((DisplayUpdate)grid.GetRow(handle)).UpdateBase.Id == "note");
                 var description = ViewTests.Field<UsXtraUpdateDescription>(page, "usXtraUpdateDescription1");
