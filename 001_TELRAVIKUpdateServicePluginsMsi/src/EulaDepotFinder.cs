@@ -132,8 +132,8 @@ namespace TELRAVIK.UpdateService.Plugins.Msi
             Exception exc = null;
             try
             {
-                // This uses engine, so disposing an instance built with a null engine throws here.
-                if (!this.engine.Context.SaveWork && Directory.Exists(this.extractedEulaDepotPath))
+                // This uses engine, so nothing is deleted for an instance built with a null engine.
+                if (this.engine != null && !this.engine.Context.SaveWork && Directory.Exists(this.extractedEulaDepotPath))
                 {
                     FileUtils.ReallyDeleteDirectory(new DirectoryInfo(this.extractedEulaDepotPath), false);
                 }
