@@ -455,7 +455,7 @@ namespace TELRAVIK.UpdateService.Plugins.Msi
                       }
                       else if (overrideProducts.Name == "overrideUpdate")
                       {
-                        this.OverrideUpdates.Add(node.ReadString());
+                        this.OverrideUpdates.Add(overrideProducts.ReadString());
                       }
                     }
                   }
