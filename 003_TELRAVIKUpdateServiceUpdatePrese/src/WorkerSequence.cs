@@ -311,7 +311,7 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
             isRunning = false;
             // A cancellation that does not come from StopWorkers still raises the completed event,
             // because Start resets isExpectedCancellation.
-            if (stopSequence || e.Cancelled)
+            if (stopSequence || e.Cancelled || cancellationWorker.IsBusy)
             {
                 if (!isExpectedCancellation)
                 {
