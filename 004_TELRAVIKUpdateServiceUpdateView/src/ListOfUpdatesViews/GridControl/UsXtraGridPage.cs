@@ -353,7 +353,9 @@ namespace TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl
             var remainingUpdates = updates.Where(u => u.Checked);
             do
             {
-                remainingUpdates = remainingUpdates.Except(usXtraGridView1.ToggleCheckboxesIfAllowed(remainingUpdates));
+                var toggledUpdates = usXtraGridView1.ToggleCheckboxesIfAllowed(remainingUpdates).ToList();
+                if (toggledUpdates.Count == 0) { break; }
+                remainingUpdates = remainingUpdates.Except(toggledUpdates);
             } while (remainingUpdates.Count() > 0);
         }
 
@@ -937,7 +939,7 @@ namespace TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl
                     // count here.
                     foreach (Update antidependent in cluster.Antidependents)
                     {
-                        if (usXtraGridView1.GetDisplayUpdate(antidependent.Id).Checked &&
+                        if (usXtraGridView1.GetDisplayUpdate(antidependent.Id)?.Checked == true &&
                             !dependentUpdates.Contains(antidependent))
                         {
                             depClusterContainsSatisfiedUpdate = true;
