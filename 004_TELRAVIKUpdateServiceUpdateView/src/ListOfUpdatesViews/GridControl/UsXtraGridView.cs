@@ -583,7 +583,7 @@ namespace TELRAVIK.UpdateService.UpdateView.ListOfUpdatesViews.GridControl
         public IEnumerable<DisplayUpdate> ToggleCheckboxesIfAllowed(IEnumerable<DisplayUpdate> displayUpdates)
         {
             var togglesMade = new List<DisplayUpdate>();
-            for (var rowHandle = 0; rowHandle < this.gridView.RowCount; ++rowHandle)
+            for (var rowHandle = 0; rowHandle < this.gridView.DataRowCount; ++rowHandle)
             {
                 if (this.gridView.IsDataRow(rowHandle))
                 {
