@@ -133,8 +133,8 @@ namespace TELRAVIK.UpdateService.Common
             Dictionary<string, DirectoryInfo> destinationSubDirectoriesToDelete = null;
             if (deleteDestinationBefore)
             {
-                destinationFilesToDelete = destDirInfo.GetFiles().ToDictionary(fileToDelete => fileToDelete.Name);
-                destinationSubDirectoriesToDelete = destDirInfo.GetDirectories().ToDictionary(dirToDelete => dirToDelete.Name);
+                destinationFilesToDelete = destDirInfo.GetFiles().ToDictionary(fileToDelete => fileToDelete.Name, StringComparer.OrdinalIgnoreCase);
+                destinationSubDirectoriesToDelete = destDirInfo.GetDirectories().ToDictionary(dirToDelete => dirToDelete.Name, StringComparer.OrdinalIgnoreCase);
             }
 
             foreach (FileInfo file in sourceDirectory.GetFiles())
