@@ -77,7 +77,7 @@ namespace TELRAVIK.UpdateService.Common
                 if (context.Registry != null)
                 {
                     return context.Registry.GetRegistryKey(true, RegistryUtils.USRegKey.UpdateService,
-                                                           "LaunchConditionsDir", null);
+                                                           "LaunchConditionsDir", null) ?? string.Empty;
                 }
 
                 return string.Empty;
