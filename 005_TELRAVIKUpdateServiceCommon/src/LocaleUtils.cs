@@ -112,7 +112,8 @@ namespace TELRAVIK.UpdateService.Common
         {
             get
             {
-                var culture = CurrentSupportedCulture.Name;
+                var supportedCulture = CurrentSupportedCulture;
+                var culture = supportedCulture.IsNeutralCulture ? supportedCulture.Name : supportedCulture.TwoLetterISOLanguageName;
                 if (!culture.EndsWith("-XX", StringComparison.Ordinal))
                 {
                     culture += "-XX";
