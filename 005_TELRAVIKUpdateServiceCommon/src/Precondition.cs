@@ -54,8 +54,10 @@ namespace TELRAVIK.UpdateService.Common
                 Severity = severity;
             }
 
-            while (node.Read())
+            bool advanced = false;
+            while (advanced || node.Read())
             {
+                advanced = false;
                 if (node.NodeType == XmlNodeType.Element)
                 {
                     if (node.Name.Equals("message", StringComparison.Ordinal))
@@ -92,9 +94,10 @@ namespace TELRAVIK.UpdateService.Common
                     }
                     else if (node.Name.Equals("conditions", StringComparison.Ordinal))
                     {
-                        // ReadOuterXml already moves the reader past the element, and the
-                        // following Read can skip a sibling that comes directly after it.
+                        // ReadOuterXml already moves the reader past the element, so the
+                        // next loop pass uses the current node without another Read.
                         Conditions = node.ReadOuterXml();
+                        advanced = true;
                     }
                 }
             }
