@@ -197,14 +197,18 @@ namespace TELRAVIK.UpdateService.Common
                 // different user accounts of secondary processes to communicate with the primary process that
                 // would otherwise not have had permissions to do so.
                 PipeSecurity allUserAccess = new PipeSecurity();
-                // Any authenticated account gets full control, so secondaries under other users
-                // can connect.
+                // Any authenticated account gets read/write access, so secondaries under other users
+                // can connect. The current account keeps full control to create further instances.
                 PipeAccessRule rule = new PipeAccessRule(
                     new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
-                    PipeAccessRights.FullControl,
+                    PipeAccessRights.ReadWrite,
                     AccessControlType.Allow);
                 
                 allUserAccess.AddAccessRule(rule);
+                allUserAccess.AddAccessRule(new PipeAccessRule(
+                    WindowsIdentity.GetCurrent().User,
+                    PipeAccessRights.FullControl,
+                    AccessControlType.Allow));
 
                 // Create a new named pipe. A thread-unsafe assignment isn't good enough. Do it
                 // thread-safely or you're screwed.
