@@ -341,7 +341,7 @@ namespace TELRAVIK.UpdateService.Plugins.Base
             // ids. Only the id is compared here; the version bounds are not. If that fails, the
             // base rules decide.
             if (basePipelineOther != null &&
-                ChainingCriteria.Any(critereon => critereon.Id == basePipelineOther.CoreId))
+                ChainingCriteria.Any(critereon => critereon.Id != null && critereon.Id == basePipelineOther.CoreId))
             {
                 return true;
             }
