@@ -82,7 +82,11 @@ namespace TELRAVIK.UpdateService.Plugins.Base
                                             case "date":
                                                 // The server time is stored on the plugin and is
                                                 // only set when the header carries a date element.
-                                                plugin.ServerDateTime = header.ReadElementContentAsDateTime();
+                                                using (var dateReader = header.ReadSubtree())
+                                                {
+                                                    dateReader.Read();
+                                                    plugin.ServerDateTime = dateReader.ReadElementContentAsDateTime();
+                                                }
                                                 break;
                                         }
                                     }
