@@ -28,9 +28,10 @@ namespace TELRAVIK.UpdateService.Common
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "The exception will be logged and reported.")]
         public bool LaunchUrl(string url)
         {
-            // Only strings that contain an http or https scheme anywhere are started; everything
+            // Only absolute URLs with an http or https scheme are started; everything
             // else returns false without reporting an error.
-            if (url != null && (url.Contains("http://") || url.Contains("https://")))
+            Uri uri;
+            if (url != null && Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
                 try
                 {
