@@ -170,10 +170,10 @@ namespace TELRAVIK.UpdateService.Plugins.EngineComponent
                 UIUtils.ThreadSleep(100);
             }
 
-            // The old cached package is removed before the error check, so it is gone even when
-            // the download failed.
+            // The old cached package is removed only when the download succeeded, so a failed
+            // download keeps it.
             var oldMsiCachedPath = this.LaunchConditionEvaluationMsi.CachedMsiPath;
-            if (File.Exists(oldMsiCachedPath))
+            if (!this.Downloader.IsError && File.Exists(oldMsiCachedPath))
             {
                 // Clearing attributes first lets a read-only cached file be deleted.
                 File.SetAttributes(oldMsiCachedPath, FileAttributes.Normal);
