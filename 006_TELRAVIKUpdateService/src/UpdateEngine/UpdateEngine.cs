@@ -1410,7 +1410,7 @@ namespace TELRAVIK.UpdateService.UpdateEngine
                 }
             }
 
-            if (HasIncompleteUpdates())
+            if (this.ProgressReport != null && HasIncompleteUpdates())
             {
                 this.ProgressReport.ChangeMode(ProgressMode.ResetProgressBar);
             }
