@@ -117,9 +117,8 @@ namespace NationalInstruments.VisualStudio.Utility
                             instance.Path,
                             $"Common7\\Packages\\Debugger\\Visualizers",
                             fileName);
-                        // This File.Copy overload does not overwrite, so an existing visualizer of
-                        // the same name ends up in the catch and fails the run.
-                        File.Copy(filePathFull, destination);
+                        // An existing visualizer of the same name is overwritten.
+                        File.Copy(filePathFull, destination, true);
                     }
                 }
                 catch (Exception e)
