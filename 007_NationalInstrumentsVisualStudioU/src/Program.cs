@@ -7,13 +7,13 @@ namespace NationalInstruments.VisualStudio.Utility
     {
         static void Main(string[] args)
         {
-            // The returned code is not passed on, so the process exit code stays zero whatever the
-            // outcome.
+            // The returned code is passed on as the process exit code.
             var result = Parser.Default.ParseArguments<VsixOptions, DebugVisualizerOptions>(args)
             .MapResult(
               (VsixOptions opts) => VsixInstaller.Run(opts),
               (DebugVisualizerOptions opts) => DebugVisualizerInstaller.Run(opts),
               errs => 1);
+            System.Environment.Exit(result);
         }
     }
 }
