@@ -131,14 +131,22 @@ namespace NationalInstruments.VisualStudio.Utility
                     Arguments = arguments
                 }))
                 {
-                    // The wait result is ignored, so a timed-out installer is not killed and
-                    // reading its output can then block until it exits.
-                    process.WaitForExit(timeout);
+                    // A timed-out installer is killed so that reading its output cannot block.
+                    if (!process.WaitForExit(timeout))
+                    {
+                        process.Kill();
+                        Console.WriteLine($"Error: VSIX installer did not exit within {timeout} ms.");
+                        return Constants.ExitFailure;
+                    }
                     var output = process.StandardOutput.ReadToEnd();
                     var err = process.StandardError.ReadToEnd();
-                    // Output and exit code are read but not checked, so a nonzero installer exit
-                    // still counts as success.
+                    // A nonzero installer exit code counts as failure.
                     var exitCode = process.ExitCode;
+                    if (exitCode != 0)
+                    {
+                        Console.WriteLine($"Error: VSIX installer exited with code {exitCode}. {err}");
+                        return Constants.ExitFailure;
+                    }
                 }
             }
             catch(Exception e)
