@@ -31,9 +31,9 @@ namespace NationalInstruments.Controls.Design
             var dataType = ModelPropertyExtensions.GetGenericTypeArgumentAssignment(TypeConstants.NumericTextBox.TypeId, item.ItemType, Service, item.Context);
             yield return PropertySmartTagViewModelFactory.Create(item.Properties["CoercionMode"]);
             yield return PropertySmartTagViewModelFactory.Create(item.Properties["Interval"]);
-            // Positional true here is startIsMaximumProperty, the opposite of the pointer and
+            // Positional false here is startIsMaximumProperty, matching the pointer and
             // other text box providers.
-            yield return new RangeSmartTagViewModel(item.Properties["Range"], true);
+            yield return new RangeSmartTagViewModel(item.Properties["Range"], false);
             yield return PropertySmartTagViewModelFactory.Create(item.Properties["Value"]);
             // AllowUndefinedValues is offered only for data types the helper reports as able to
             // hold undefined values.
