@@ -29,8 +29,11 @@ namespace NationalInstruments.PackageManagement.Deployment
             var outputDirInfo = new DirectoryInfo(RemoveLongPathPrefixes(outputDir));
             var feedDirInfo = new DirectoryInfo(RemoveLongPathPrefixes(absoluteFeedPath));
 
-            // A plain prefix test, so a sibling folder sharing the start of the name also passes.
-            if (!feedDirInfo.FullName.StartsWith(outputDirInfo.FullName, StringComparison.InvariantCultureIgnoreCase))
+            // A prefix test that must end at a folder boundary, so a sibling folder sharing the start of the name fails.
+            if (!feedDirInfo.FullName.StartsWith(outputDirInfo.FullName, StringComparison.InvariantCultureIgnoreCase)
+                || (feedDirInfo.FullName.Length > outputDirInfo.FullName.Length
+                    && !outputDirInfo.FullName.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal)
+                    && feedDirInfo.FullName[outputDirInfo.FullName.Length] != Path.DirectorySeparatorChar))
             {
                 throw new ArgumentException("The feed is not located in the specified output directory.", nameof(outputDir));
             }
@@ -45,7 +48,7 @@ namespace NationalInstruments.PackageManagement.Deployment
             // The UNC form is tested first because it also begins with the shorter prefix.
             if (path.StartsWith(_longpathUncPrefix, StringComparison.InvariantCultureIgnoreCase))
             {
-                return path.Substring(_longpathUncPrefix.Length);
+                return @"\\" + path.Substring(_longpathUncPrefix.Length);
             }
             if (path.StartsWith(_longpathPrefix, StringComparison.InvariantCultureIgnoreCase))
             {
