@@ -190,7 +190,7 @@ namespace NationalInstruments.PackageManagement.Deployment
                 var startInfo = new ProcessStartInfo
                 {
                     FileName = _installerPath,
-                    Arguments = "/q /c /t:" + _installerExtractionPath
+                    Arguments = "/q /c /t:\"" + _installerExtractionPath + "\""
                 };
 
                 var tcs = new TaskCompletionSource<bool>();
@@ -207,13 +207,18 @@ namespace NationalInstruments.PackageManagement.Deployment
                             process.Kill();
                         }
                     });
-                // EnableRaisingEvents is set before this handler is attached, so an early exit can
-                // still race with the subscription.
+                // EnableRaisingEvents is set before this handler is attached, so an early exit is
+                // also checked after the subscription.
                 process.Exited += (sender, args) =>
                 {
                     tcs.TrySetResult(true);
                     registration.Dispose();
                 };
+                if (process.HasExited)
+                {
+                    tcs.TrySetResult(true);
+                    registration.Dispose();
+                }
 
                 return tcs.Task;
             }
@@ -281,7 +286,7 @@ namespace NationalInstruments.PackageManagement.Deployment
                 sortedUpdates.Sort((x, y) => new Version(x.UpdateVersion).CompareTo(new Version(y.UpdateVersion)));
                 // After an ascending sort the last element has the highest version, e.g. 1.2 and
                 // 1.10 give 1.10.
-                return sortedUpdates.Last();
+                return sortedUpdates.LastOrDefault();
             }
         }
 
