@@ -23,10 +23,11 @@ namespace NationalInstruments.Tdms.Internal
         private const string AbsoluteTimingPropertyValue = "absolute";
 
         /// <summary>
-        /// This accepts exactly three non-empty segments with no "/" inside any of them. Group 1 is
-        /// the first two segments, group 2 the first, and group 3 the last.
+        /// This accepts a file path, which may itself contain "/", followed by two non-empty segments
+        /// with no "/" inside them. Group 1 is everything before the last segment, group 2 the file
+        /// path, and group 3 the last segment.
         /// </summary>
-        private const string FullNameMatcher = @"^(([^/]+)/[^/]+)/([^/]+)$";
+        private const string FullNameMatcher = @"^((.+)/[^/]+)/([^/]+)$";
 
         // This is the chunk size modified from the chunking algorithm we use in LabVIEW.  It should not be customizable programmatically.
         private const long MaxChunkSize = 2000000000;           // 2000000000 bytes is 2 GB (approximately 6% smaller than supposed 32 bit size limits).
@@ -110,12 +111,12 @@ namespace NationalInstruments.Tdms.Internal
         public static string GetChannelGroupFullNameFromChannel(string channelFullName)
         {
             string groupFullName = string.Empty;
-            // With the file path as the first segment, a path that itself contains "/" breaks the
-            // three-segment match.
+            // The file path is the first segment and may itself contain "/"; only the last two
+            // segments are split off.
             Regex parser = new Regex(FullNameMatcher);
             
-            // "f/g/c" yields "f/g". Input with more or fewer segments, or empty segments, does not
-            // match and leaves the result empty.
+            // "f/g/c" yields "f/g". Input with fewer segments, or an empty group or channel segment,
+            // does not match and leaves the result empty.
             Match match = parser.Match(channelFullName);
             if (match.Success)
             {
