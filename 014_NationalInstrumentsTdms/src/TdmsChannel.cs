@@ -745,11 +745,21 @@ namespace NationalInstruments.Tdms
 		}
 
 		/// <summary>
-		/// Unlike every other read overload, this one takes no resource lock before reading.
+		/// Like every other read overload, this one takes the resource lock before reading.
 		/// </summary>
 		public TData[] GetData<TData>()
 		{
-			return GetDataInternal<TData>(0uL, 0, getAllData: true);
+			lock (ResourceLocks.Lock(ResourceNameToLock))
+			{
+				try
+				{
+					return GetDataInternal<TData>(0uL, 0, getAllData: true);
+				}
+				finally
+				{
+					ResourceLocks.Release(ResourceNameToLock);
+				}
+			}
 		}
 
 		public TData[] GetData<TData>(int index, int count)
