@@ -718,13 +718,12 @@ namespace NationalInstruments.Tdms
             {
                 try
                 {
-                    // The runtime type of the array must be TdmsChannel[]; through array
-                    // covariance such an array can be passed as ITdmsContainerObject[]. An array
-                    // created as ITdmsContainerObject[] is rejected, even if every slot could hold
-                    // a channel.
-                    TdmsChannel[] channelArray = array as TdmsChannel[];
-                    if (channelArray == null) throw ExceptionBuilder.TypedCollectionDoesNotSupportType(typeof(TdmsChannel), array);
-                    CopyTo(channelArray, arrayIndex);
+                    // Each channel is stored through the interface-typed array, so an array
+                    // created as ITdmsContainerObject[] or as TdmsChannel[] is accepted.
+                    for (int i = 0; i < Count; i++, arrayIndex++)
+                    {
+                        array[arrayIndex] = this[i];
+                    }
                 }
                 finally
                 {
