@@ -742,11 +742,14 @@ namespace NationalInstruments.Tdms {
             }
             lock(Internal.ResourceLocks.AcquireLock(ResourceNameToLock)) {
                 try {
-                    // Only an array whose runtime type is TdmsChannelGroup[] is accepted. A plain
-                    // ITdmsContainerObject[] throws, even though it could hold every element.
+                    // An array whose runtime type is TdmsChannelGroup[] goes through the typed
+                    // CopyTo. A plain ITdmsContainerObject[] is filled element by element.
                     TdmsChannelGroup[] sources = array as TdmsChannelGroup[];
                     if (sources == null) {
-                        throw Restricted.ExceptionBuilderBase.TypedCollectionDoesNotSupportType(typeof(TdmsChannelGroup), array);
+                        for (int i = 0; i < Count; i++, arrayIndex++) {
+                            array[arrayIndex] = this[i];
+                        }
+                        return;
                     }
                     CopyTo(sources, arrayIndex);
                 } finally {
