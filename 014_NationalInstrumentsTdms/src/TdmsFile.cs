@@ -77,9 +77,9 @@ namespace NationalInstruments.Tdms
                 throw Restricted.ExceptionBuilderBase.ArgumentNull("fileOptions");
             }
 
-            // Version10 files are rejected with Native or LittleEndian byte order; only other byte
-            // orders are accepted with that format.
-            if (fileOptions.FileFormat == TdmsFileFormat.Version10 && (fileOptions.ByteOrder == TdmsByteOrder.Native || fileOptions.ByteOrder == TdmsByteOrder.LittleEndian))
+            // Version10 files are accepted only with Native or LittleEndian byte order; other byte
+            // orders are rejected with that format.
+            if (fileOptions.FileFormat == TdmsFileFormat.Version10 && !(fileOptions.ByteOrder == TdmsByteOrder.Native || fileOptions.ByteOrder == TdmsByteOrder.LittleEndian))
             {
                 throw Restricted.ExceptionBuilderBase.NotSupported();
             }
