@@ -54,10 +54,9 @@ namespace NationalInstruments.Controls.Design
             }
             else
             {
-                // With neither infinity nor bounds on the target, the call passes false for both
-                // infinity flags, and this drops through to plain conversion of the original
-                // value.
-                newMinimum = ConvertValueImpl(oldMinimum, false, false);
+                // With neither infinity nor bounds on the target, the original value is
+                // converted as a plain number.
+                ConversionOps.TryConvert(oldMinimum, out newMinimum);
             }
             return newMinimum;
         }
@@ -79,7 +78,7 @@ namespace NationalInstruments.Controls.Design
             {
                 // Falls back to plain conversion, just as the minimum case does when the target
                 // has no infinity or bounds.
-                newMaximum = ConvertValueImpl(oldMaximum, false, false);
+                ConversionOps.TryConvert(oldMaximum, out newMaximum);
             }
             return newMaximum;
         }
