@@ -26,6 +26,7 @@ namespace Tests
         private const string P = "{6F1B5AF8-3C0E-4A44-8D3A-2B9F5C0D1E70}";
         private readonly string dir = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
         private readonly Context context;
+        private string header = "<status code=\"0\"/>";
 
         public EngineTests()
         {
@@ -47,7 +48,7 @@ namespace Tests
             var engine = new UpdateEngine(context, installedSoftwareInfo: new Installed(installed));
             var plugin = new MsiPlugin();
             plugin.Initialize(engine);
-            plugin.Catalogs.Add("<anyRoot><header><status code=\"0\"/></header><body>" + body + "</body></anyRoot>");
+            plugin.Catalogs.Add("<anyRoot><header>" + header + "</header><body>" + body + "</body></anyRoot>");
             return plugin.ParseCatalogs(engine, false);
         }
 
@@ -91,6 +92,13 @@ namespace Tests
             Assert.Equal("good", Assert.Single(result.Updates).Id);
             Assert.Equal(1, result.RejectedUpdateCount);
             Assert.True(result.UpdatesRemovedDueToUSMinVersion);
+        }
+
+        [Fact]
+        public void FailingServerStatusAfterTheDateDiscardsTheCatalog()
+        {
+            header = "<date>2026-12-14T08:00:00</date><status code=\"1\"/>";
+            Assert.Empty(ParseMsi(Msi("good", P, "2.0"), new Product(P, "1.0", false, "0.0")).Updates);
         }
 
         [Theory]

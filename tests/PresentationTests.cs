@@ -212,8 +212,9 @@ namespace Tests
 
         /// <summary>
         /// Runs a sequence of three workers; "stop" makes the first wait for cancellation and stops the sequence,
+        /// "restart" stops it while the first, which does not look for cancellation, still works, and runs it again,
         /// "fail" makes the first fail fatally with one retry allowed. Returns the workers run, the progress shown
-        /// and whether the sequence reported its end.
+        /// and whether the sequence reported its end (both ends, after a restart).
         /// </summary>
         private static string RunSequence(string how, bool expectedCancellation = false)
         {
@@ -221,8 +222,9 @@ namespace Tests
             var ran = new List<string>();
             var presenter = Recorder.Of<IUpdateServicePresenter>(calls, new Dictionary<string, object>());
             var done = new ManualResetEventSlim();
+            int ends = 0;
             var firstEnded = new ManualResetEventSlim();
-            using (var sequence = new WorkerSequence(presenter, (s, e) => done.Set(), Recorder.Of<ILogger>(new List<string>(), new Dictionary<string, object>()), null))
+            using (var sequence = new WorkerSequence(presenter, (s, e) => { if (Interlocked.Increment(ref ends) == (how == "restart" ? 2 : 1)) done.Set(); }, Recorder.Of<ILogger>(new List<string>(), new Dictionary<string, object>()), null))
             {
                 sequence.SetupWorker("first", ProgressStatus.DownloadingUpdatePackages, ErrorCode.DownloadFailed, (s, e) =>
                 {
@@ -230,6 +232,10 @@ namespace Tests
                     while (how == "stop" && !((BackgroundWorker)s).CancellationPending)
                     {
                         Thread.Sleep(10);
+                    }
+                    if (how == "restart")
+                    {
+                        Thread.Sleep(300);
                     }
                     e.Cancel = how == "stop";
                     if (how == "fail")
@@ -243,13 +249,17 @@ namespace Tests
                 }
 
                 sequence.RunSequence(ProgressStatus.Downloading_Initializing);
-                if (how == "stop")
+                if (how == "stop" || how == "restart")
                 {
                     while (ran.Count == 0)
                     {
                         Thread.Sleep(10);
                     }
                     sequence.StopWorkers(expectedCancellation);
+                }
+                if (how == "restart")
+                {
+                    sequence.RunSequence(ProgressStatus.Downloading_Initializing);
                 }
                 bool ended = done.Wait(how == "stop" && expectedCancellation ? 1000 : 10000);
                 return string.Join(",", ran) + " / " + string.Join(",", calls.Where(c => c.StartsWith("UpdateProgressText") || c == "DisplayError()").Select(c => c.Replace("UpdateProgressText", ""))) + " / " + ended;
@@ -265,6 +275,8 @@ namespace Tests
         [Theory]
         [InlineData("stop", false, "first / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown) / True")]
         [InlineData("stop", true, "first / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown) / False")]
+        [InlineData("restart", false, "first,first,second,third / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown)," +
+            "(Downloading_Initializing),(DownloadingUpdatePackages),(InstallingUpdates),(InstallingUpdates) / True")]
         [InlineData("fail", false, "first,first / (Downloading_Initializing),(DownloadingUpdatePackages),DisplayError() / True")]
         public void WorkerSequenceStopsOnCancellationAndFatalErrors(string how, bool expectedCancellation, string expected)
         {

@@ -246,6 +246,18 @@ namespace Tests
                 Assert.Contains("[x] Runtime Fix", outline);
                 Assert.Contains("[ ] Module Patch", outline);
                 Assert.Contains("[ ] Toolkit Two", outline);
+
+                // With the groups collapsed, fewer rows show than the grid holds: select none still clears them all.
+                GridView grid = Grid(window);
+                int toolkit = Enumerable.Range(0, grid.DataRowCount).First(handle => ((DisplayUpdate)grid.GetRow(handle)).DisplayTitle.StartsWith("Toolkit Two"));
+                grid.SetRowCellValue(toolkit, grid.Columns.First(column => column.FieldName == "Checked"), true);
+                MethodInfo collapse = typeof(GridView).GetMethod("CollapseGroupRow", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int index = grid.RowCount - 1; index >= 0; index--)
+                {
+                    collapse.Invoke(grid, new object[] { grid.GetVisibleRowHandle(index) });
+                }
+                presenter.SelectNonePressed();
+                Assert.Equal("No items selected", Field<Control>(window, "selectedItemStatusLabel").Text);
             });
         }
 

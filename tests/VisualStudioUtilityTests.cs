@@ -18,6 +18,7 @@ namespace Tests
         private readonly string instance;
         private readonly string visualizers;
         private readonly string installerLog;
+        private int exitCode;
 
         public VisualStudioUtilityTests()
         {
@@ -43,7 +44,7 @@ namespace Tests
             Directory.Delete(root, true);
         }
 
-        private static string Run(params string[] args)
+        private string Run(params string[] args)
         {
             var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
@@ -56,6 +57,7 @@ namespace Tests
                 var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                exitCode = process.ExitCode;
                 return output + error.Result;
             }
         }
@@ -111,6 +113,12 @@ namespace Tests
             Run("debugvisualizer", "-f", dll);
             Assert.Equal("My.Visualizer.dll", File.ReadAllText(Path.Combine(visualizers, "My.Visualizer.dll")));
 
+            // A new build replaces the installed one.
+            File.WriteAllText(dll, "new build");
+            Run("debugvisualizer", "-f", dll);
+            Assert.Equal(0, exitCode);
+            Assert.Equal("new build", File.ReadAllText(Path.Combine(visualizers, "My.Visualizer.dll")));
+
             Run("debugvisualizer", "-u", "-f", dll);
             Assert.False(File.Exists(Path.Combine(visualizers, "My.Visualizer.dll")));
         }
@@ -140,6 +148,7 @@ namespace Tests
         {
             string output = Run("vsix", "-f", Path.Combine(root, "absent.vsix"));
             Assert.Contains("does not exist", output);
+            Assert.NotEqual(0, exitCode);
             Assert.False(File.Exists(installerLog));
             output = Run("debugvisualizer", "-f", Path.Combine(root, "absent.dll"));
             Assert.Contains("does not exist", output);
