@@ -10,7 +10,7 @@ using static Tests.UpdateTestHelpers;
 namespace Tests
 {
     /// <summary>
-    /// Checking for updates (issue 5) through the engine as the program composes it, against the update-server
+    /// Checking for updates through the engine as the program composes it, against the update-server
     /// stand-in and the installed products the MIFSystemUtility stand-in lists.
     /// </summary>
     [Collection("UpdateService registry")]

@@ -26,7 +26,7 @@ using static Tests.UpdateTestHelpers;
 namespace Tests
 {
     /// <summary>
-    /// The update program (issue 10) as Main composes it, on the settings the start script seeds, against the
+    /// The update program as Main composes it, on the settings the start script seeds, against the
     /// update-server stand-in; the window is driven through its presenter on the program's thread.
     /// </summary>
     [Collection("UpdateService registry")]
