@@ -249,13 +249,13 @@ namespace NationalInstruments.Tdms
 				{
 					// The cache is checked first, then the native channel, so a property missing
 					// from the cache can still be found. Null is returned when neither has it.
-					bool flag = m_propertyAccessor.PropertyExists(name);
-					if (!flag)
+					bool exists = m_propertyAccessor.PropertyExists(name);
+					if (!exists)
 					{
-						flag = ChannelApi.ChannelPropertyExists(m_handle, name);
+						exists = ChannelApi.ChannelPropertyExists(m_handle, name);
 					}
 					TdmsProperty result = null;
-					if (flag)
+					if (exists)
 					{
 						result = new TdmsProperty(m_parentFileInternalName, this, name);
 					}
@@ -272,8 +272,8 @@ namespace NationalInstruments.Tdms
 		{
 			// The key is read before anything is disposed, because ResourceNameToLock depends on
 			// the handle and the same key must be used for release.
-			string text = ResourceNameToLock;
-			lock (ResourceLocks.Lock(text))
+			string resourceName = ResourceNameToLock;
+			lock (ResourceLocks.Lock(resourceName))
 			{
 				try
 				{
@@ -285,7 +285,7 @@ namespace NationalInstruments.Tdms
 				}
 				finally
 				{
-					ResourceLocks.Release(text);
+					ResourceLocks.Release(resourceName);
 				}
 			}
 		}
@@ -320,14 +320,14 @@ namespace NationalInstruments.Tdms
 				{
 					throw ExceptionBuilder.ChannelNotInitialized();
 				}
-				string text = string.Empty;
+				string groupName = string.Empty;
 				// The group name is read only when the property is present. Otherwise an empty
 				// group name goes into the full name.
 				if (m_parentChannelGroup.HasProperty("name"))
 				{
-					ChannelOperations.GetGroupProperty(m_parentChannelGroup.Handle, "name", out text);
+					ChannelOperations.GetGroupProperty(m_parentChannelGroup.Handle, "name", out groupName);
 				}
-				return TdmsDataConverter.CreateChannelFullName(m_parentFileInternalName, text, Name);
+				return TdmsDataConverter.CreateChannelFullName(m_parentFileInternalName, groupName, Name);
 			}
 		}
 
@@ -365,8 +365,8 @@ namespace NationalInstruments.Tdms
 			{
 				// The key is read once so that acquire and release use the same name, even after
 				// the rename changes the key.
-				string text = ResourceNameToLock;
-				lock (ResourceLocks.Lock(text))
+				string resourceName = ResourceNameToLock;
+				lock (ResourceLocks.Lock(resourceName))
 				{
 					try
 					{
@@ -374,7 +374,7 @@ namespace NationalInstruments.Tdms
 					}
 					finally
 					{
-						ResourceLocks.Release(text);
+						ResourceLocks.Release(resourceName);
 					}
 				}
 			}
@@ -637,20 +637,20 @@ namespace NationalInstruments.Tdms
 			// Unlike the generic path, an empty channel returns before the count is examined, and
 			// a full read casts the stored count to int. Counts above int.MaxValue would wrap in
 			// that cast.
-			ulong num = ChannelApi.GetNumDataValues(m_handle);
-			if (num == 0)
+			ulong valueCount = ChannelApi.GetNumDataValues(m_handle);
+			if (valueCount == 0)
 			{
 				return new object[0];
 			}
 			if (getAllData)
 			{
-				count = (int)num;
+				count = (int)valueCount;
 			}
-			if (index >= num)
+			if (index >= valueCount)
 			{
 				throw ExceptionBuilder.DataIndexOutOfRange();
 			}
-			if (index + (ulong)count > num)
+			if (index + (ulong)count > valueCount)
 			{
 				throw ExceptionBuilder.DataCountOutOfRange();
 			}
@@ -662,80 +662,80 @@ namespace NationalInstruments.Tdms
 			{
 			case TdmsDataType.UInt8:
 			{
-				byte[] data8 = GetData<byte>(index, count);
-				Array.Copy(data8, array, count);
+				byte[] typedData = GetData<byte>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Int8:
 			{
-				sbyte[] data18 = GetData<sbyte>(index, count);
-				Array.Copy(data18, array, count);
+				sbyte[] typedData = GetData<sbyte>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.UInt16:
 			{
-				ushort[] data20 = GetData<ushort>(index, count);
-				Array.Copy(data20, array, count);
+				ushort[] typedData = GetData<ushort>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Int16:
 			{
-				short[] data17 = GetData<short>(index, count);
-				Array.Copy(data17, array, count);
+				short[] typedData = GetData<short>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.UInt32:
 			{
-				uint[] data19 = GetData<uint>(index, count);
-				Array.Copy(data19, array, count);
+				uint[] typedData = GetData<uint>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Int32:
 			{
-				int[] data15 = GetData<int>(index, count);
-				Array.Copy(data15, array, count);
+				int[] typedData = GetData<int>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.UInt64:
 			{
-				ulong[] data22 = GetData<ulong>(index, count);
-				Array.Copy(data22, array, count);
+				ulong[] typedData = GetData<ulong>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Int64:
 			{
-				long[] data16 = GetData<long>(index, count);
-				Array.Copy(data16, array, count);
+				long[] typedData = GetData<long>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Float:
 			{
-				float[] data23 = GetData<float>(index, count);
-				Array.Copy(data23, array, count);
+				float[] typedData = GetData<float>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Double:
 			{
-				double[] data21 = GetData<double>(index, count);
-				Array.Copy(data21, array, count);
+				double[] typedData = GetData<double>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.String:
 			{
-				string[] data24 = GetData<string>(index, count);
-				Array.Copy(data24, array, count);
+				string[] typedData = GetData<string>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.Boolean:
 			{
-				bool[] data14 = GetData<bool>(index, count);
-				Array.Copy(data14, array, count);
+				bool[] typedData = GetData<bool>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			case TdmsDataType.DateTime:
 			{
-				PrecisionDateTime[] data25 = GetData<PrecisionDateTime>(index, count);
-				Array.Copy(data25, array, count);
+				PrecisionDateTime[] typedData = GetData<PrecisionDateTime>(index, count);
+				Array.Copy(typedData, array, count);
 				break;
 			}
 			default:
@@ -830,168 +830,168 @@ namespace NationalInstruments.Tdms
 			{
 				throw ExceptionBuilder.ChannelNotInitialized();
 			}
-			ulong num = ChannelApi.GetNumDataValues(m_handle);
+			ulong valueCount = ChannelApi.GetNumDataValues(m_handle);
 			// For a ranged read the count comes straight from the caller. For a full read it is
 			// the stored count clamped to uint.MaxValue, so a channel holding more samples than
 			// that returns only the first uint.MaxValue of them.
-			uint num2 = (uint)count;
+			uint readCount = (uint)count;
 			if (getAllData)
 			{
-				num2 = ((num <= 4294967295u) ? ((uint)num) : uint.MaxValue);
+				readCount = ((valueCount <= uint.MaxValue) ? ((uint)valueCount) : uint.MaxValue);
 			}
 			// An empty channel or a zero count returns an empty array before the index is checked,
 			// so GetData<T>(5, 0) on a 3-sample channel returns empty instead of throwing.
-			if (num == 0 || num2 == 0)
+			if (valueCount == 0 || readCount == 0)
 			{
 				return new TData[0];
 			}
-			if (index >= num)
+			if (index >= valueCount)
 			{
 				throw ExceptionBuilder.DataIndexOutOfRange();
 			}
 			// The sum is done in ulong. With 10 samples, index 8 and count 3 give 11 > 10, so this
 			// throws the count error, while index 8 and count 2 are accepted.
-			if (index + num2 > num)
+			if (index + readCount > valueCount)
 			{
 				throw ExceptionBuilder.DataCountOutOfRange();
 			}
-			Type typeFromHandle = typeof(TData);
+			Type requestedType = typeof(TData);
 			switch (m_dataType)
 			{
 			case TdmsDataType.UInt8:
 			{
-				if (typeFromHandle != typeof(byte))
+				if (requestedType != typeof(byte))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
 				// The chunk size is derived from the requested count and the element width in
 				// bytes, and it is what is passed as the number to read.
-				int chunkSampleCount9 = TdmsDataConverter.GetChunkSampleCount(1, num2, 1);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount9, out byte[] value9);
-				return (object)value9 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 1);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out byte[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Int8:
 			{
-				if (typeFromHandle != typeof(sbyte))
+				if (requestedType != typeof(sbyte))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount8 = TdmsDataConverter.GetChunkSampleCount(1, num2, 1);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount8, out sbyte[] value8);
-				return (object)value8 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 1);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out sbyte[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Int16:
 			{
-				if (typeFromHandle != typeof(short))
+				if (requestedType != typeof(short))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount7 = TdmsDataConverter.GetChunkSampleCount(1, num2, 2);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount7, out short[] value7);
-				return (object)value7 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 2);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out short[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.UInt16:
 			{
-				if (typeFromHandle != typeof(ushort))
+				if (requestedType != typeof(ushort))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount6 = TdmsDataConverter.GetChunkSampleCount(1, num2, 2);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount6, out ushort[] value6);
-				return (object)value6 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 2);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out ushort[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Int32:
 			{
-				if (typeFromHandle != typeof(int))
+				if (requestedType != typeof(int))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount5 = TdmsDataConverter.GetChunkSampleCount(1, num2, 4);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount5, out int[] value5);
-				return (object)value5 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 4);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out int[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.UInt32:
 			{
-				if (typeFromHandle != typeof(uint))
+				if (requestedType != typeof(uint))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount4 = TdmsDataConverter.GetChunkSampleCount(1, num2, 4);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount4, out uint[] value4);
-				return (object)value4 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 4);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out uint[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Int64:
 			{
-				if (typeFromHandle != typeof(long))
+				if (requestedType != typeof(long))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount3 = TdmsDataConverter.GetChunkSampleCount(1, num2, 8);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount3, out long[] value3);
-				return (object)value3 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 8);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out long[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.UInt64:
 			{
-				if (typeFromHandle != typeof(ulong))
+				if (requestedType != typeof(ulong))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount2 = TdmsDataConverter.GetChunkSampleCount(1, num2, 8);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount2, out ulong[] value2);
-				return (object)value2 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 8);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out ulong[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Float:
 			{
-				if (typeFromHandle != typeof(float))
+				if (requestedType != typeof(float))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount11 = TdmsDataConverter.GetChunkSampleCount(1, num2, 4);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount11, out float[] value11);
-				return (object)value11 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 4);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out float[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Double:
 			{
-				if (typeFromHandle != typeof(double))
+				if (requestedType != typeof(double))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount10 = TdmsDataConverter.GetChunkSampleCount(1, num2, 8);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount10, out double[] value10);
-				return (object)value10 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 8);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out double[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.String:
 			{
-				if (typeFromHandle != typeof(string))
+				if (requestedType != typeof(string))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
 				// Strings are sized by the platform pointer width: 4 bytes in a 32-bit process and
 				// 8 in a 64-bit one.
-				int chunkSampleCount13 = TdmsDataConverter.GetChunkSampleCount(1, num2, IntPtr.Size);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount13, out string[] value13);
-				return (object)value13 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, IntPtr.Size);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out string[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.Boolean:
 			{
-				if (typeFromHandle != typeof(bool))
+				if (requestedType != typeof(bool))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int chunkSampleCount12 = TdmsDataConverter.GetChunkSampleCount(1, num2, 1);
-				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount12, out bool[] value12);
-				return (object)value12 as TData[];
+				int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 1);
+				ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, out bool[] values);
+				return (object)values as TData[];
 			}
 			case TdmsDataType.DateTime:
 				// DateTime reads use a 16-byte element width and take the DateTimeKind from the
 				// owning file, reached through the group.
-				if (typeFromHandle == typeof(DateTime))
+				if (requestedType == typeof(DateTime))
 				{
-					int chunkSampleCount15 = TdmsDataConverter.GetChunkSampleCount(1, num2, 16);
-					ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount15, Parent.Parent.DateTimeKind, out DateTime[] value15);
-					return (object)value15 as TData[];
+					int chunkSampleCount = TdmsDataConverter.GetChunkSampleCount(1, readCount, 16);
+					ChannelApi.GetData(m_handle, index, (uint)chunkSampleCount, Parent.Parent.DateTimeKind, out DateTime[] values);
+					return (object)values as TData[];
 				}
-				if (typeFromHandle == typeof(PrecisionDateTime))
+				if (requestedType == typeof(PrecisionDateTime))
 				{
 					// This check always passes, because the enclosing case already matched
 					// DateTime.
@@ -1001,8 +1001,8 @@ namespace NationalInstruments.Tdms
 					}
 					// PrecisionDateTime reads pass the count directly, without the chunk
 					// adjustment used by the other types.
-					ChannelApi.GetData(m_handle, index, num2, Parent.Parent.DateTimeKind, out PrecisionDateTime[] value16);
-					return (object)value16 as TData[];
+					ChannelApi.GetData(m_handle, index, readCount, Parent.Parent.DateTimeKind, out PrecisionDateTime[] values);
+					return (object)values as TData[];
 				}
 				throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 			default:
@@ -1149,7 +1149,7 @@ namespace NationalInstruments.Tdms
 		/// </summary>
 		private void AppendDataInternal<TData>(TdmsSaveFile saveFile, params TData[] data)
 		{
-			Type typeFromHandle = typeof(TData);
+			Type requestedType = typeof(TData);
 			bool forceAutoSave = m_parentChannelGroup.Parent.AutoSave;
 			switch (saveFile)
 			{
@@ -1170,135 +1170,135 @@ namespace NationalInstruments.Tdms
 			{
 			case TdmsDataType.UInt8:
 			{
-				if (typeFromHandle != typeof(byte))
+				if (requestedType != typeof(byte))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				byte[] data9 = (object)data as byte[];
-				ChannelApi.AppendData(m_handle, data9, forceAutoSave);
+				byte[] typedData = (object)data as byte[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Int8:
 			{
-				if (typeFromHandle != typeof(sbyte))
+				if (requestedType != typeof(sbyte))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				sbyte[] data17 = (object)data as sbyte[];
-				ChannelApi.AppendData(m_handle, data17, forceAutoSave);
+				sbyte[] typedData = (object)data as sbyte[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.UInt16:
 			{
-				if (typeFromHandle != typeof(ushort))
+				if (requestedType != typeof(ushort))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				ushort[] data18 = (object)data as ushort[];
-				ChannelApi.AppendData(m_handle, data18, forceAutoSave);
+				ushort[] typedData = (object)data as ushort[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Int16:
 			{
-				if (typeFromHandle != typeof(short))
+				if (requestedType != typeof(short))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				short[] data16 = (object)data as short[];
-				ChannelApi.AppendData(m_handle, data16, forceAutoSave);
+				short[] typedData = (object)data as short[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.UInt32:
 			{
-				if (typeFromHandle != typeof(uint))
+				if (requestedType != typeof(uint))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				uint[] data14 = (object)data as uint[];
-				ChannelApi.AppendData(m_handle, data14, forceAutoSave);
+				uint[] typedData = (object)data as uint[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Int32:
 			{
-				if (typeFromHandle != typeof(int))
+				if (requestedType != typeof(int))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				int[] data12 = (object)data as int[];
-				ChannelApi.AppendData(m_handle, data12, forceAutoSave);
+				int[] typedData = (object)data as int[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.UInt64:
 			{
-				if (typeFromHandle != typeof(ulong))
+				if (requestedType != typeof(ulong))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				ulong[] data19 = (object)data as ulong[];
-				ChannelApi.AppendData(m_handle, data19, forceAutoSave);
+				ulong[] typedData = (object)data as ulong[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Int64:
 			{
-				if (typeFromHandle != typeof(long))
+				if (requestedType != typeof(long))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				long[] data21 = (object)data as long[];
-				ChannelApi.AppendData(m_handle, data21, forceAutoSave);
+				long[] typedData = (object)data as long[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Float:
 			{
-				if (typeFromHandle != typeof(float))
+				if (requestedType != typeof(float))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				float[] data20 = (object)data as float[];
-				ChannelApi.AppendData(m_handle, data20, forceAutoSave);
+				float[] typedData = (object)data as float[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Double:
 			{
-				if (typeFromHandle != typeof(double))
+				if (requestedType != typeof(double))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				double[] data13 = (object)data as double[];
-				ChannelApi.AppendData(m_handle, data13, forceAutoSave);
+				double[] typedData = (object)data as double[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.String:
 			{
-				if (typeFromHandle != typeof(string))
+				if (requestedType != typeof(string))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				string[] data11 = (object)data as string[];
-				ChannelApi.AppendData(m_handle, data11, forceAutoSave);
+				string[] typedData = (object)data as string[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.Boolean:
 			{
-				if (typeFromHandle != typeof(bool))
+				if (requestedType != typeof(bool))
 				{
 					throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();
 				}
-				bool[] data10 = (object)data as bool[];
-				ChannelApi.AppendData(m_handle, data10, forceAutoSave);
+				bool[] typedData = (object)data as bool[];
+				ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 				break;
 			}
 			case TdmsDataType.DateTime:
-				if (typeFromHandle == typeof(DateTime))
+				if (requestedType == typeof(DateTime))
 				{
-					DateTime[] data7 = (object)data as DateTime[];
-					ChannelApi.AppendData(m_handle, data7, forceAutoSave);
+					DateTime[] typedData = (object)data as DateTime[];
+					ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 					break;
 				}
-				if (typeFromHandle == typeof(PrecisionDateTime))
+				if (requestedType == typeof(PrecisionDateTime))
 				{
-					PrecisionDateTime[] data8 = (object)data as PrecisionDateTime[];
-					ChannelApi.AppendData(m_handle, data8, forceAutoSave);
+					PrecisionDateTime[] typedData = (object)data as PrecisionDateTime[];
+					ChannelApi.AppendData(m_handle, typedData, forceAutoSave);
 					break;
 				}
 				throw ExceptionBuilder.MethodTypeDoesNotMatchChannelDataType();

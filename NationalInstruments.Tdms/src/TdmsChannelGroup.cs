@@ -1099,88 +1099,88 @@ namespace NationalInstruments.Tdms
                     // unsupported.
                     if (type == typeof(sbyte))
                     {
-                        sbyte[] data2 = data as sbyte[];
-                        ChannelOperations.AppendDataValues(operations, data2, dataLayout, useAutoSave);
+                        sbyte[] typedData = data as sbyte[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(byte))
                     {
-                        byte[] data3 = data as byte[];
-                        ChannelOperations.AppendDataValues(operations, data3, dataLayout, useAutoSave);
+                        byte[] typedData = data as byte[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     } 
                     if (type == typeof(short))
                     {
-                        short[] data4 = data as short[];
-                        ChannelOperations.AppendDataValues(operations, data4, dataLayout, useAutoSave);
+                        short[] typedData = data as short[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(ushort))
                     {
-                        ushort[] data5 = data as ushort[];
-                        ChannelOperations.AppendDataValues(operations, data5, dataLayout, useAutoSave);
+                        ushort[] typedData = data as ushort[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(int))
                     {
-                        int[] data6 = data as int[];
-                        ChannelOperations.AppendDataValues(operations, data6, dataLayout, useAutoSave);
+                        int[] typedData = data as int[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(uint))
                     {
-                        uint[] data7 = data as uint[];
-                        ChannelOperations.AppendDataValues(operations, data7, dataLayout, useAutoSave);
+                        uint[] typedData = data as uint[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     } 
                     if (type == typeof(long))
                     {
-                        long[] data8 = data as long[];
-                        ChannelOperations.AppendDataValues(operations, data8, dataLayout, useAutoSave);
+                        long[] typedData = data as long[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(ulong))
                     {
-                        ulong[] data9 = data as ulong[];
-                        ChannelOperations.AppendDataValues(operations, data9, dataLayout, useAutoSave);
+                        ulong[] typedData = data as ulong[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(float))
                     {
-                        float[] data10 = data as float[];
-                        ChannelOperations.AppendDataValues(operations, data10, dataLayout, useAutoSave);
+                        float[] typedData = data as float[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(double))
                     {
-                        double[] data11 = data as double[];
-                        ChannelOperations.AppendDataValues(operations, data11, dataLayout, useAutoSave);
+                        double[] typedData = data as double[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(string))
                     {
-                        string[] data12 = data as string[];
-                        ChannelOperations.AppendDataValues(operations, data12, dataLayout, useAutoSave);
+                        string[] typedData = data as string[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(Boolean))
                     {
-                        Boolean[] data13 = data as Boolean[];
-                        ChannelOperations.AppendDataValues(operations, data13, dataLayout, useAutoSave);
+                        Boolean[] typedData = data as Boolean[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     // When TData is DateTime, this branch serves both DateTime channels and
                     // PrecisionDateTime channels. The native call does the conversion.
                     if (type == typeof(DateTime))
                     {
-                        DateTime[] data14 = data as DateTime[];
-                        ChannelOperations.AppendDataValues(operations, data14, dataLayout, useAutoSave);
+                        DateTime[] typedData = data as DateTime[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     if (type == typeof(PrecisionDateTime))
                     {
-                        PrecisionDateTime[] data15 = data as PrecisionDateTime[];
-                        ChannelOperations.AppendDataValues(operations, data15, dataLayout, useAutoSave);
+                        PrecisionDateTime[] typedData = data as PrecisionDateTime[];
+                        ChannelOperations.AppendDataValues(operations, typedData, dataLayout, useAutoSave);
                         return;
                     }
                     // Unsupported element types are detected only after all channel checks pass.
