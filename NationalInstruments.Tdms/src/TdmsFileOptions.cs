@@ -21,8 +21,7 @@ namespace NationalInstruments.Tdms
 		private const bool DefaultBufferingDisabled = true;
 		private const bool DefaultCreateIndexFile = true;
 		/// <summary>
-		/// Native byte order is the default. Combined with Version10, it makes the TdmsFile
-		/// constructor throw NotSupportedException.
+		/// Native byte order is the default, which Version10 accepts as well.
 		/// </summary>
 		private const TdmsByteOrder DefaultByteOrder = TdmsByteOrder.Native;
 		private const bool DefaultAllowAnyFileExtension = false;

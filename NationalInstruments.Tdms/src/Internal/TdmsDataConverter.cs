@@ -124,7 +124,7 @@ namespace NationalInstruments.Tdms.Internal
                 groupFullName = match.Groups[1].Value;
             }
 
-            // An empty string here means the name was not a three-segment channel name.
+            // An empty string here means the name was not a file path, group and channel.
             return groupFullName;
         }
 
