@@ -203,6 +203,18 @@ namespace Tests
             Assert.Contains("\t2.0\t", File.ReadAllText(devices));
         }
 
+        /// <summary>
+        /// A revision compares alike with the text on either side, and revisions that are equal hash alike.
+        /// </summary>
+        [Fact]
+        public void FirmwareRevisionsCompareAlikeOnEitherSide()
+        {
+            var revision = new FirmwareRevision("2.1");
+            object same = "2.1.0";
+            Assert.Equal(new[] { false, false, true, true, true, true }, new[] { "2.1" < revision, same > revision, "2.1" <= revision, same >= revision, "2.0" < revision, (object)"2.2" > revision });
+            Assert.Single(new HashSet<FirmwareRevision> { revision, "2.1.0", "02010000" });
+        }
+
         [Fact]
         public void UpgradablePackagesAreListedAndInstalledByThePackageManager()
         {

@@ -73,9 +73,13 @@ namespace TELRAVIK.UpdateService.Common
 
         public override int GetHashCode()
         {
-            // The hash uses the raw text, so revisions that compare equal but are written
-            // differently, such as 2.1 and 2.1.0, hash differently.
-            return this.Value.GetHashCode();
+            // Parsed revisions hash their parts, as Equals compares them, so 2.1 and 2.1.0 hash
+            // alike; unrecognized ones hash their text.
+            if (this.Format == FormatType.Unrecognized)
+            {
+                return this.Value.GetHashCode();
+            }
+            return ((this.Major * 397 ^ this.Minor) * 397 ^ this.Rev) * 397 ^ this.Build;
         }
 
         public static bool IsNullOrEmpty(FirmwareRevision revision)
@@ -347,27 +351,27 @@ namespace TELRAVIK.UpdateService.Common
         }
 
         /// <summary>
-        /// These reversed operators negate a swapped comparison; equal values therefore make string
-        /// &lt; revision true.
+        /// These reversed operators swap the comparison, so string &lt; revision holds when the
+        /// revision compares greater.
         /// </summary>
         public static bool operator <(string value, FirmwareRevision other)
         {
-            return FirmwareRevision.Compare(other, value) >= 0;
+            return FirmwareRevision.Compare(other, value) > 0;
         }
 
         public static bool operator >(string value, FirmwareRevision other)
         {
-            return FirmwareRevision.Compare(other, value) <= 0;
+            return FirmwareRevision.Compare(other, value) < 0;
         }
 
         public static bool operator <(object other, FirmwareRevision current)
         {
-            return FirmwareRevision.Compare(current, other) >= 0;
+            return FirmwareRevision.Compare(current, other) > 0;
         }
 
         public static bool operator >(object other, FirmwareRevision current)
         {
-            return FirmwareRevision.Compare(current, other) <= 0;
+            return FirmwareRevision.Compare(current, other) < 0;
         }
 
         public static bool operator <=(FirmwareRevision current, FirmwareRevision other)
@@ -401,26 +405,26 @@ namespace TELRAVIK.UpdateService.Common
         }
 
         /// <summary>
-        /// Reversed operators exclude equality, so equal values make string &lt;= revision false.
+        /// Reversed operators swap the comparison, so equal values make string &lt;= revision true.
         /// </summary>
         public static bool operator <=(string value, FirmwareRevision other)
         {
-            return FirmwareRevision.Compare(other, value) > 0;
+            return FirmwareRevision.Compare(other, value) >= 0;
         }
 
         public static bool operator >=(string value, FirmwareRevision other)
         {
-            return FirmwareRevision.Compare(other, value) < 0;
+            return FirmwareRevision.Compare(other, value) <= 0;
         }
 
         public static bool operator <=(object other, FirmwareRevision current)
         {
-            return FirmwareRevision.Compare(current, other) > 0;
+            return FirmwareRevision.Compare(current, other) >= 0;
         }
 
         public static bool operator >=(object other, FirmwareRevision current)
         {
-            return FirmwareRevision.Compare(current, other) < 0;
+            return FirmwareRevision.Compare(current, other) <= 0;
         }
 
         private void Assign(FirmwareRevision other)
