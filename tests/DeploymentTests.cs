@@ -116,6 +116,20 @@ namespace Tests
             Assert.Contains("Filename: ../../../available/delta.nipkg", File.ReadAllText(Path.Combine(media, "feeds", "gamma-absolute", "Packages")));
         }
 
+        [Fact]
+        public async Task PartialProductOfAMainPackageTakesOnlyFeedsFromItsSources()
+        {
+            var alpha = new PackageId("Alpha", "1.0", "all");
+            var product = new PartialProduct("Alpha Product", "first", "1", alpha, new[] { new PartialSource(alpha, source) });
+            product.AddSource(new FeedPackageSource(alpha, source));
+            using (var deployment = Deployment())
+            {
+                deployment.AddProduct(product);
+                var error = await Assert.ThrowsAsync<AggregateException>(() => deployment.Export(Path.Combine(root, "media"), null, CancellationToken.None));
+                Assert.Contains(NIPkgResult.MainFeedSourceExportFailed, error.Flatten().InnerExceptions.OfType<NIPkgException>().Select(e => e.Error));
+            }
+        }
+
         [Theory]
         [InlineData("nipkg://store/v1/items", ProtocolController.SearchStoreItem, null, null, true)]
         [InlineData("nipkg://store/v1/item/1234/", ProtocolController.DisplayStoreItem, "1234", null, true)]

@@ -17,8 +17,6 @@ namespace NationalInstruments.PackageManagement.Deployment
         public PartialProduct(string name, string description, string majorVersion, PartialSource mainSource)
             : base(name, description, majorVersion, mainSource)
         {
-            // Only this constructor sets PartialOnly; the main-package overload leaves the base
-            // value unchanged.
             PartialOnly = true;
         }
 
@@ -33,6 +31,7 @@ namespace NationalInstruments.PackageManagement.Deployment
         public PartialProduct(string name, string description, string majorVersion, PackageId mainPackage, System.Collections.Generic.IEnumerable<PartialSource> sources)
             : base(name, description, majorVersion, mainPackage, sources)
         {
+            PartialOnly = true;
         }
     }
 }
