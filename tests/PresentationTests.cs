@@ -213,7 +213,7 @@ namespace Tests
         /// <summary>
         /// Runs a sequence of three workers; "stop" makes the first wait for cancellation and stops the sequence,
         /// "restart" stops it while the first, which does not look for cancellation, still works, and runs it again,
-        /// "fail" makes the first fail fatally with one retry allowed. Returns the workers run, the progress shown
+        /// "fail" makes the first fail fatally with one retry allowed, "throw" makes it throw. Returns the workers run, the progress shown
         /// and whether the sequence reported its end (both ends, after a restart).
         /// </summary>
         private static string RunSequence(string how, bool expectedCancellation = false)
@@ -241,6 +241,10 @@ namespace Tests
                     if (how == "fail")
                     {
                         presenter.Exception = new UpdateServiceException(ErrorType.DownloadFailed, "failed");
+                    }
+                    if (how == "throw")
+                    {
+                        throw new IOException("failed");
                     }
                 }, (s, e) => firstEnded.Set(), null, (exception, count) => count < 2);
                 foreach (string name in new[] { "second", "third" })
@@ -278,6 +282,7 @@ namespace Tests
         [InlineData("restart", false, "first,first,second,third / (Downloading_Initializing),(DownloadingUpdatePackages),(Shutdown)," +
             "(Downloading_Initializing),(DownloadingUpdatePackages),(InstallingUpdates),(InstallingUpdates) / True")]
         [InlineData("fail", false, "first,first / (Downloading_Initializing),(DownloadingUpdatePackages),DisplayError() / True")]
+        [InlineData("throw", false, "first,first / (Downloading_Initializing),(DownloadingUpdatePackages),DisplayError() / True")]
         public void WorkerSequenceStopsOnCancellationAndFatalErrors(string how, bool expectedCancellation, string expected)
         {
             Assert.Equal(expected, RunSequence(how, expectedCancellation));

@@ -320,6 +320,12 @@ namespace TELRAVIK.UpdateService.UpdatePresentation
             }
             else
             {
+                // An exception thrown out of the work method is the worker's failure too.
+                if ((e.Error != null) && (presenter.Exception == null))
+                {
+                    presenter.Exception = e.Error as UpdateServiceException ?? new UpdateServiceException(e.Error, ErrorType.Unknown, "Exception thrown in worker thread " + cachedCurrent.NameForLogging);
+                }
+
                 // Only fatal exceptions stop or retry. A non-fatal one lets the sequence move on.
                 if ((presenter.Exception != null) && (presenter.Exception.Fatal))
                 {
